@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class EvolveData {
+	public int EvolveToUnitNum;
+	public int CoinCost;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class PaymentGatewayHandler : BaseScreenHandler {
+
+    void Awake()
+    {
+        // Set in Awake so the screen type is known before Start.
+        screenType = TestMelveLor.SCREENS.PAYMENT_GATEWAY;
+    }
+}

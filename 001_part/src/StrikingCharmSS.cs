@@ -1,0 +1,57 @@
+using UnityEngine;
+using packt.common;
+
+/// <summary>
+/// Buffs the active unit's next strikes with extra damage, shown by a toast on each boosted hit.
+/// </summary>
+public class StrikingCharmSS : SpecialSkillBase 
+{
+	public AttributeEnum AttributeType;
+	public int BaseCriticalHits = 1;
+	public float BaseDamageIncrease = 25.0f;
+	public float DamageGainPerLvl = 1;
+	public int BlessingIncreaseHitCount = 3;
+	public int MaxHitCount = 3;
+	int _totalCriticalHits;
+
+	public override string GetDescription(int skillLvl, bool creepVersion = false) 
+	{
+		return "Active unit's first " + BaseCriticalHits + " strikes will deal " + (BaseDamageIncrease + (DamageGainPerLvl * (skillLvl - 1))).ToString("#0.#%") + " damage. No. of strikes increase with every " + BlessingIncreaseHitCount + " " + AttributeType.ToString().ToUpper() + " blessings. (Max "+MaxHitCount+")";
+	}
+
+	public override void Activate() 
+    {
+		base.Activate();
+
+		if(_unitEntity != CoreGameManager.Instance.CurActivePlayerUnit)
+		{
+			_auraEffect.TransferToUnitTween(CoreGameManager.Instance.CurActivePlayerUnit);
+		}
+
+        // The division is always 1, so this always gives BaseCriticalHits + 1 when MaxHitCount is
+        // at least 1.
+        _totalCriticalHits = BaseCriticalHits + Mathf.Min(BlessingIncreaseHitCount / BlessingIncreaseHitCount, MaxHitCount); 
+		_unitEntity.BeforeDamageTarget += HandleBeforeDamageTarget;
+	}
+
+	public override void Deactivate()
+	{
+		_unitEntity.BeforeDamageTarget -= HandleBeforeDamageTarget;
+		base.Deactivate();	
+	}
+
+	private void HandleBeforeDamageTarget(DamageObject dmgObj)
+	{
+		// Each boosted hit uses one charge; the first hit after charges run out deactivates the
+		// skill and gets no bonus.
+		if(_totalCriticalHits > 0)
+		{
+			_totalCriticalHits--;
+			// Bonus is a fraction of original damage, e.g. 100 * 0.25 adds 25.
+			dmgObj.AdditionalDmg += Utility.FloatToInt(dmgObj.OriginalDmg * (BaseDamageIncrease + (DamageGainPerLvl * (_skillLvl - 1))));
+			UIToastController.Instance.CreateTextToast(dmgObj.WorldPos, "STRIKING CHARM", SolvaraColor.ElementColor1[(int)_unitEntity.AssignedUnitData.Elem], SolvaraColor.ElementColor2[(int)_unitEntity.AssignedUnitData.Elem], 0.5f);
+		}
+		else
+			Deactivate();
+	}
+}

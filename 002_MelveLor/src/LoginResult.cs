@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+
+namespace MelveLor
+{
+	public class LoginResult : RegisterResult
+	{
+		public LoginResult()
+		{
+		}
+	}
+}
