@@ -30,7 +30,7 @@ public class AccountPnHandler   : BaseScreenHandler
 
     void Start()
     {
-        UserProfile user_profile = MelveLor.Instance.UserSession.CurrentUser;
+        UserProfile user_profile = MelveLor.MelveLor.Instance.UserSession.CurrentUser;
 
         txtAccount.text = user_profile.UserName;
         ifNickName.text = user_profile.NickName;
@@ -41,7 +41,7 @@ public class AccountPnHandler   : BaseScreenHandler
     {
         // The dropdown index is cast straight to Gender, which relies on the options built in
         // Awake.
-        MelveLor.Instance.EditProfile(ifEmail.text, ifNickName.text, (Gender)ddGender.value);
+        MelveLor.MelveLor.Instance.EditProfile(ifEmail.text, ifNickName.text, (Gender)ddGender.value);
     }
 
 

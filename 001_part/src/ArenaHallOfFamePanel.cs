@@ -2,16 +2,6 @@
 
 using System;
 using System.Linq;
-using Com.TorvoviaGames.P31.MechaDefense.Model;
-using Com.TorvoviaGames.P31.MechaDefense.Service;
-using CybeFen.Mecha.Game;
-using CybeFen.Mecha.Manager;
-using CybeFen.Mecha.Service;
-using CybeFen.Mecha.Service.ApiResult;
-using P31RestKit.Manager;
-using Com.TorvoviaGames.P31.MechaDefense.Protocol;
-using P31RestKit;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 #endregion

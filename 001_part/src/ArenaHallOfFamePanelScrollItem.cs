@@ -1,6 +1,3 @@
-using Com.TorvoviaGames.P31.MechaDefense.Model;
-using CybeFen.Mecha.UI;
-using P31RestKit;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TellaLio.P31WebService;
-using TellaLio.P31WebService.ClientModels;
 
 /// <summary>
 /// A list row for one arena opponent. It alternates the valor and ticket earnings shown for beating

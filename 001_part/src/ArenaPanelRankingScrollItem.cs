@@ -1,6 +1,4 @@
 using UnityEngine;
-using TellaLio.P31WebService;
-using TellaLio.P31WebService.ClientModels;
 
 /// <summary>
 /// A list row for one entry in the top rankings. InspectBtn opens the detail view of that entry.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TellaLio.P31WebService;
-using TellaLio.P31WebService.ClientModels;
 
 /// <summary>
 /// A list row for one league's weekly rewards. The four reward arrays are indexed together, one

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TellaLio.P31WebService;
-using TellaLio.P31WebService.ClientModels;
 
 /// <summary>
 /// Shows a ranked player's team. UnitsToDisplay and NameToDisplay must be set before AnimateIn is

@@ -21,7 +21,7 @@ public class AttackBonusDeposit : DepositEntity {
 		// applied.
 		attBoostStat.Duration = 3;
 
-		unit.StatusControl.Add(attBoostStat);
+		unit.StatusControl.Add(attBoostStat, null);
 		
 		Job animJob = AnimateActivated();
 		// The deposit is destroyed only after the particle effect finishes.

@@ -39,7 +39,7 @@ public class BaiduBridge : CNPlatformSingleton<BaiduBridge>
 		base.Pay(productId, packageId);
 		
 		var url = "https://servercn.game-server.example/iapServerCallback_Baidu.php";
-		if(GameGlobals.ConnectionType == GameGlobals.ConnectionTypes.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 		{
 			url = "https://staging.game-server.example/iapServerCallback_Baidu.php";
 		}

@@ -65,7 +65,7 @@ public class BattleTowerRulesAndRewardsTab : SolvaraMonoBehaviour
 						battleTowerRulesAndRewardsTabRewardIcon.Icon.SetSprite(itemCollection, rewardPool[i].Params[0].ToString());
 						// Adds to OnClick rather than replacing it, so handlers already on the
 						// template stay attached.
-						battleTowerRulesAndRewardsTabRewardIcon.Btn.OnClick = (Action)Delegate.Combine(battleTowerRulesAndRewardsTabRewardIcon.Btn.OnClick, new Action(delegate
+						battleTowerRulesAndRewardsTabRewardIcon.Btn.OnClick += delegate
 						{
 							SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.BackBtnPanelToCall = SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance;
 							SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.DisplayMode = UnitDescriptionPanel.DisplayModeEnum.ShowVirtualUnit;
@@ -74,7 +74,7 @@ public class BattleTowerRulesAndRewardsTab : SolvaraMonoBehaviour
 								UnitNum = unitNum
 							};
 							SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.AnimateIn(0f);
-						}));
+						};
 					}
 					else
 					{

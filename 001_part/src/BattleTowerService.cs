@@ -428,7 +428,7 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
 				}
 				else if (normalReward.Type == RewardData.RewardTypeEnum.BoxSpace)
 					PersistentDataController.Instance.User.Currencies.BoxSpace += normalReward.Qty;
-				else if (normalReward.Type == RewardData.RewardTypeEnum.Coins)
+				else if (normalReward.Type == RewardData.RewardTypeEnum.Coin)
 				{
 					PersistentDataController.Instance.User.Currencies.Coins += normalReward.Qty;
 

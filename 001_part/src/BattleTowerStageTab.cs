@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using Com.Zaldedor.TheGreenKnight.Types;
 using UnityEngine;
 
 public class BattleTowerStageTab : SolvaraMonoBehaviour
@@ -478,7 +477,7 @@ public class BattleTowerStageTab : SolvaraMonoBehaviour
 			else
 			{
 				CoreGameManager.Setup = new CoreGameSetup();
-				CoreGameManager.Setup.GameMode = GameModeEnum.Single;
+				CoreGameManager.Setup.GameMode = GameModeEnum.Story;
 				CoreGameManager.Setup.RandomSeed = returnData.RandomSeed;
 				CoreGameManager.Setup.WorldId = GameGlobals.BATTLE_TOWER_WORLD_ID;
 				CoreGameManager.Setup.ChapterId = 1;

@@ -17,7 +17,7 @@ public class BezierWaveProjectileEntity : ProjectileEntity {
 
 	public virtual void Init(UnitEntity originator, UnitEntity target, Vector2 initialDirection, float speed, int damage, float scaleTo,
 			float initialAngle, bool isHoming) {
-		base.Init(originator, initialDirection, speed, damage, true, DmgMult: 1f, dmgType: DamageType.FS);
+		base.Init(originator, initialDirection, speed, damage, true, dmgType: DamageType.FS);
 		_target = target;
 
 		_initialPos = transform.position;

@@ -39,7 +39,7 @@ public class CN360Bridge : CNPlatformSingleton<CN360Bridge> {
 		var iapItem = IAPService.Instance.GetIAPItemCN (productId);
 
 		var url = "https://servercn.game-server.example/iapServerCallback_CN360.php";
-		if(GameGlobals.ConnectionType == GameGlobals.ConnectionTypes.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 		{
 			url = "https://staging.game-server.example/iapServerCallback_CN360.php";
 		}

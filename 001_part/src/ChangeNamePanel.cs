@@ -92,7 +92,7 @@ public class ChangeNamePanel : NonStackablePanel<ChangeNamePanel>
 		// The user data is reset and the preload scene loaded so everything reloads under the new
 		// name.
 		SolvaraMonoSingleton<UserDataService>.Instance.Reset();
-		UnityEngine.SceneManagement.SceneManager.LoadScene("PreloadScene");
+		UnityEngine.SceneManagement.SceneManager.LoadScene("PreLoadScene");
 	}
 	
 	void HandlePurchaseGemOnClick()
@@ -117,7 +117,7 @@ public class ChangeNamePanel : NonStackablePanel<ChangeNamePanel>
 		
 		// The character check applies only in the EN region; other regions go straight to the
 		// length checks.
-		if (!System.Text.RegularExpressions.Regex.IsMatch(NameInput.Text, patternToMatch) && GameGlobals.Region == Region.EN)
+		if (!System.Text.RegularExpressions.Regex.IsMatch(NameInput.Text, patternToMatch) && GameGlobals.Region == ReleaseRegion.RestOfWorld)
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn();
 			switch (SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage)

@@ -36,7 +36,7 @@ public class CoolpadBridge : CNPlatformSingleton<CoolpadBridge>
 		
 		var iapCallbackUrl = "https://servercn.game-server.example/iapServerCallback_Coolpad.php";
 		var orderCreatCallbackUrl = "https://servercn.game-server.example/iapOrderCreate_Coolpad.php";
-		if(GameGlobals.ConnectionType == GameGlobals.ConnectionTypes.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 		{
 			iapCallbackUrl = "https://staging.game-server.example/iapServerCallback_Coolpad.php";
 			orderCreatCallbackUrl = "https://staging.game-server.example/iapOrderCreate_Coolpad.php";

@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GoEngine;
-using com.ootii.Cameras;
-using Utilities.Extension;
 
 /// <summary>
 /// Drives automatic play. In PVP it plays Team2; in PVE auto-battle it plays Team1. It picks
@@ -155,7 +152,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
     // Snapping to the exact target makes the fired move equal the scored one.
     curPower = curTargetPower;
     curDir = curTargetDirection;
-    SolvaraMonoSingleton<CoreGameInputController>.Instance.AttackMovePlayerUnit(userUnit2b, curDir * curPower, touchUp: true);
+    SolvaraMonoSingleton<CoreGameInputController>.Instance.AttackMovePlayerUnit(userUnit2b, curDir * curPower);
   }
 
   private IEnumerator ActivateSSCoroutine(HashSet<WanJiaQiu> ssToActivateHashSet)
@@ -443,7 +440,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
     }
     SolvaraMonoSingleton<CoreGameInputController>.Instance
                              .AttackMovePlayerUnit(userUnit2, _highestScoreDirection.normalized
-                                                              * CoreGameInputController.MAX_LENGTH_OF_PULL, touchUp: true);
+                                                              * CoreGameInputController.MAX_LENGTH_OF_PULL);
     _aimingJob = null;
   }
   private int ComputeScoreForDeposit(DepositEntity deposit, float dist)

@@ -1,10 +1,3 @@
-using SolvaraGame.OasisOutlook.Mmo.Core;
-using SolvaraGame.OasisOutlook.Mmo.Models.Definitions;
-using SolvaraGame.OasisOutlook.Mmo.Models.Events;
-using SolvaraGame.OasisOutlook.Mmo.MonoSingletons.Global;
-using SolvaraGame.OasisOutlook.Mmo.MonoSingletons.Local;
-using SolvaraGame.OasisOutlook.Mmo.Panels;
-using SolvaraGame.OasisOutlook.Mmo.Vo;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,5 @@
 using System.Collections;
-using DataResponse;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using I2.Loc;
-using Obvetia;
 using UnityEngine;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>

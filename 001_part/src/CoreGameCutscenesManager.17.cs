@@ -1,15 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using DarkTonic.MasterAudio;
 
-using DigitalOpus.MB.Core;
 
 using UnityEngine;
 
-using MelveLor.Enums.Payment;
-using MelveLor.Models.Payment;
-using MelveLor.Models.Responses;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>
 {

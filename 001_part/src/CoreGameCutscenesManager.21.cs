@@ -1,13 +1,5 @@
 using System.Collections;
-using GameControllers;
-using Gameplay;
 using MelveLor;
-using SolvaraGames.DataServices;
-using SolvaraGames.Gameplay;
-using SolvaraGames.Storyline.Bundles;
-using SolvaraGames.Storyline.StageBundles;
-using SolvaraGames.Storyline.StagePrepare;
-using SolvaraGames.UI;
 using UnityEngine;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>

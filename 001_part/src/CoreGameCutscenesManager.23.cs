@@ -82,9 +82,9 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		// removeTextBox is false, so the panel is animated out while the text box stays. The
+		// setInactive is false, so the panel is animated out but left active. The
 		// coroutine then stays suspended for the whole battle.
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 		yield return StartCoroutine(WaitForVictoryCoroutine());
 		// Slot 0 is not switched back on after the battle. The closing lines rely on it still
 		// being active from the opening part of this scene.
@@ -99,7 +99,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 	}
 
 	/// <summary>
@@ -159,7 +159,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 		yield return StartCoroutine(WaitForVictoryCoroutine());
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn();
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetCutsceneSpriteByName("scyllaHappy");
@@ -185,7 +185,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 	}
 
 	/// <summary>
@@ -294,7 +294,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 		// Slot 0 keeps the ShadowflameParticle as a child after the battle. Later changes of
 		// sprite and position move the stopped effect along with the portrait.
 		yield return StartCoroutine(WaitForVictoryCoroutine());
@@ -329,6 +329,6 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		{
 			yield return null;
 		}
-		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(removeTextBox: false);
+		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(setInactive: false);
 	}
 }

@@ -1,11 +1,4 @@
 using System.Collections;
-using Valdeza.GuyUtilities.DotNetExtensions.ExtensionMethods;
-using Valdeza.GuyUtilities.DotNetExtensions.ExtensionMethods.SpriteExtensions;
-using Valdeza.GuyUtilities.Extentions.SpriteExtensions;
-using Valdeza.GuyUtilities.FrameworkAndPatterns.Pooling;
-using Valdeza.GuyUtilities.Services;
-using Valdeza.GuyUtilities.Utilities.Jobs;
-using Valdeza.GuyUtilities.Utilities.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

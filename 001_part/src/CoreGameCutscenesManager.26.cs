@@ -1,6 +1,3 @@
-using DragonBones;
-using Foundation;
-using Foundation.Tasks;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,4 @@
-using I2.Loc;
 using System.Collections;
-using Framework.Sound;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
-using I2.Loc;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>
 {

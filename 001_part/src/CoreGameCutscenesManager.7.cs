@@ -1,19 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using StageDetails;
-using AbilityRelated;
 
-using TutorialStuff;
-using HutongGames.PlayMaker.Actions;
-using GameCommand;
 using Newtonsoft.Json.Serialization;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager> {
-    private Job _textAppearSlowlyJob;
 
     private IEnumerator Cutscene1_16_6Coroutine() {
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites [0].gameObject.SetActive (true);

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using I2.Loc;
 using UnityEngine;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>

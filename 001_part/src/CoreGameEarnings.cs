@@ -116,7 +116,7 @@ public struct CoreGameEarnings {
         }
         if (GetCapturedUnitsHash() != _hash) {
             SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn();
-            SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Error", "Data error");
+            SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Error", "Data error", "Ok");
             UnityEngine.Debug.LogError("Hash check fail");
             throw new Exception("Data error");
         }

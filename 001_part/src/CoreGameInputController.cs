@@ -211,7 +211,7 @@ public class CoreGameInputController : SolvaraMonoSingleton<CoreGameInputControl
 
             // Emission is zero at the minimum pull and reaches 150 only at 450, since the span
             // divides by the maximum, not by max minus min.
-            DragPS.SetEmissionRate(Mathf.Lerp(0f, 150f, (_dragMagnitudeBuf - MIN_LENGTH_OF_PULL) / MAX_LENGTH_OF_PULL));
+            DragPS.emissionRate = Mathf.Lerp(0f, 150f, (_dragMagnitudeBuf - MIN_LENGTH_OF_PULL) / MAX_LENGTH_OF_PULL);
 
             // Sprite points up, hence the 90 degree offset from the atan2 angle.
             float rotation = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg;
@@ -278,7 +278,7 @@ public class CoreGameInputController : SolvaraMonoSingleton<CoreGameInputControl
             _dragArrowTransform.rotation = Quaternion.Lerp(_dragArrowTransform.rotation, Quaternion.Euler(0f, 0f, _networkTargetRotation - 90f), Time.deltaTime * 3f);
             _dragPSTransform.position = SolvaraMonoSingleton<CoreGameManager>.Instance.CurActivePlayerUnit.transform.position + Vector3.forward;
 
-            DragPS.SetEmissionRate(Mathf.Lerp(0f, 150f, (_dragMagnitudeBuf - MIN_LENGTH_OF_PULL) / MAX_LENGTH_OF_PULL));
+            DragPS.emissionRate = Mathf.Lerp(0f, 150f, (_dragMagnitudeBuf - MIN_LENGTH_OF_PULL) / MAX_LENGTH_OF_PULL);
 
             yield return null;
         }

@@ -543,6 +543,15 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 
     #region MonoBehaviour callbacks
 
+    protected override void Awake()
+    {
+        base.Awake();
+        // A new battle plays its stage's cutscene; set before any Start, when the cutscene
+        // manager reads it.
+        if (!IsLoadingSavedGame)
+            CoreGameCutscenesManager.StageId = Setup.StageId;
+    }
+
     IEnumerator Start()
     {
         // Battle setup reads user data, so it waits until persistent data has been loaded.
@@ -619,7 +628,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
         CodeStage.AntiCheat.Detectors.InjectionDetector.StartDetection(() =>
         {
             Setup.Check2 = true;
-            SolvaraMonoSingleton<UserDataService>.Instance.Rainbow();
+            SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.injection);
         });
     }
 

@@ -53,7 +53,7 @@ public class CoreGameMenuPanel : StackablePanel<CoreGameMenuPanel>
 
             // Auto battle is offered only in normal mode outside the demo game and the battle
             // tower.
-            if (CoreGameManager.Setup.GameMode != GameModeEnum.Normal || CoreGameTutorialManager.RunDemoGame || CoreGameManager.Setup.WorldType == WorldTypeEnum.BattleTower)
+            if (CoreGameManager.Setup.GameMode != GameModeEnum.Story || CoreGameTutorialManager.RunDemoGame || CoreGameManager.Setup.WorldType == WorldTypeEnum.BattleTower)
             {
                 this._autoBattleBtn.gameObject.SetActive(false);
             }
@@ -68,7 +68,7 @@ public class CoreGameMenuPanel : StackablePanel<CoreGameMenuPanel>
             }
         }
 
-        if (CoreGameManager.Setup.GameMode == GameModeEnum.Normal || CoreGameManager.Setup.GameMode == GameModeEnum.Coop)
+        if (CoreGameManager.Setup.GameMode == GameModeEnum.Story || CoreGameManager.Setup.GameMode == GameModeEnum.Coop)
         {
             // The chapter name may contain an escaped newline; it is shown on one line.
             this._chapterTextMesh.text = CoreGameManager.Setup.ChapterName.Replace("\\n", " ");

@@ -80,7 +80,7 @@ public class CutscenesPanel : StackablePanel<CutscenesPanel> {
 
         // A running open or close tween is destroyed so two animations do not fight over the same
         // objects.
-        if (_animateTween != null && _animateTween.state == GoTweenState.Running) {
+        if (_animateTween != null && _animateTween.state == TweenState.Running) {
             _animateTween.destroy();
         }
 

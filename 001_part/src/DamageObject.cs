@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ExtensionsModule;
 
 public class DamageObject {
 	public Vector2 WorldPos;

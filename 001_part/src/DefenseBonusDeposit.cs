@@ -23,7 +23,7 @@ public class DefenseBonusDeposit : DepositEntity {
 		// either.
 		attBoostStat.Duration = 3;
 
-		unit.StatusControl.Add(attBoostStat);
+		unit.StatusControl.Add(attBoostStat, null);
 
 		Job animJob = AnimateActivated();
 		// The deposit is destroyed only after the particle effect finishes.

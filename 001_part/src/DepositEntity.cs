@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-using ExtensionsModule;
 
 /// <summary>
 /// Field pickup that lasts Duration turns and then removes itself. Subclasses apply their effect in

@@ -280,7 +280,7 @@ public class DynamicAssetsManager : SolvaraMonoSingleton<DynamicAssetsManager>
     }
 
     // Only the default region downloads portrait bundles
-    if (GameGlobals.Region == ReleaseRegion.Default)
+    if (GameGlobals.Region == ReleaseRegion.RestOfWorld)
     {
       _bundleType = "Portraits";
       yield return StartCoroutine(DownloadAndLoadPortraitsCoroutine());

@@ -34,7 +34,7 @@ public class EnergyManipulationSS : SpecialSkillBase
 					// If positive BUFF and not permanent status
 					if (units[i].StatusControl.Statuses[j] != null &&
 						units[i].StatusControl.Statuses[j].Name != null &&
-						units[i].StatusControl.Statuses[j].BuffType == BuffType.Positive &&
+						units[i].StatusControl.Statuses[j].BuffType == StatusData.BuffTypeEnum.Positive &&
 						units[i].StatusControl.Statuses[j].Duration != -1)
 					{
 						units[i].StatusControl.Statuses[j].Duration += this.IncreasedDuration;

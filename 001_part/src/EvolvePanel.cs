@@ -193,7 +193,7 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
 			bool unlocked = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.UnitsOwnedBefore.Contains(evolveData.EvolveToUnitNum);
 			if (unlocked)
 			{
-				_evolveUnitStats.UpdateUI(evolveToUnitData, UserBaseUnit.AttrType, 1, 0, Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult), Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult), Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult), Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBase));
+				_evolveUnitStats.UpdateUI(evolveToUnitData, UserBaseUnit.AttrType, 1, 0, Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult), Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult), Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult), Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBlessMult));
 			}
 			else
 			{
@@ -264,7 +264,7 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
 			EvolvePanelScrollItem  evolvePanelScrollItem = scrollItem as EvolvePanelScrollItem;
 			EvolveData evolveData = _gameUnitData.EvolvedForms[rowIdx];
 			UnitData evolveToUnitData = SolvaraMonoSingleton<UnitDataService>.Instance.GetLocalGameUnitData(evolveData.EvolveToUnitNum);
-			evolvePanelScrollItem.EvolvedUnitStats.UpdateUI(evolveToUnitData, UserBaseUnit.AttrType, 1, 0, Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult), Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult), Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult), Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBase));
+			evolvePanelScrollItem.EvolvedUnitStats.UpdateUI(evolveToUnitData, UserBaseUnit.AttrType, 1, 0, Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult), Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult), Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult), Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBlessMult));
 		}
 		else
 		{

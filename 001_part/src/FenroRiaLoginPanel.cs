@@ -112,7 +112,7 @@ public class FenroRiaLoginPanel : NonStackablePanel<FenroRiaLoginPanel>
         if (!FenroRiaLoginBtn.gameObject.activeSelf)
         {
             SolvaraMonoSingletonPanel<LoadSpinnerDialogPanel>.Instance.AnimateIn();
-            MelveLor.MelveLor.Instance.Register(FenroRiaUsernameInput.Text, PasswordInput.Text, EmailInput.Text, null, null, null, MelveLor.Gender.Unknown, ReferralInput.Text);
+            MelveLor.MelveLor.Instance.Register(FenroRiaUsernameInput.Text, PasswordInput.Text, EmailInput.Text, null, null, null, MelveLor.Gender.Other, ReferralInput.Text);
         }
         else
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SolvaraGames.Karma.NFJP30;
-using SolvaraGames.Karma.SAIF;
 using UnityEngine;
 
 public class FusionPanel : NonStackablePanel<FusionPanel>
@@ -200,7 +198,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 		StartCoroutine(RollExpBarCoroutine());
 		UpdateUI();
 
-        _unitsGrid.Refresh(forceRefresh: true);
+        _unitsGrid.Refresh(bruteForce: true);
 	}
 
 	protected override void OnDestroy()
@@ -226,7 +224,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 		_gridUnitsList.AddRange(SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units);
 		_gridUnitsList.Remove(MainUnit);
 		
-		_unitsGrid.Refresh(forceRefresh: true);
+		_unitsGrid.Refresh(bruteForce: true);
 		
 		_sortBtnText.text = SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.InventoryFilter.ToString();
 		_sortBtnText.color = UnitsInventoryPanel.SortColours[(int)SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.InventoryFilter];
@@ -378,7 +376,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 		if (_selectedUnits.Count <= 0)
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
-			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Select 1 or more units!", "Ok", null, togglesClosingOnBtnPressed: true, backBtnClicksOk: false);
+			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Select 1 or more units!", "Ok", null, autoAnimateOut: true, colorBtns: false);
 			return;
 		}
 		else
@@ -401,7 +399,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 			if(costForFusion > SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Coins)
 			{
 				SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
-				SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Not enough coins!", "Ok", null, togglesClosingOnBtnPressed: true, backBtnClicksOk: false);
+				SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Not enough coins!", "Ok", null, autoAnimateOut: true, colorBtns: false);
 				return;
 			}
 
@@ -410,7 +408,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 			_curExpLerp = _targetExpGained;
 
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
-			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Proceed with fusion?" + (containsRareMonster ? "\n<#ff5555>Fused units contains Rare Monster(s)!" : string.Empty), "Ok", "Cancel", togglesClosingOnBtnPressed: true, backBtnClicksOk: true);
+			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Fusion", "Proceed with fusion?" + (containsRareMonster ? "\n<#ff5555>Fused units contains Rare Monster(s)!" : string.Empty), "Ok", "Cancel", autoAnimateOut: true, colorBtns: true);
 			// Both handlers are removed by whichever button is pressed, so each dialog fires a
 			// single outcome and reopening does not double-subscribe.
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick += HandleFuseConfirmDialogOkBtnOnClick;
@@ -473,7 +471,7 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 		// Sets the scroll value to itself, presumably so the scroll area applies it again after
 		// the content length changed.
 		_unitsGrid.QuickScrollArea.ScrollableArea.Value = _unitsGrid.QuickScrollArea.ScrollableArea.Value;
-		_unitsGrid.Refresh(forceRefresh: true);
+		_unitsGrid.Refresh(bruteForce: true);
 
     }
 

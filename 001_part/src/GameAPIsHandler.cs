@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -42,7 +41,7 @@ public class GameAPIsHandler : BaseScreenHandler
             StreamWriter Writer = new StreamWriter(filePath);
             Writer.Write("File created on : " + System.DateTime.Now.ToString());
             Writer.Close();
-            MelveLor.Instance.SaveProgressFile(filePath, ifMetaDataSave.text, ifDataSave.text);
+            MelveLor.MelveLor.Instance.SaveProgressFile(filePath, ifMetaDataSave.text, ifDataSave.text);
         }
         else if (tgIncludeFile.isOn && string.IsNullOrEmpty(ifFileSave.text))
         {
@@ -53,7 +52,7 @@ public class GameAPIsHandler : BaseScreenHandler
         // toggle is off.
         if (!tgIncludeFile.isOn)
         {
-            MelveLor.Instance.SaveProgressFile(filePath, ifMetaDataSave.text, ifDataSave.text);
+            MelveLor.MelveLor.Instance.SaveProgressFile(filePath, ifMetaDataSave.text, ifDataSave.text);
         }
     }
 
@@ -78,7 +77,7 @@ public class GameAPIsHandler : BaseScreenHandler
 
     public void OnBtnLoadProgressClicked()
     {
-        MelveLor.Instance.GetProgress(tgSendData.isOn);
+        MelveLor.MelveLor.Instance.GetProgress(tgSendData.isOn);
     }
 
     public void OnLoadProgressCompleted(IResult result)
@@ -112,7 +111,7 @@ public class GameAPIsHandler : BaseScreenHandler
     public void OnBtnReadProgressClicked()
     {
         // Reads the last saved or loaded file name, or "GameProgress" if neither has happened yet.
-        MelveLor.Instance.ReadProgress(Application.persistentDataPath + "/" + m_sFileSaveName);
+        MelveLor.MelveLor.Instance.ReadProgress(Application.persistentDataPath + "/" + m_sFileSaveName);
     }
 
     public void OnReadProgressCompleted(IResult result)
@@ -158,7 +157,7 @@ public class GameAPIsHandler : BaseScreenHandler
         stats.Add(stat);
         stats.Add(stat2);
 
-        MelveLor.Instance.UpdateGameStats(stats);
+        MelveLor.MelveLor.Instance.UpdateGameStats(stats);
     }
 
     public void OnUpdateGameStatsCompleted(IResult a_result)

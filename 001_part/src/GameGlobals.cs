@@ -20,6 +20,8 @@ public static class GameGlobals
 	public static ReleaseRegion Region { get { LoadScriptableObject(); return _so.Region; } }
 	
 	public static readonly int NumTeamsTotal = 3;
+	public static readonly int MaxCharsPerTeam = 4;
+	public static readonly int MaxCharsPerSquad = 5;
 	public static readonly int MaxSkillLvl = 15;
 	
 	/// <summary>

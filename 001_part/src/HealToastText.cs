@@ -24,7 +24,7 @@ public class HealToastText : SolvaraMonoBehaviour
 		localPosition.x = (0f - HeartSprite.GetCurrentSpriteDef().boundsData[1].x) * HeartSprite.scale.x / 2f;
 		HealAmtText.transform.localPosition = localPosition;
 		HealAmtNodeGO.SetActive(value: true);
-		SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(HealAmtNodeGO, 0.3f, 0f, 1f, null, 0f, _isIn: true);
+		SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(HealAmtNodeGO, 0.3f, 0f, 1f, null, 0f, asTweenFlow: true);
 		Go.to(HealAmtNodeTransform, 1f, new TweenConfig().localPosition(new Vector3(0f, 50f, 0f), useLocalPosition: true).setEaseType(EaseType.CubicInOut));
 		// The fade-out starts at 0.7 s and lasts 0.3 s, so the recycle lands as the 1 s rise ends.
 		yield return new WaitForSeconds(0.7f);

@@ -32,7 +32,7 @@ public class HuaweiBridge : CNPlatformSingleton<HuaweiBridge>
 		
 		// Only the order-creation address is passed; no payment-result address goes to the SDK.
 		var url = "https://servercn.game-server.example/iapOrderCreate_Huawei.php";
-		if(GameGlobals.ConnectionType == GameGlobals.ConnectionTypes.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 		{
 			url = "https://staging.game-server.example/iapOrderCreate_Huawei.php";
 		}

@@ -63,7 +63,7 @@ public class LanguagePanel : NonStackablePanel<LanguagePanel>
             {
                 // With no saved preference, the release region picks the default. For any other
                 // region the group keeps its existing selection.
-                if(GameGlobals.Region == ReleaseRegion.Global)
+                if(GameGlobals.Region == ReleaseRegion.RestOfWorld)
                 {
                     LanguageBtnGrp.SelectedIndex = 0;
                 }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using I2.Loc;
 using Prime31;
 using TMPro;
 using UnityEngine;
@@ -394,7 +393,7 @@ public class LoginPanel : NonStackablePanel<LoginPanel>
         // straight to the length checks. The pattern allows letters, digits, '.', '-' and '_', so
         // an empty name also fails it here, and in Default the empty-name message below is never
         // reached.
-        if (!Regex.IsMatch(NameInput.Text, regx) && GameGlobals.Region == ReleaseRegion.Default)
+        if (!Regex.IsMatch(NameInput.Text, regx) && GameGlobals.Region == ReleaseRegion.RestOfWorld)
         {
             SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn();
             Language lang = SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage;

@@ -363,7 +363,7 @@ public class MainMenuTopBar : SolvaraMonoSingleton<MainMenuTopBar> {
 		// region's post-subscription package is prompted.
 		if(package.PackageId.StartsWith("caromsub")) {
 			SolvaraMonoSingleton<IAPService>.Instance.GetIAPPackageData(delegate {
-				if(GameGlobals.Region == GameRegion.Global) {
+				if(GameGlobals.Region == ReleaseRegion.RestOfWorld) {
 					StartCoroutine(PackageItemPromptCoroutine("carompackagepostsubscription"));
 				}
 				else {

@@ -3,7 +3,6 @@ using UnityEngine.Analytics;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using OrbCreationExtensions;
 using TMPro;
 
 public class MainMenuTutorialManager : SolvaraMonoBehaviour
@@ -284,7 +283,7 @@ public class MainMenuTutorialManager : SolvaraMonoBehaviour
 		// only to the map node being pointed at. The UI camera is switched back on once the stage
 		// panel is showing.
 		SolvaraMonoSingleton<CameraPinchZoom>.Instance.enabled = false;
-		tk2dUICamera uiCam = tk2dUIManager.Instance.Gettk2dUICameraForControl(this.gameObject);
+		tk2dUICamera uiCam = tk2dUIManager.Instance.GetUICameraForControl(this.gameObject);
 		uiCam.enabled = false;
 
 
@@ -1254,7 +1253,7 @@ public class MainMenuTutorialManager : SolvaraMonoBehaviour
 		// automatically. Tk2d input comes back when the arena node is reached, and the UI camera
 		// comes back when the arena panel opens.
 		tk2dUIManager.Instance.InputEnabled = false;
-		tk2dUICamera uiCamera = tk2dUIManager.Instance.Gettk2dUICameraForControl(this.gameObject);
+		tk2dUICamera uiCamera = tk2dUIManager.Instance.GetUICameraForControl(this.gameObject);
 		uiCamera.enabled = false;
 
 		while (!_textAppearSlowlyJob.Completed)

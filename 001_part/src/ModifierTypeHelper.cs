@@ -1,5 +1,4 @@
 #if UNITY_EDITOR
-	using UnityEditor;
 #endif
 
 using System.Collections.Generic;
@@ -7,9 +6,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Systems.Ui;
-using CalvirixPhoton;
-using Systems.Effects;
 
 public static class ModifierTypeHelper
 {

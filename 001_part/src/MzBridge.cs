@@ -37,7 +37,7 @@ public class MzBridge : CNPlatformSingleton<MzBridge>
 		base.Pay(productId, packageId);
 
 		string serverUrlPath = "https://servercn.gameserver.example/iapOrderCreate_Mz.php";
-		if(GameGlobals.ConnectionType == ConnectionType.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 			serverUrlPath = "https://staging.gameserver.example/iapOrderCreate_Mz.php";
 
 		IAPService.ItemData item = IAPService.Instance.GetIAPItemCN(productId);

@@ -39,7 +39,7 @@ public class NotificationService : SolvaraMonoSingleton<NotificationService> {
 
 	    // Push registration happens only in this region; elsewhere no handlers are attached and
 	    // the registration flag stays false.
-	    if (GameGlobals.Region == Region.IN) {
+	    if (GameGlobals.Region == ReleaseRegion.RestOfWorld) {
 	        GoogleCloudMessagingManager.notificationReceivedEvent += notificationReceivedEvent;
 	        GoogleCloudMessagingManager.registrationSucceededEvent += registrationSucceededEvent;
 	        GoogleCloudMessagingManager.unregistrationFailedEvent += unregistrationFailedEvent;

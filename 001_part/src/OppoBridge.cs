@@ -33,7 +33,7 @@ public class OppoBridge : CNPlatformSingleton<OppoBridge>
 		base.Pay(productId, packageId);
 
 		string serverUrlPath = "https://servercn.gameserver.example/iapServerCallback_Oppo.php";
-		if(GameGlobals.ConnectionType == ConnectionType.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 			serverUrlPath = "https://staging.gameserver.example/iapServerCallback_Oppo.php";
 
 		IAPService.ItemData item = IAPService.Instance.GetIAPItemCN(productId);

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 public class PaymentGatewayHandler : BaseScreenHandler {
 
     void Awake()

@@ -131,7 +131,7 @@ public class PlayerInfoPanel : NonStackablePanel<PlayerInfoPanel>
         sbd.Append("\nServer Version");
         sbv.Append("\n" + GameGlobals.PhotonBuildString);
 
-        if (GameGlobals.ConnectionType == ConnectionTypeEnum.Staging)
+        if (GameGlobals.ConnectionType == ServerTypeEnum.Staging)
         {
             sbd.Append("\nConnected to");
             sbv.Append("\nSTAGING");

@@ -77,17 +77,17 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 		SolvaraMonoSingleton<UnitDataService>.Instance.enabled = true;
 		SolvaraMonoSingleton<DynamicAssetsManager>.Instance.enabled = true;
 
-		if (GameGlobals.ConnectionType == ConnectionType.CN)
+		if (GameGlobals.ConnectionType == ServerTypeEnum.CN)
 		{
-			MelveLor.Instance.UseLiveServer = true;
+			MelveLor.MelveLor.Instance.UseLiveServer = true;
 		}
 		else
 		{
-			MelveLor.Instance.UseLiveServer = true;
+			MelveLor.MelveLor.Instance.UseLiveServer = true;
 		}
 
 		FenroriaAndroidHandler.gI();
-		MelveLor.Instance.TYPE_DEVICE = 0;
+		MelveLor.MelveLor.Instance.TYPE_DEVICE = 0;
 
 		// With no preferred language, International players pick one in LanguagePanel, while China
 		// loads Simplified Chinese resources. Known languages just pull the pack.
@@ -97,7 +97,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 
 			yield return new WaitForSeconds(0.7f);
 
-			if (GameGlobals.Region == ReleaseRegion.International)
+			if (GameGlobals.Region == ReleaseRegion.RestOfWorld)
 			{
 				SolvaraMonoSingletonPanel<LanguagePanel>.Instance.AnimateIn(0.0f);
 			}
@@ -241,7 +241,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 
 				if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.Exp <= 0)
 				{
-					Analytics.SetUserGender(Gender.Unknown);
+					Analytics.SetUserGender(UnityEngine.Analytics.Gender.Unknown);
 					Analytics.SetUserId(SolvaraMonoSingleton<PersistentDataController>.Instance.User.MongoId);
 				}
 			}
@@ -362,7 +362,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 		// isGetAppInfo.
 		while (!_isInitTracker)
 		{
-			if (MelveLor.Instance.isGetAppInfo && !_isInitTracker)
+			if (MelveLor.MelveLor.Instance.isGetAppInfo && !_isInitTracker)
 			{
 				if (GameGlobals.Region == ReleaseRegion.China && Application.platform == RuntimePlatform.Android)
 				{
@@ -383,23 +383,23 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 
 		if (SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.FenroRiaSession != null)
 		{
-			MelveLor.Instance.UserSession = SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.FenroRiaSession;
+			MelveLor.MelveLor.Instance.UserSession = SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.FenroRiaSession;
 			// A saved FenroRia session is restored and tracked. A fresh login is tracked as
 			// registration and login, then saved for later starts.
 			BraroLinAnalytics.startSessionTracking();
 		}
-		else if (MelveLor.Instance.UserSession.CurrentUser != null)
+		else if (MelveLor.MelveLor.Instance.UserSession.CurrentUser != null)
 		{
 			BraroLinAnalytics.startSessionTracking();
-			BraroLinAnalytics.registrationTracking(MelveLor.Instance.UserSession.CurrentUser.UserName, MelveLor.Instance.UserSession.CurrentUser.CountryCode);
-			BraroLinAnalytics.loginTracking(MelveLor.Instance.UserSession.CurrentUser.UserName);
+			BraroLinAnalytics.registrationTracking(MelveLor.MelveLor.Instance.UserSession.CurrentUser.UserName, MelveLor.MelveLor.Instance.UserSession.CurrentUser.CountryCode);
+			BraroLinAnalytics.loginTracking(MelveLor.MelveLor.Instance.UserSession.CurrentUser.UserName);
 
-			if (SolvaraMonoSingletonPanel<FenroRiaLoginPanel>.Reference && SolvaraMonoSingletonPanel<FenroRiaLoginPanel>.Instance.Mode == FenroRiaLoginPanel.ModeEnum.Login)
+			if (SolvaraMonoSingletonPanel<FenroRiaLoginPanel>.Reference && SolvaraMonoSingletonPanel<FenroRiaLoginPanel>.Instance.Mode == FenroRiaLoginPanel.ModeEnum.NewUser)
 			{
 				BraroLinAnalytics.startTutorialCompleteTracking();
 			}
 
-			SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.FenroRiaSession = MelveLor.Instance.UserSession;
+			SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.FenroRiaSession = MelveLor.MelveLor.Instance.UserSession;
 			SolvaraMonoSingleton<PersistentDataController>.Instance.SaveLocalData();
 		}
 
@@ -420,7 +420,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 			// A saved battle can be resumed only if it is a 1v1 battle outside Battle Tower, team
 			// 1 still has HP, and it has never been resumed. Any other save is dropped and written
 			// to disk, so it is not offered again.
-			if (SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.Setup.GameMode != GameMode.OneVOneBattle ||
+			if (SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.Setup.GameMode != GameModeEnum.Story ||
 				SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.Setup.WorldType == WorldTypeEnum.BattleTower ||
 				SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.Team1CurHp <= 0 ||
 				SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.ResumeCount > 0)
@@ -543,7 +543,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 	
 	void HandleFBRestoreOnClick()
 	{
-		if (GameGlobals.Region == ReleaseRegion.International)
+		if (GameGlobals.Region == ReleaseRegion.RestOfWorld)
 		{
 			SolvaraMonoSingleton<SolvaraFacebook>.Instance.InitAndLogin(delegate(bool obj) {
 				if (obj)
@@ -728,7 +728,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 		}
 
 		// The policy button takes the place of the skip-tutorial button.
-		if (SolvaraMonoSingleton<MissionAdService>.Instance.ShowPolicy && GameGlobals.Region == ReleaseRegion.International && !PrivacyPolicyBtn.gameObject.activeSelf)
+		if (SolvaraMonoSingleton<MissionAdService>.Instance.ShowPolicy && GameGlobals.Region == ReleaseRegion.RestOfWorld && !PrivacyPolicyBtn.gameObject.activeSelf)
 		{
 			SkipTutorialBtn.gameObject.SetActive(false);
 			PrivacyPolicyBtn.gameObject.SetActive(true);

@@ -131,7 +131,7 @@ public class PvpEndPanel : StackablePanel<PvpEndPanel>
     {
         // Review prompt only for the Cn region after a win, above player level 8, when not opted
         // out and the snooze time has passed; the game is left only after the prompt closes.
-        if (GameGlobals.Region == Region.Cn
+        if (GameGlobals.Region == ReleaseRegion.China
                     && CoreGameManager.Instance.Team1CurHP > 0 && PersistentDataController.Instance.User.Progression.CalculateCurLvl() > 8 
             && PersistentDataController.Instance.User.StopAskForReview == false && PersistentDataController.Instance.UserPref.AskForReviewHibernateTimestamp < GeneralService.Instance.ServerTimestamp)
         {

@@ -108,7 +108,7 @@ public class RadianceWebSS : SpecialSkillBase
 
                 // Any unfinished tween is stopped so two tweens never drive the sprite at once.
                 if (movementTween != null)
-                    if (movementTween.state == Tween.TweenState.Running)
+                    if (movementTween.state == TweenState.Running)
                         movementTween.destroy();
                 movementTween = Go.to(_unitEntity.SpriteParentTransform, 0.7f, new TweenConfig().position(new Vector3(landingPos.x, landingPos.y, _unitEntity.transform.position.z), false).setEaseType(EaseType.QuartOut));
 

@@ -112,7 +112,7 @@ public class SettingsPanel : NonStackablePanel<SettingsPanel>
 
             _logOutBtn.OnClick += () =>
             {
-                if (GameGlobals.Region == ReleaseRegion.Global)
+                if (GameGlobals.Region == ReleaseRegion.RestOfWorld)
                 {
                     SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
                     SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Log Out", "Do you wish to log out?", "Cancel", "Log Out", true, true);

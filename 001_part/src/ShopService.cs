@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine.Analytics;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Persistent singleton that loads the coin and valor shop catalogues and sends every shop

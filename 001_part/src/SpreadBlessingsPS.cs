@@ -46,7 +46,7 @@ public class SpreadBlessingsPS : PassiveSkillBase
         {
             if (_unitEntity.StatusControl.Statuses[i] != null &&
                 _unitEntity.StatusControl.Statuses[i].Name != null &&
-                _unitEntity.StatusControl.Statuses[i].BuffType == StatusBuffType.Positive &&
+                _unitEntity.StatusControl.Statuses[i].BuffType == StatusData.BuffTypeEnum.Positive &&
                 _unitEntity.StatusControl.Statuses[i].Duration != -1)
             {
                 positiveStatuses.Add(_unitEntity.StatusControl.Statuses[i]);

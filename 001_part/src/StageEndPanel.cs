@@ -377,7 +377,7 @@ public class StageEndPanel : StackablePanel<StageEndPanel> {
 
         // The review prompt needs all of these: the Chinese region, no auto replay, a win, a level
         // above 8, no opt-out, and the hibernate time has passed on the server clock.
-        if (GameGlobals.Region == ServerRegion.Chinese
+        if (GameGlobals.Region == ReleaseRegion.China
             && !SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.AutoReplay
             && SolvaraMonoSingleton<CoreGameManager>.Instance.Team1CurHP > 0
             && SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.CalculateCurLvl() > 8
@@ -465,7 +465,7 @@ public class StageEndPanel : StackablePanel<StageEndPanel> {
             // Auto-sell applies only in auto battle on the story map, and only to 1-star or 2-star
             // units whose matching preference is on.
             bool isSellable = SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.AutoBattle
-                              && CoreGameManager.Setup.WorldType == WorldTypeEnum.StoryMap
+                              && CoreGameManager.Setup.WorldType == WorldTypeEnum.Story
                               && (
                                   (SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.AutoSell1Star && gameUnitData.Rarity == 1)
                                   || (SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.AutoSell2Star && gameUnitData.Rarity == 2)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using packt.common;
 
 /// <summary>
 /// Drops NumberToSpawn explosions at random spots, 0.3 s apart, and hands input back once all have

@@ -1,5 +1,4 @@
 using UnityEngine;
-using packt.common;
 
 /// <summary>
 /// Buffs the active unit's next strikes with extra damage, shown by a toast on each boosted hit.

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Holds the scene object names that the screen handlers look up by exact match at Awake, so
 /// renaming a GameObject in the scene means changing the matching string here too.

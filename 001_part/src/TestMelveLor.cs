@@ -66,24 +66,24 @@ public class TestMelveLor : MonoBehaviour
 		/**BRAROLIN**/
 		FenroriaAndroidHandler.gI(); // Must be called at first line (Before calling any method in Playground)
     	// Device type and server choice are set before any handler is registered.
-    	MelveLor.Instance.TYPE_DEVICE = 0;
-		UnityEngine.Debug.Log("TYPE_DEVICE: " + MelveLor.Instance.TYPE_DEVICE);
-		MelveLor.Instance.UseLiveServer  = false;
-		MelveLor.Instance.OnLogin += HandleOnLogin;
-		MelveLor.Instance.OnRegister += HandleOnRegister;
-		MelveLor.Instance.OnLogOut += HandleOnLogOut;
-		MelveLor.Instance.OnGetUnFullFilledExchanges += HandleOnGetUnFullFilledExchanges;
-		MelveLor.Instance.OnFullFillExchange += HandleOnFullFillExchange;
-		MelveLor.Instance.OnUpdateExternalExchange += HandleOnUpdateExternalExchange;
-		MelveLor.Instance.OnRejectExchange += HandleOnRejectExchange;
-		MelveLor.Instance.OnGetProgress += HandleOnGetProgress;
-		MelveLor.Instance.OnSaveProgress += HandleOnSaveProgress;
-		MelveLor.Instance.OnReadProgress += HandleOnReadProgress;
-		MelveLor.Instance.OnEditProfile += AccountPnHandler.OnEditProfile;
-		MelveLor.Instance.OnUpdateGameStats += HandleUpdatGameStats;
+    	MelveLor.MelveLor.Instance.TYPE_DEVICE = 0;
+		UnityEngine.Debug.Log("TYPE_DEVICE: " + MelveLor.MelveLor.Instance.TYPE_DEVICE);
+		MelveLor.MelveLor.Instance.UseLiveServer  = false;
+		MelveLor.MelveLor.Instance.OnLogin += HandleOnLogin;
+		MelveLor.MelveLor.Instance.OnRegister += HandleOnRegister;
+		MelveLor.MelveLor.Instance.OnLogOut += HandleOnLogOut;
+		MelveLor.MelveLor.Instance.OnGetUnFullFilledExchanges += HandleOnGetUnFullFilledExchanges;
+		MelveLor.MelveLor.Instance.OnFullFillExchange += HandleOnFullFillExchange;
+		MelveLor.MelveLor.Instance.OnUpdateExternalExchange += HandleOnUpdateExternalExchange;
+		MelveLor.MelveLor.Instance.OnRejectExchange += HandleOnRejectExchange;
+		MelveLor.MelveLor.Instance.OnGetProgress += HandleOnGetProgress;
+		MelveLor.MelveLor.Instance.OnSaveProgress += HandleOnSaveProgress;
+		MelveLor.MelveLor.Instance.OnReadProgress += HandleOnReadProgress;
+		MelveLor.MelveLor.Instance.OnEditProfile += AccountPnHandler.OnEditProfile;
+		MelveLor.MelveLor.Instance.OnUpdateGameStats += HandleUpdatGameStats;
 
-		MelveLor.Instance.OnPackageItem += HandleOnPackageItem;
-		MelveLor.Instance.OnPaymentDetail += HandleOnPaymentDetail;
+		MelveLor.MelveLor.Instance.OnPackageItem += HandleOnPackageItem;
+		MelveLor.MelveLor.Instance.OnPaymentDetail += HandleOnPaymentDetail;
     }
 	
 	// Use this for initialization

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using packt.common;
 
 /// <summary>
 /// While active, each first hit on an enemy may delay one of its attacks; ends when the turn

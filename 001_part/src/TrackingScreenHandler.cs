@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Collections;
 using MelveLor;
 using UnityEngine;
@@ -86,18 +85,18 @@ public class TrackingScreenHandler : BaseScreenHandler
 	{
 		// Runs once, on the first frame where the SDK reports that app info has arrived; after
 		// that the flag stops any further updates.
-		if(!m_bAlreadySetAppInfo && MelveLor.Instance != null && MelveLor.Instance.isGetAppInfo)
+		if(!m_bAlreadySetAppInfo && MelveLor.MelveLor.Instance != null && MelveLor.MelveLor.Instance.isGetAppInfo)
 		{
-			string l_sRawData = "App name : " + MelveLor.Instance.App_Name +
-								"\nApp ID : " + MelveLor.Instance.App_ID;
+			string l_sRawData = "App name : " + MelveLor.MelveLor.Instance.App_Name +
+								"\nApp ID : " + MelveLor.MelveLor.Instance.App_ID;
 			
 			m_txtAppInfo.text = l_sRawData;
-			m_txtGUID.text = MelveLor.Instance.UserSession.GameId;
+			m_txtGUID.text = MelveLor.MelveLor.Instance.UserSession.GameId;
 			m_bAlreadySetAppInfo = true;
             
 			// An empty app name keeps the init button disabled, but the check below overrides that
 			// until tracking has been started.
-			if (string.IsNullOrEmpty(MelveLor.Instance.App_Name))
+			if (string.IsNullOrEmpty(MelveLor.MelveLor.Instance.App_Name))
 			{
                 m_btnInitPlayGround.interactable = false;
             }
@@ -163,15 +162,15 @@ public class TrackingScreenHandler : BaseScreenHandler
 		{
 			// Reads the current user from the SDK session, so this is only called with true after
 			// a successful login or register.
-			m_lblAccount.text = MelveLor.Instance.UserSession.CurrentUser.UserName;
-			m_lblEmail.text = MelveLor.Instance.UserSession.CurrentUser.Email;
-			m_lblGUID.text = MelveLor.Instance.Game_ID;
+			m_lblAccount.text = MelveLor.MelveLor.Instance.UserSession.CurrentUser.UserName;
+			m_lblEmail.text = MelveLor.MelveLor.Instance.UserSession.CurrentUser.Email;
+			m_lblGUID.text = MelveLor.MelveLor.Instance.Game_ID;
 		}
 	}
 
 	public void OnBtnLogOutClicked()
 	{
-		MelveLor.Instance.LogOut();
+		MelveLor.MelveLor.Instance.LogOut();
 		// Goes back to the tracking panel before the other panels' buttons are disabled.
 		TestMelveLor.GetInstance().OnBtnKochavaTrackingClicked();
 		

@@ -1,5 +1,4 @@
 using UnityEngine;
-using packt.common;
 using System.Collections;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using System.Collections.Generic;
 using MelveLor;
 using UnityEngine;
@@ -25,7 +23,7 @@ public class TransactionAPIsHandler : BaseScreenHandler
 		// Cleared together so the callback's appends keep both aligned.
 		unfilledExchanges.Clear();
 		ddUnfulFilledExchangeList.ClearOptions();
-		MelveLor.Instance.GetUnFullFilledExchanges(string.Empty);
+		MelveLor.MelveLor.Instance.GetUnFullFilledExchanges(string.Empty);
     }
 
 	public void OnGetUnFulFillExchangeComplete(IResult result)
@@ -62,7 +60,7 @@ public class TransactionAPIsHandler : BaseScreenHandler
 			return;
 		}
 
-		MelveLor.Instance.FullFillExchange(unfilledExchanges[ddIndex].TransactionId.ToString());
+		MelveLor.MelveLor.Instance.FullFillExchange(unfilledExchanges[ddIndex].TransactionId.ToString());
     }
 
     public void OnGetFulFillExchangeComplete(IResult result)

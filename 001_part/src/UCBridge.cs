@@ -32,7 +32,7 @@ public class UCBridge : CNPlatformSingleton<UCBridge>
 		base.Pay(productId, packageId);
 
 		string serverUrlPath = "https://servercn.gameserver.example/iapServerCallback_UC.php";
-		if(GameGlobals.ConnectionType == ConnectionType.Staging)
+		if(GameGlobals.ConnectionType == ServerTypeEnum.Staging)
 			serverUrlPath = "https://staging.gameserver.example/iapServerCallback_UC.php";
 			
 		IAPService.ItemData item = IAPService.Instance.GetIAPItemCN(productId);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using UnityEngine.Assertions;
 public class UnitStatsPane : SolvaraMonoBehaviour {
     [SerializeField]
     tk2dSprite IconSprite;

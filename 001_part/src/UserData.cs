@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using P31RestKit;
-using I2.Loc;
 
 [Serializable]
 public class BattleTowerData

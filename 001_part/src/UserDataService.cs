@@ -806,7 +806,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                     // example: 40 local orbs and OrbsEarned 5 gives 45.
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Orbs += returnData.OrbsEarned;
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesAttempted++;
-                    if (world.Type == WorldTypeEnum.Adventure) {
+                    if (world.Type == WorldTypeEnum.Story) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesAttempted++;
                     } else if (world.Type == WorldTypeEnum.Event) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesAttempted++;
@@ -937,7 +937,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                     }
 
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesAttempted++;
-                    if (world.Type == WorldTypeEnum.Adventure) {
+                    if (world.Type == WorldTypeEnum.Story) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesAttempted++;
                     }else if(world.Type == WorldTypeEnum.Event) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesAttempted++;
@@ -1118,12 +1118,12 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                     // StagesCleared counts every successful submit, including ones without the
                     // prerequisite.
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesCleared++;
-                    if(setup.WorldType == WorldTypeEnum.Adventure) {
+                    if(setup.WorldType == WorldTypeEnum.Story) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesCleared++;
                     }else if(setup.WorldType == WorldTypeEnum.Event) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesCleared++;
                     }
-                    if (setup.GameMode == GameModeEnum.Single) {
+                    if (setup.GameMode == GameModeEnum.Story) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.SPModeCleared++;
                     } else if (setup.GameMode == GameModeEnum.Coop) {
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.CoopModeCleared++;
@@ -1144,7 +1144,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                     SolvaraMonoSingleton<PersistentDataController>.Instance.SaveLocalDataAsync();
 
                     if (GameGlobals.ActivateAnalytics) {
-                        if (setup.GameMode == GameModeEnum.Single) {
+                        if (setup.GameMode == GameModeEnum.Story) {
                             UnityEngine.Analytics.Analytics.CustomEvent("Single Player: Complete Game", new Dictionary<string, object> {
                                 { "Stage", setup.StageId },
                                 { "Is Farming", isFarming },
@@ -1204,7 +1204,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                 } else {
                     // The analytics here are sent even when ActivateAnalytics is off.
                     var isFarming = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesCleared.ContainsKey(setup.StageId);
-                    if (setup.GameMode == GameModeEnum.Single) {
+                    if (setup.GameMode == GameModeEnum.Story) {
                         UnityEngine.Analytics.Analytics.CustomEvent("Single Player: Incomplete Game", new Dictionary<string, object> {
                             { "Stage", setup.StageId },
                             { "Is Farming", isFarming },

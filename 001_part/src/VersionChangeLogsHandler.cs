@@ -1,10 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
-using System.Diagnostics;
-using Debug = UnityEngine.Debug;
-
-
-
 /// <summary>
 /// Screen that adds nothing beyond what BaseScreenHandler provides.
 /// </summary>

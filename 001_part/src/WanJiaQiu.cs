@@ -878,12 +878,12 @@ public partial class WanJiaQiu : UnitEntity
 	}
 
 	/// <summary>
-	/// Arena and Unknown hide the label. Coop and Duel show the remaining seconds to the owner
+	/// Arena and Story hide the label. Coop and Duel show the remaining seconds to the owner
 	/// before the move, and the player number otherwise. Text is rewritten only when it changes.
 	/// </summary>
 	public void UpdateTimeLeftAndPlayerTurnText(bool forceRefresh = false)
 	{
-		if (CoreGameManager.Setup.GameMode == GameModeEnum.Unknown || CoreGameManager.Setup.GameMode == GameModeEnum.Arena)
+		if (CoreGameManager.Setup.GameMode == GameModeEnum.Story || CoreGameManager.Setup.GameMode == GameModeEnum.Arena)
 		{
 			if (this._playerIdxTextMesh.gameObject.activeSelf)
 			{

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace MelveLor {
  /** 
      * Class used to communicate with BraroLin Android native code

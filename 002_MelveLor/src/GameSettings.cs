@@ -2,7 +2,6 @@ using UnityEngine;
 using System.IO;
 using System;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace MelveLor

@@ -29,7 +29,7 @@ namespace MelveLor
         private static Image __createImage_PNG(string filename)
         {
             Image image = new Image();
-            image.texture = (Texture2D)Resources.Load(filename) as Texture2D;
+            image.texture = Resources.Load<Texture2D>(filename);
             if (image.texture == null)
             {
                 Out.Log("Create Image PNG " + filename + " fail");

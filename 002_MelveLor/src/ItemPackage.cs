@@ -1,9 +1,3 @@
-using UnityEngine;
-
-
-
-
-
 namespace MelveLor {
 	/**
      *  Class đối tượng package trả về

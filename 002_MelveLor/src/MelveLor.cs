@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.Security.Cryptography;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace MelveLor
@@ -888,6 +890,273 @@ namespace MelveLor
 				result = y;
 			}
 			return result;
+		}
+	}
+
+	/// <summary>
+	/// The SDK's entry point: one object kept across scenes, made on first use. Each call posts a
+	/// WWWForm to the account server and raises its event with the parsed result. At its start it
+	/// fetches the app's info and the login screens' language lists (isGetAppInfo tells they are in).
+	/// </summary>
+	public class MelveLor : MonoBehaviour
+	{
+		public delegate void ResponseResultHandler(IResult result);
+
+		/// <summary>
+		/// Base addresses of the account server, ending in '/'; UseLiveServer picks one. The start and
+		/// the tests point both at their own server.
+		/// </summary>
+		public static string LiveServerAddress = "https://account.example/live/";
+
+		public static string DevServerAddress = "https://account.example/dev/";
+
+		public static bool isInitSecretStartTracker;
+
+		private static MelveLor instance;
+
+		/// <summary>
+		/// 0 Android, 1 iOS: BraroLinAnalytics picks the native plugin by it.
+		/// </summary>
+		public int TYPE_DEVICE;
+
+		public bool UseLiveServer;
+
+		public bool isGetAppInfo;
+
+		public string App_Name = string.Empty;
+
+		public string App_ID = string.Empty;
+
+		public string Game_ID = string.Empty;
+
+		public string AppId_Android = string.Empty;
+
+		public string AppId_iOS = string.Empty;
+
+		public string VersionAndroid = string.Empty;
+
+		public string VersionIOS = string.Empty;
+
+		public Session UserSession = new Session();
+
+		public event ResponseResultHandler OnLogin;
+		public event ResponseResultHandler OnRegister;
+		public event ResponseResultHandler OnLogOut;
+		public event ResponseResultHandler OnGetUnFullFilledExchanges;
+		public event ResponseResultHandler OnFullFillExchange;
+		public event ResponseResultHandler OnUpdateExternalExchange;
+		public event ResponseResultHandler OnRejectExchange;
+		public event ResponseResultHandler OnGetProgress;
+		public event ResponseResultHandler OnSaveProgress;
+		public event ResponseResultHandler OnReadProgress;
+		public event ResponseResultHandler OnEditProfile;
+		public event ResponseResultHandler OnUpdateGameStats;
+		public event ResponseResultHandler OnPackageItem;
+		public event ResponseResultHandler OnPaymentDetail;
+
+		public static MelveLor Instance
+		{
+			get
+			{
+				if (MelveLor.instance == null)
+				{
+					MelveLor.instance = new GameObject("MelveLor").AddComponent<MelveLor>();
+					DontDestroyOnLoad(MelveLor.instance.gameObject);
+				}
+				return MelveLor.instance;
+			}
+		}
+
+		private void Start()
+		{
+			base.StartCoroutine(this.Post<Result>("app_info", this.CreateForm(), delegate(Result result, WWW www)
+			{
+				if (!result.Succeeded)
+				{
+					return;
+				}
+				JSONObject json = new JSONObject(www.text);
+				this.App_Name = json.GetField("app_name").str;
+				this.App_ID = json.GetField("app_id").str;
+				this.Game_ID = json.GetField("game_id").str;
+				this.AppId_Android = json.GetField("appid_android").str;
+				this.AppId_iOS = json.GetField("appid_ios").str;
+				this.VersionAndroid = json.GetField("version_android").str;
+				this.VersionIOS = json.GetField("version_ios").str;
+				MyLanguage.sLang = JsonConvert.DeserializeObject<ServerLanguages[]>(json.GetField("languages").ToString());
+				MyLanguage.gateWayLang = JsonConvert.DeserializeObject<GateWayLanguages[]>(json.GetField("gateway_languages").ToString());
+				this.UserSession.GameId = this.Game_ID;
+				this.isGetAppInfo = true;
+			}));
+		}
+
+		/// <summary>
+		/// A refusal is also shown on the login screen when it is open.
+		/// </summary>
+		public void Login(string userName, string password)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("username", userName);
+			form.AddField("password", password);
+			base.StartCoroutine(this.Post<LoginResult>("login", form, delegate(LoginResult result, WWW www)
+			{
+				this.SetSession(result);
+				if (!result.Succeeded && CanvasBraroLin.currentScreen is LoginBrarolinScr)
+				{
+					LoginBrarolinScr.gI().ShowMesseage(result.Message);
+				}
+				this.OnLogin?.Invoke(result);
+			}));
+		}
+
+		/// <summary>
+		/// A new account is signed in at once. Empty or null optional values are sent empty. The reply
+		/// closes LoadingScr, and a refusal is shown on the register screen when it is open.
+		/// </summary>
+		public void Register(string userName, string password, string email, string nickName, string countryCode, string phoneNumber, Gender gender, string referralId)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("username", userName);
+			form.AddField("password", password);
+			form.AddField("email", email ?? string.Empty);
+			form.AddField("nickname", nickName ?? string.Empty);
+			form.AddField("country_code", countryCode ?? string.Empty);
+			form.AddField("phone", phoneNumber ?? string.Empty);
+			form.AddField("gender", gender.ToString().ToLower());
+			form.AddField("referral_id", referralId ?? string.Empty);
+			base.StartCoroutine(this.Post<RegisterResult>("register", form, delegate(RegisterResult result, WWW www)
+			{
+				LoadingScr.gI().Close();
+				this.SetSession(result);
+				if (!result.Succeeded && CanvasBraroLin.currentScreen is RegisterBrarolinScr)
+				{
+					RegisterBrarolinScr.gI().ShowMesseage(result.Message);
+				}
+				this.OnRegister?.Invoke(result);
+			}));
+		}
+
+		/// <summary>
+		/// The session ends here at once; the server is then told to drop its token.
+		/// </summary>
+		public void LogOut()
+		{
+			WWWForm form = this.CreateForm();
+			this.UserSession.CurrentUser = null;
+			this.UserSession.Token = null;
+			base.StartCoroutine(this.Post<Result>("logout", form, (result, www) => this.OnLogOut?.Invoke(result)));
+		}
+
+		public void EditProfile(string email, string nickName, Gender gender)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("email", email);
+			form.AddField("nickname", nickName);
+			form.AddField("gender", gender.ToString().ToLower());
+			base.StartCoroutine(this.Post<ProfileResult>("edit_profile", form, delegate(ProfileResult result, WWW www)
+			{
+				if (result.Succeeded)
+				{
+					this.UserSession.CurrentUser = result.Profile;
+				}
+				this.OnEditProfile?.Invoke(result);
+			}));
+		}
+
+		/// <summary>
+		/// Saves data and meta, and the file at filePath unless it is empty (sent as base64 with its name).
+		/// </summary>
+		public void SaveProgressFile(string filePath, string meta, string data)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("meta", meta);
+			form.AddField("data", data);
+			if (!string.IsNullOrEmpty(filePath))
+			{
+				form.AddField("file", Path.GetFileName(filePath));
+				form.AddField("file_data", Convert.ToBase64String(File.ReadAllBytes(filePath)));
+			}
+			base.StartCoroutine(this.Post<SaveProgressResult>("save_progress", form, (result, www) => this.OnSaveProgress?.Invoke(result)));
+		}
+
+		/// <summary>
+		/// Gets the saved meta, file name and time, and the data only when includeData.
+		/// </summary>
+		public void GetProgress(bool includeData)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("include_data", includeData ? "1" : "0");
+			base.StartCoroutine(this.Post<GetProgressResult>("get_progress", form, (result, www) => this.OnGetProgress?.Invoke(result)));
+		}
+
+		/// <summary>
+		/// Downloads the saved progress file to fullPath, which the result then reports as FullPath.
+		/// </summary>
+		public void ReadProgress(string fullPath)
+		{
+			base.StartCoroutine(this.Post<ReadProgressResult>("read_progress", this.CreateForm(), delegate(ReadProgressResult result, WWW www)
+			{
+				if (result.Succeeded)
+				{
+					File.WriteAllBytes(fullPath, Convert.FromBase64String(new JSONObject(www.text).GetField("file_data").str));
+					result.FullPath = fullPath;
+				}
+				this.OnReadProgress?.Invoke(result);
+			}));
+		}
+
+		public void UpdateGameStats(GameStats stats)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("stats", stats.ToJson());
+			base.StartCoroutine(this.Post<Result>("update_game_stats", form, (result, www) => this.OnUpdateGameStats?.Invoke(result)));
+		}
+
+		/// <summary>
+		/// An empty segregation lists every unfulfilled exchange of the account.
+		/// </summary>
+		public void GetUnFullFilledExchanges(string segregation)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("segregation", segregation);
+			base.StartCoroutine(this.Post<GetUnFullFilledExchangesResult>("get_unfulfilled_exchanges", form, (result, www) => this.OnGetUnFullFilledExchanges?.Invoke(result)));
+		}
+
+		public void FullFillExchange(string transactionId)
+		{
+			WWWForm form = this.CreateForm();
+			form.AddField("transaction_id", transactionId);
+			base.StartCoroutine(this.Post<FullFillExchangeResult>("fulfill_exchange", form, (result, www) => this.OnFullFillExchange?.Invoke(result)));
+		}
+
+		/// <summary>
+		/// Every request carries the session token (empty when logged out).
+		/// </summary>
+		private WWWForm CreateForm()
+		{
+			WWWForm form = new WWWForm();
+			form.AddField("session", this.UserSession.Token ?? string.Empty);
+			return form;
+		}
+
+		private void SetSession(RegisterResult result)
+		{
+			if (result.Succeeded)
+			{
+				this.UserSession.CurrentUser = result.Profile;
+				this.UserSession.Token = result.Session;
+			}
+		}
+
+		/// <summary>
+		/// Posts form to the action's address and hands done the parsed reply and the WWW.
+		/// </summary>
+		private IEnumerator Post<T>(string action, WWWForm form, Action<T, WWW> done) where T : Result, new()
+		{
+			WWW www = new WWW((this.UseLiveServer ? MelveLor.LiveServerAddress : MelveLor.DevServerAddress) + action, form);
+			yield return www;
+			Out.Log("MelveLor " + action + ": " + www.text);
+			done(WWWParser.Parse<T>(www), www);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using MelveLor;
-using System;
 
 namespace MelveLor
 {

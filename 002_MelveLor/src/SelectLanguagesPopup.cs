@@ -1,5 +1,3 @@
-using System;
-
 namespace MelveLor
 {
 	public class SelectLanguagesPopup : Popup

@@ -1,0 +1,7 @@
+/// <summary>
+/// The device kind sent with a notification token.
+/// </summary>
+public enum DeviceTypeEnum
+{
+	Android
+}

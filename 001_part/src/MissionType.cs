@@ -1,0 +1,40 @@
+/// <summary>
+/// What a mission counts (MissionData.CurValue).
+/// </summary>
+public enum MissionType
+{
+	EventTokenCollected,
+	CaptureUnit,
+	ClearAnyAdventureStage,
+	ClearAnyEventStage,
+	CompleteDailyMission,
+	AttemptDuel,
+	WinDuel,
+	EarnCoinsFromStage,
+	EarnGemFromStage,
+	EvolveUnit,
+	EvolveUnitRarity4,
+	EvolveUnitRarity5,
+	NumFusion,
+	KillEnemies,
+	UseFriend,
+	UseCoins,
+	UseStamina,
+	TotalSummons,
+	FriendsInvited,
+	TimeSentFriendOrbs,
+	AttemptArena,
+	WinArena,
+	ClearAnyBattleTowerStage,
+	AttemptAnyBattleTowerStage,
+	PlayerLevelReached,
+	GemsPurchasedCurMission,
+	GemsPurchasedLifetime,
+	UseStranger,
+	CoOpAttempted,
+	CoOpCleared,
+	ViewAd,
+	Subscription,
+	UseGems,
+	UseOrbs
+}

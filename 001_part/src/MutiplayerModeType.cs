@@ -1,0 +1,6 @@
+/// <summary>
+/// The multiplayer modes a chapter allows (ChapterData.ModeAllowed).
+/// </summary>
+public enum MutiplayerModeType
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Statuses that StatusTypeHelper puts on a target.
+/// </summary>
+public enum StatusTypeEnum
+{
+	Poison,
+	Bleed
+}

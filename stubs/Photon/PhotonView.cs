@@ -1,0 +1,33 @@
+// Stand-in for Photon PUN classic's PhotonView: RPC runs the [PunRPC] methods of the view's own object at once
+// when the local player is among the targets (offline, there is no other player to reach), passing a
+// PhotonMessageInfo when the method takes one.
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public class PhotonView : MonoBehaviour
+{
+	public int viewID;
+	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
+	{
+		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered || (target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient))
+			return;
+		parameters = parameters ?? new object[0];
+		var info = new PhotonMessageInfo { sender = PhotonNetwork.player, photonView = this, timestamp = Time.realtimeSinceStartup };
+		foreach (var behaviour in GetComponents<MonoBehaviour>())
+		{
+			var method = rpcMethod(behaviour.GetType(), methodName);
+			if (method != null)
+				method.Invoke(behaviour, method.GetParameters().Length == parameters.Length + 1 ? parameters.Concat(new object[] { info }).ToArray() : parameters);
+		}
+	}
+
+	static MethodInfo rpcMethod(System.Type type, string methodName)
+	{
+		for (; type != null; type = type.BaseType)
+			foreach (var method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (method.Name == methodName && method.IsDefined(typeof(PunRPC), true))
+					return method;
+		return null;
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts a fresh player (engine state, persistent data folder) against the server stand-in.</summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Directory.CreateDirectory(DataPath);
+		EngineHost.Reset(DataPath);
+		GameServer.Server.Start();
+	}
+
+	public virtual void Dispose()
+	{
+		EngineHost.Reset(DataPath);
+		try { Directory.Delete(DataPath, true); } catch (IOException) { }
+	}
+}
