@@ -1,7 +1,9 @@
 // The start: does the Unity player's part and no more. It starts the server stand-in, registers the
 // scene builders (each creates its scene's root objects, as the scene files would), loads scene 0 and
 // runs frames. As the touch screen's stand-in it reads commands from standard input:
-// click <object path>, key <KeyCode>, wait <seconds>, screen, quit. `--seconds N` ends a run without input.
+// click <object path>, type <text> (into the input a click opened), key <KeyCode>, wait <seconds>, screen, quit.
+// `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
+// where the server stand-in keeps its accounts between runs.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -12,15 +14,6 @@ using UnityEngine.SceneManagement;
 
 public static class Player
 {
-	/// <summary>The root objects of each scene, by component type name, as the scene files hold them.</summary>
-	public static readonly string[][] SceneRoots =
-	{
-		new[] { "PreLoadSceneManager" },
-		new[] { "MainMenuManager" },
-		new[] { "CoreGameManager", "GameField", "CoreGameCutscenesManager" },
-	};
-	public static readonly string[] SceneNames = { "PreLoadScene", "MainMenuScene", "CoreGameScene" };
-
 	public static int Main(string[] args)
 	{
 		bool demo = args.Contains("demo");
@@ -29,6 +22,11 @@ public static class Player
 		int dataArg = Array.IndexOf(args, "--data");
 		string data = dataArg >= 0 ? args[dataArg + 1] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-player");
 
+		int serverArg = Array.IndexOf(args, "--server");
+		string server = serverArg >= 0 ? args[serverArg + 1] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-server");
+		Directory.CreateDirectory(server);
+		GameServer.GameEndpoints.StatePath = Path.Combine(server, "accounts.json");
+		GameServer.AccountServer.StatePath = Path.Combine(server, "users.json");
 		Start(data, demo);
 		var commands = new BlockingCollection<string>();
 		var reader = new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) commands.Add(line); commands.CompleteAdding(); }) { IsBackground = true };
@@ -60,11 +58,9 @@ public static class Player
 		Directory.CreateDirectory(persistentDataPath);
 		EngineHost.Reset(persistentDataPath);
 		GameServer.Server.Start();
-		for (int i = 0; i < SceneRoots.Length; i++)
-		{
-			string[] roots = SceneRoots[i];
-			EngineHost.RegisterScene(i, SceneNames[i], () => { foreach (string root in roots) CreateRoot(root); });
-		}
+		EngineHost.RegisterScene(0, "PreLoadScene", GameScenes.PreLoad);
+		EngineHost.RegisterScene(1, "MainMenuScene", GameScenes.MainMenu);
+		EngineHost.RegisterScene(2, "CoreGameScene", GameScenes.CoreGame);
 		if (demo)
 		{
 			EngineHost.RegisterScene(3, "Canvas", DemoScene.Build);
@@ -76,13 +72,6 @@ public static class Player
 		}
 	}
 
-	/// <summary>Creates a scene root object carrying the game's component of that name.</summary>
-	public static Component CreateRoot(string typeName, string objectName = null)
-	{
-		Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
-		return (Component)typeof(EngineHost).GetMethod("CreateSceneObject").MakeGenericMethod(type).Invoke(null, new object[] { objectName ?? typeName });
-	}
-
 	/// <summary>Runs one typed command; false ends the run.</summary>
 	public static bool Run(string command)
 	{
@@ -91,18 +80,39 @@ public static class Player
 		switch (parts[0])
 		{
 			case "click":
-				GameObject target = GameObject.Find(argument);
-				if (target == null)
+				GameObject target = Find(argument);
+				try
 				{
-					Console.WriteLine("no active object " + argument);
+					if (target == null)
+					{
+						Console.WriteLine("no active object " + argument);
+					}
+					else if (target.GetComponent<tk2dUIItem>() != null && tk2dUIManager.Instance.InputEnabled)
+					{
+						target.GetComponent<tk2dUIItem>().SimulateClick();
+					}
+					else if (target.GetComponent<UnityEngine.UI.Button>() != null && target.GetComponent<UnityEngine.UI.Button>().interactable)
+					{
+						target.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+					}
 				}
-				else if (target.GetComponent<tk2dUIItem>() != null && tk2dUIManager.Instance.InputEnabled)
+				catch (Exception e)
 				{
-					target.GetComponent<tk2dUIItem>().SimulateClick();
+					// as the player does, a handler's exception is logged and the frames go on
+					Debug.LogException(e);
 				}
-				else if (target.GetComponent<UnityEngine.UI.Button>() != null && target.GetComponent<UnityEngine.UI.Button>().interactable)
+				EngineHost.RunFrames(1);
+				break;
+			case "type":
+				// the on-screen keyboard: the text goes to the input whose keyboard a click opened
+				foreach (TextMeshProTextInput input in UnityEngine.Object.FindObjectsOfType<TextMeshProTextInput>())
 				{
-					target.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+					var keyboard = (TouchScreenKeyboard)typeof(TextMeshProTextInput).GetField("_keyboard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(input);
+					if (keyboard != null)
+					{
+						keyboard.text = argument;
+						keyboard.done = true;
+					}
 				}
 				EngineHost.RunFrames(1);
 				break;
@@ -121,10 +131,24 @@ public static class Player
 			case "":
 				break;
 			default:
-				Console.WriteLine("commands: click <object path>, key <KeyCode>, wait <seconds>, screen, quit");
+				Console.WriteLine("commands: click <object path>, type <text>, key <KeyCode>, wait <seconds>, screen, quit");
 				break;
 		}
 		return true;
+	}
+
+	/// <summary>The active object at a path; a last part "name[n]" is the n-th active object of that name under its parent.</summary>
+	static GameObject Find(string path)
+	{
+		int open = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
+		GameObject first = GameObject.Find(open < 0 ? path : path.Substring(0, open));
+		if (open < 0 || first == null || first.transform.parent == null) return first;
+		return Twins(first).ElementAtOrDefault(int.Parse(path.Substring(open + 1, path.Length - open - 2)));
+	}
+
+	static System.Collections.Generic.List<GameObject> Twins(GameObject go)
+	{
+		return go.transform.parent.Cast<Transform>().Select(t => t.gameObject).Where(g => g.name == go.name && g.activeInHierarchy).ToList();
 	}
 
 	/// <summary>Prints the active objects of the scene, with their paths and texts.</summary>
@@ -134,6 +158,7 @@ public static class Player
 		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.activeInHierarchy))
 		{
 			string path = go.name;
+			if (go.transform.parent != null && Twins(go).Count > 1) path += "[" + Twins(go).IndexOf(go) + "]";
 			for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
 			string text = go.GetComponent<TMPro.TextMeshPro>() != null ? go.GetComponent<TMPro.TextMeshPro>().text
 				: go.GetComponent<UnityEngine.UI.Text>() != null ? go.GetComponent<UnityEngine.UI.Text>().text : null;

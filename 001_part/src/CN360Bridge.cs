@@ -43,8 +43,7 @@ public class CN360Bridge : CNPlatformSingleton<CN360Bridge> {
 		{
 			url = "https://staging.game-server.example/iapServerCallback_CN360.php";
 		}
-		// The price goes as hundredths formatted with "n0", e.g. 6.5 becomes "650"; "n0" adds
-		// group separators, so 12.34 becomes "1,234" under the current culture.
+		// The price goes as hundredths, e.g. 30 becomes "3000".
 		_pluginClass.CallStatic("doPay"
 		                        , "BattleSpheres"
 		                        , PersistentDataController.Instance.User.MongoId
@@ -53,7 +52,7 @@ public class CN360Bridge : CNPlatformSingleton<CN360Bridge> {
 		                        , url
 		                        , packageId
 		                        , ""
-		                        , (iapItem.CNItemData.RegionPrice*100).ToString("n0"));
+		                        , (iapItem.CNItemData.RegionPrice*100).ToString());
 
 	}
 	

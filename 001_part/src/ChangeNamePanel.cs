@@ -113,7 +113,7 @@ public class ChangeNamePanel : NonStackablePanel<ChangeNamePanel>
 	{
 		bool isValid = true;
 		
-		string patternToMatch = "^[a-zA-Z0-9.\\-\\_]+$";
+		string patternToMatch = "^[a-zA-Z0-9.\\-_]+$";
 		
 		// The character check applies only in the EN region; other regions go straight to the
 		// length checks.

@@ -385,7 +385,7 @@ public class LoginPanel : NonStackablePanel<LoginPanel>
     private bool BSNameCheckValid()
     {
         bool isValid = true;
-        string regx = "^[a-zA-Z0-9.\\-\\_]+$";
+        string regx = "^[a-zA-Z0-9.\\-_]+$";
         // Counts every validation call, including those from sign-up paths that then fail for
         // other reasons. It is reported to analytics as the attempt number.
         _attempts++;

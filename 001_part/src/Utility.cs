@@ -31,11 +31,11 @@ public static class Utility
 	}
 
 	/// <summary>
-	/// The English name of a month, 1 to 12.
+	/// The English name of a month, 1 to 12; empty for the month 0 of the any-month calendar ("0-0").
 	/// </summary>
 	public static string MonthToString(int month)
 	{
-		return CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(month);
+		return month == 0 ? string.Empty : CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(month);
 	}
 
 	/// <summary>

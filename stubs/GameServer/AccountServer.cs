@@ -28,6 +28,9 @@ namespace GameServer
 		static readonly object gate = new object();
 		static readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, User> sessions = new Dictionary<string, User>();
+		/// <summary>A file that keeps the users between runs (the start sets it); null keeps them in memory only.</summary>
+		public static string StatePath;
+		static bool loaded;
 
 		/// <summary>Answers a request whose path begins "/account/"; the rest of the path names the call.</summary>
 		public static void Handle(HttpListenerContext ctx)
@@ -37,7 +40,12 @@ namespace GameServer
 			JObject reply;
 			lock (gate)
 			{
+				if (!loaded && StatePath != null && File.Exists(StatePath))
+					JsonConvert.PopulateObject(File.ReadAllText(StatePath), users);
+				loaded = true;
 				reply = Answer(action, form);
+				if (StatePath != null)
+					File.WriteAllText(StatePath, JsonConvert.SerializeObject(users));
 			}
 			byte[] body = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
 			ctx.Response.ContentType = "application/json; charset=utf-8";

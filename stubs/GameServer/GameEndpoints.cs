@@ -76,6 +76,8 @@ namespace GameServer
 		static readonly Random random = new Random();
 		static long idCounter;
 		static int referralCounter = 1000;
+		/// <summary>A file that keeps the accounts between runs (the start points it into its data folder); null keeps them in memory only.</summary>
+		public static string StatePath;
 
 		/// <summary>The answer of one request, or null for a path the server does not have.</summary>
 		public static Reply Answer(string path, NameValueCollection form)
@@ -97,12 +99,16 @@ namespace GameServer
 			{
 				if (accounts.Count == 0)
 				{
+					if (StatePath != null && System.IO.File.Exists(StatePath))
+						JsonConvert.PopulateObject(System.IO.File.ReadAllText(StatePath), accounts, settings);
 					foreach (UserData seed in GameData.SeedUsers)
 						accounts[seed.MongoId] = new Account { User = seed };
 				}
 				try
 				{
 					answer = Dispatch(path.Substring(1, path.Length - 5), call);
+					if (StatePath != null)
+						System.IO.File.WriteAllText(StatePath, JsonConvert.SerializeObject(accounts, settings));
 				}
 				catch (Refusal refusal)
 				{
@@ -143,7 +149,7 @@ namespace GameServer
 				case "dataSummonHighlights": return EncText(c, GameData.Text("summonHighlights"));
 				case "dataLanguage":
 					return Enc(c, new TranslationData { Version = 1, CurrentLanguage = c.Get<Language>("preferredLanguage"), Dictionary = new Dictionary<string, string>() });
-				case "dataIAPItems": return EncText(c, "{}");
+				case "dataIAPItems": return EncText(c, GameData.Text("iapItems"));
 				case "dataIAPPackages":
 				case "dataIAPPackages_CN":
 					return EncText(c, GameData.Text("iapPackages"));

@@ -24,7 +24,8 @@ namespace UnityEngine
 		{
 			this.name = name;
 			inSceneRoot = inScene;
-			components.Add(new Transform { gameObjectValue = this });
+			// a RectTransform, which UI and TextMeshPro objects carry in Unity, serves every object here
+			components.Add(new RectTransform { gameObjectValue = this });
 			EngineHost.objects.Add(this);
 		}
 
