@@ -1,7 +1,8 @@
-// The game's scenes, as the scene files hold them: each builder creates the scene's root objects with the
-// references their code reads. A root whose tree is plain comes from its prefab description in
-// Resources/scenes/; a root whose parts cross-reference is built here, inactive until it is whole, so every
-// Awake sees the finished hierarchy. Unset references get placeholders (EngineHost.FillPlaceholders).
+// The boot's and the main menu's scenes (CoreGameScene is BattleScene's), as the scene files hold them: each
+// builder creates the scene's root objects with the references their code reads. A root whose tree is plain
+// comes from its prefab description in Resources/scenes/; a root whose parts cross-reference is built here,
+// inactive until it is whole, so every Awake sees the finished hierarchy. Unset references get placeholders
+// (EngineHost.FillPlaceholders).
 using UnityEngine;
 
 public static class GameScenes
@@ -27,6 +28,12 @@ public static class GameScenes
 		return go.GetComponent<T>();
 	}
 
+	/// <summary>Sets a private serialized field, as the scene file does.</summary>
+	static void Set(Object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
 	/// <summary>Activates a root built inactive, once the unset references of its parts have placeholders.</summary>
 	static void Finish(Component root)
 	{
@@ -49,7 +56,8 @@ public static class GameScenes
 	}
 
 	/// <summary>Build index 1: the map (world 0 with the portal to world 1, the special nodes and the battle tower
-	/// portal; world 1 with chapters 1 and 2; the battle tower), the top and bottom bars and the menu tutorial.</summary>
+	/// portal; world 1 with chapters 1 and 2; the battle tower), the chat overlay (hidden), the top bar (the package side
+	/// bar's first item in its scroll area), the bottom bar and the menu tutorial.</summary>
 	public static void MainMenu()
 	{
 		Root<CameraAnchor>();
@@ -75,10 +83,19 @@ public static class GameScenes
 		};
 		tower.Nodes = new AdventureMapNode[0];
 		tower.StageBtnTemplate = Node<AdventureMapBattleTowerStageNode>(tower, "StageBtnTemplate", AdvMapNodeType.BattleTowerStage, 0, GameGlobals.BATTLE_TOWER_WORLD_ID);
-		typeof(AdventureMap).GetField("_worlds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(map, new[] { hub, story, tower });
+		Set(map, "_worlds", new[] { hub, story, tower });
 		Finish(map);
 
-		Root<MainMenuTopBar>();
+		var chat = Make("ChatInterface", null, false).AddComponent<ChatInterface>();
+		chat.FullFrameGO = Make("FullFrameGO", chat.transform, false);
+		chat.CloseBtn = Add<tk2dUIItem>("CloseBtn", chat.FullFrameGO.transform);
+		chat.MessagesTextMesh = Add<TMPro.TextMeshPro>("MessagesTextMesh", chat.FullFrameGO.transform);
+		Finish(chat);
+
+		var topBar = Make("MainMenuTopBar", null, false).AddComponent<MainMenuTopBar>();
+		topBar.PackagesSaleScrollArea = Add<tk2dUIScrollableArea>("PackagesSaleScrollArea", topBar.transform);
+		Set(topBar, "_instantiatedScrollItems", new System.Collections.Generic.List<LeftBarScrollItem> { Add<LeftBarScrollItem>("LeftBarScrollItem", topBar.PackagesSaleScrollArea.transform) });
+		Finish(topBar);
 		Root<MainMenuBtmBar>();
 		Root<MainMenuTutorialManager>();
 		Root<MainMenuManager>();
@@ -100,14 +117,5 @@ public static class GameScenes
 		node.WorldId = worldId;
 		node.UIItem = node.gameObject.AddComponent<tk2dUIItem>();
 		return node;
-	}
-
-	/// <summary>Build index 2: the battle's managers and controllers.</summary>
-	public static void CoreGame()
-	{
-		Root<CameraAnchor>();
-		Root<GameField>();
-		Root<CoreGameCutscenesManager>();
-		Root<CoreGameManager>();
 	}
 }

@@ -60,7 +60,7 @@ public static class Player
 		GameServer.Server.Start();
 		EngineHost.RegisterScene(0, "PreLoadScene", GameScenes.PreLoad);
 		EngineHost.RegisterScene(1, "MainMenuScene", GameScenes.MainMenu);
-		EngineHost.RegisterScene(2, "CoreGameScene", GameScenes.CoreGame);
+		EngineHost.RegisterScene(2, "CoreGameScene", BattleScene.Build);
 		if (demo)
 		{
 			EngineHost.RegisterScene(3, "Canvas", DemoScene.Build);
@@ -138,7 +138,7 @@ public static class Player
 	}
 
 	/// <summary>The active object at a path; a last part "name[n]" is the n-th active object of that name under its parent.</summary>
-	static GameObject Find(string path)
+	public static GameObject Find(string path)
 	{
 		int open = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
 		GameObject first = GameObject.Find(open < 0 ? path : path.Substring(0, open));

@@ -504,8 +504,9 @@ public class DynamicAssetsManager : SolvaraMonoSingleton<DynamicAssetsManager>
     // English players who already have English loaded skip the request unless forced.
     if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.English && SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage == Language.English && forcePull == false)
       return;
-    // Only one request may run at a time; a pack already loaded is fetched again only when forced.
-    if (_languageLoading || (_languageLoaded && forcePull == false))
+    // Only one request may run at a time; the pack of the preferred language, once loaded, is fetched again
+    // only when forced.
+    if (_languageLoading || (_languageLoaded && forcePull == false && SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage == SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage))
       return;
 
     if (Debug.isDebugBuild)

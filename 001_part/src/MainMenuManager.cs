@@ -50,8 +50,8 @@ public class MainMenuManager : SolvaraMonoSingleton<MainMenuManager>
 	#endregion
 
 	/// <summary>
-	/// Once the tutorial is cleared, shows at most one pop-up: the new battler gift or the login
-	/// calendar when today's reward is unclaimed, otherwise a sale package.
+	/// Once the tutorial is cleared, shows the news once per start, over at most one pop-up: the new
+	/// battler gift or the login calendar when today's reward is unclaimed, otherwise a sale package.
 	/// </summary>
 	public void SetupPopUps()
 	{
@@ -62,6 +62,10 @@ public class MainMenuManager : SolvaraMonoSingleton<MainMenuManager>
 		}
 
 		int today = Utility.UnixTimeToDay(SolvaraMonoSingleton<GeneralService>.Instance.TryGetServerTime);
+		if (WebViewPanel.ShowNews)
+		{
+			SolvaraMonoSingletonPanel<WebViewPanel>.Instance.AnimateIn();
+		}
 		if (user.CalendarRecords.NumOfNewBattlerGiftsCollected < 7 && today > Utility.UnixTimeToDay(user.CalendarRecords.LastGiftCollectionTimestamp))
 		{
 			SolvaraMonoSingletonPanel<NewBattlerGiftPanel>.Instance.AnimateIn();

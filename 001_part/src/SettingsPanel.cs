@@ -217,6 +217,7 @@ public class SettingsPanel : NonStackablePanel<SettingsPanel>
             if (success)
             {
                 SolvaraMonoSingleton<PersistentDataController>.Instance.ClearUserData();
+                PlayerPrefs.DeleteAll();
                 SceneManager.LoadScene(0);
             }
             else

@@ -148,6 +148,8 @@ namespace GameServer
 				case "dataWorlds": return EncText(c, GameData.Text("worlds"));
 				case "dataSummonHighlights": return EncText(c, GameData.Text("summonHighlights"));
 				case "dataLanguage":
+					if (accounts.TryGetValue(c.Str("user") ?? "", out a))
+						a.User.PreferredLanguage = c.Get<Language>("preferredLanguage");
 					return Enc(c, new TranslationData { Version = 1, CurrentLanguage = c.Get<Language>("preferredLanguage"), Dictionary = new Dictionary<string, string>() });
 				case "dataIAPItems": return EncText(c, GameData.Text("iapItems"));
 				case "dataIAPPackages":
@@ -162,6 +164,7 @@ namespace GameServer
 				case "dataUser":
 					a = Me(c);
 					a.User.LastLoginTime = Now();
+					Tower(a.User);
 					return Enc(c, a.User);
 				case "accountRename":
 					u = Me(c).User;
@@ -674,6 +677,8 @@ namespace GameServer
 			Account battler;
 			if (accounts.TryGetValue(GameData.SeedUsers[0].MongoId, out battler))
 				AddFriendRequest(battler.User, u);
+			// A few strangers to bring along before the first stage start hands out more.
+			u.Strangers.AddRange(accounts.Values.Where(x => x.User != u && !IsRelated(u, x.User.MongoId)).Take(3).Select(x => FriendOf(x.User)));
 			return EncText(c, u.MongoId);
 		}
 

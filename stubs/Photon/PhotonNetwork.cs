@@ -133,21 +133,22 @@ public class PhotonNetwork
 	{
 		if (_handler == null)
 		{
-			if ((object)_handler != null)
-			{
-				// The handler went with a reset world: so did the connection.
-				_pending.Clear();
-				room = null;
-				player = new PhotonPlayer(-1);
-				networkingPeer.insideLobby = false;
-				connectionStateDetailed = ClientState.PeerCreated;
-				SendMonoMessageTargets = null;
-			}
 			var go = new GameObject("PhotonMono");
 			UnityEngine.Object.DontDestroyOnLoad(go);
 			_handler = go.AddComponent<PhotonHandler>();
 		}
 		_pending.Enqueue(action);
+	}
+
+	/// <summary>The handler went with a reset world: so does the connection.</summary>
+	internal static void forget()
+	{
+		_pending.Clear();
+		room = null;
+		player = new PhotonPlayer(-1);
+		networkingPeer.insideLobby = false;
+		connectionStateDetailed = ClientState.PeerCreated;
+		SendMonoMessageTargets = null;
 	}
 
 	internal static void runPending()
@@ -171,6 +172,7 @@ public class PhotonNetwork
 public class PhotonHandler : MonoBehaviour
 {
 	void Update() { PhotonNetwork.runPending(); }
+	void OnDestroy() { PhotonNetwork.forget(); }
 }
 
 public class NetworkingPeer

@@ -15,7 +15,8 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Bounds bounds { get { return new Bounds(); } }
+		// a blank sprite is 100x100 pixels, as the tk2d stand-in's blank sprites are
+		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(100f, 100f, 0f)); } }
 	}
 
 	public class Texture : Object

@@ -57,6 +57,8 @@ namespace UnityEngine
 		/// <summary>A fresh player: every object destroyed, no scene loaded, time at zero, PlayerPrefs read again from persistentDataPath. Registered scenes stay.</summary>
 		public static void Reset(string persistentDataPath)
 		{
+			// no coroutine runs again, not even one waiting on a coroutine that the destruction stops
+			foreach (Coroutine co in coroutines) co.done = true;
 			foreach (GameObject go in objects.ToArray())
 				if (go.transform.parentValue == null) DestroyNow(go);
 			objects.Clear(); live.Clear(); toStart.Clear(); coroutines.Clear(); destroyQueue.Clear(); Resources.cache.Clear();
