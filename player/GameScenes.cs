@@ -57,7 +57,7 @@ public static class GameScenes
 
 	/// <summary>Build index 1: the map (world 0 with the portal to world 1, the special nodes and the battle tower
 	/// portal; world 1 with chapters 1 and 2; the battle tower), the chat overlay (hidden), the top bar (the package side
-	/// bar's first item in its scroll area), the bottom bar and the menu tutorial.</summary>
+	/// bar's first item, a button itself, in its scroll area), the bottom bar and the menu tutorial.</summary>
 	public static void MainMenu()
 	{
 		Root<CameraAnchor>();
@@ -94,7 +94,9 @@ public static class GameScenes
 
 		var topBar = Make("MainMenuTopBar", null, false).AddComponent<MainMenuTopBar>();
 		topBar.PackagesSaleScrollArea = Add<tk2dUIScrollableArea>("PackagesSaleScrollArea", topBar.transform);
-		Set(topBar, "_instantiatedScrollItems", new System.Collections.Generic.List<LeftBarScrollItem> { Add<LeftBarScrollItem>("LeftBarScrollItem", topBar.PackagesSaleScrollArea.transform) });
+		var packageItem = Add<LeftBarScrollItem>("LeftBarScrollItem", topBar.PackagesSaleScrollArea.transform);
+		packageItem.Btn = packageItem.gameObject.AddComponent<tk2dUIItem>();
+		Set(topBar, "_instantiatedScrollItems", new System.Collections.Generic.List<LeftBarScrollItem> { packageItem });
 		Finish(topBar);
 		Root<MainMenuBtmBar>();
 		Root<MainMenuTutorialManager>();

@@ -1,7 +1,8 @@
 // The start: does the Unity player's part and no more. It starts the server stand-in, registers the
 // scene builders (each creates its scene's root objects, as the scene files would), loads scene 0 and
 // runs frames. As the touch screen's stand-in it reads commands from standard input:
-// click <object path>, type <text> (into the input a click opened), key <KeyCode>, wait <seconds>, screen, quit.
+// click <object path> (a last part name[n]: the n-th of that name), type <text> (into the input a click opened),
+// key <KeyCode>, wait <seconds>, screen, quit.
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
 // where the server stand-in keeps its accounts between runs.
 using System;
@@ -21,7 +22,6 @@ public static class Player
 		float seconds = secondsArg >= 0 ? float.Parse(args[secondsArg + 1], System.Globalization.CultureInfo.InvariantCulture) : -1f;
 		int dataArg = Array.IndexOf(args, "--data");
 		string data = dataArg >= 0 ? args[dataArg + 1] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-player");
-
 		int serverArg = Array.IndexOf(args, "--server");
 		string server = serverArg >= 0 ? args[serverArg + 1] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-server");
 		Directory.CreateDirectory(server);

@@ -203,7 +203,8 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 			{
 				RestoreGroupGO.gameObject.SetActive(true);
 				StartGameBtn.gameObject.SetActive(true);
-				SkipTutorialBtn.gameObject.SetActive(true);
+				// Once the policy button has taken the skip button's place (Update), it keeps it.
+				SkipTutorialBtn.gameObject.SetActive(!PrivacyPolicyBtn.gameObject.activeSelf);
 
 				if (GameGlobals.Region == ReleaseRegion.China)
 				{

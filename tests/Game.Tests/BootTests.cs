@@ -30,7 +30,6 @@ public class BootTests : GameTest
 	/// <summary>A fresh install on the device whose data is at path: the player starts, English is chosen, the new-player choice comes up.</summary>
 	void Install(string path = null)
 	{
-		EngineHost.Reset(path ?? DataPath);
 		Player.Start(path ?? DataPath, false);
 		Click("LanguagePanel(Clone)/ConfirmBtn");
 		Assert.True(EngineHost.RunUntil(() => Player.Find("PreLoadSceneManager/StartGameBtn") != null, 900));
@@ -53,12 +52,6 @@ public class BootTests : GameTest
 		Assert.True(Reaches("MainMenuScene"));
 		Assert.True(EngineHost.RunUntil(() => SolvaraMonoSingleton<MainMenuTopBar>.Instance.NameTextMesh.text == Data.User.Name, 600));
 		return Data.User.MongoId;
-	}
-
-	void Restart()
-	{
-		EngineHost.Reset(DataPath);
-		Player.Start(DataPath, false);
 	}
 
 	[Fact]
@@ -93,7 +86,7 @@ public class BootTests : GameTest
 	public void ReturningPlayerGoesStraightToMainMenu()
 	{
 		string id = SignUpAsGuest();
-		Restart();
+		Player.Start(DataPath, false);
 		Assert.True(Reaches("MainMenuScene"));
 		Assert.Equal(id, Data.User.MongoId);
 
@@ -155,12 +148,17 @@ public class BootTests : GameTest
 		EngineHost.RunSeconds(1f);
 		Assert.False(SolvaraMonoSingletonPanel<LoadSpinnerDialogPanel>.Reference != null && SolvaraMonoSingletonPanel<LoadSpinnerDialogPanel>.Reference.IsShowing);
 
+		// a FenroRia account that no game account is linked to: the game server's "error:" reaches a dialog
+		string name = "free" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		MelveLor.MelveLor.Instance.Register(name, "secret1", name + "@example.com", null, null, null, MelveLor.Gender.Other, "");
+		Assert.True(EngineHost.RunUntil(() => MelveLor.MelveLor.Instance.UserSession.HasLoggedIn, 300));
 		Click("PreLoadSceneManager/RestoreGroupGO/FenroRiaRestoreBtn");
-		Type("FenroRiaLoginPanel(Clone)/FenroRiaUsernameInput", "nobody");
-		Type("FenroRiaLoginPanel(Clone)/PasswordInput", "wrong");
+		Type("FenroRiaLoginPanel(Clone)/FenroRiaUsernameInput", name);
+		Type("FenroRiaLoginPanel(Clone)/PasswordInput", "secret1");
 		Click("FenroRiaLoginPanel(Clone)/FenroRiaLoginBtn");
-		Assert.True(EngineHost.RunUntil(() => DialogText() == "Wrong username or password", 600));
+		Assert.True(EngineHost.RunUntil(() => DialogText() == "error: no game account is linked to this FenroRia account", 600));
 		Assert.Null(Data.User.MongoId);
+		Assert.False(MelveLor.MelveLor.Instance.UserSession.HasLoggedIn);
 		Assert.NotNull(Player.Find("PreLoadSceneManager/SkipTutorialBtn"));
 	}
 
@@ -201,7 +199,7 @@ public class BootTests : GameTest
 		// a battle resumed before is dropped without a question
 		Data.SaveGame = save;
 		Data.SaveLocalData();
-		Restart();
+		Player.Start(DataPath, false);
 		Assert.True(Reaches("MainMenuScene"));
 		Assert.Null(Data.SaveGame);
 
@@ -209,7 +207,7 @@ public class BootTests : GameTest
 		save.ResumeCount = 0;
 		Data.SaveGame = save;
 		Data.SaveLocalData();
-		Restart();
+		Player.Start(DataPath, false);
 		Assert.True(EngineHost.RunUntil(() => DialogText() == "You left the game during the battle. Do you wish to resume the battle?", 2400));
 		var log = new StringWriter();
 		TextWriter console = Console.Out;
@@ -235,6 +233,7 @@ public class BootTests : GameTest
 			GameServer.Server.ShowPolicy = false;
 		}
 		Click("PreLoadSceneManager/PrivacyPolicyBtn");
+		Assert.Null(Player.Find("PreLoadSceneManager/SkipTutorialBtn"));
 		Assert.True(EngineHost.RunUntil(() => SolvaraMonoSingletonPanel<WebViewPanel>.Instance.IsShowing, 300));
 		Click("WebViewPanel(Clone)/_closeBtn");
 
@@ -256,7 +255,7 @@ public class BootTests : GameTest
 		Data.User.Progression.TutorialClearedTimestamp = SolvaraMonoSingleton<GeneralService>.Instance.TryGetServerTime;
 		SolvaraMonoSingleton<UserUnitDataService>.Instance.CompleteTutorial();
 		EngineHost.RunSeconds(1f);
-		Restart();
+		Player.Start(DataPath, false);
 		Assert.True(Reaches("MainMenuScene"));
 		Assert.True(EngineHost.RunUntil(() => SolvaraMonoSingletonPanel<WebViewPanel>.Reference != null && SolvaraMonoSingletonPanel<WebViewPanel>.Reference.IsShowing, 600));
 		Click("WebViewPanel(Clone)/_closeBtn");

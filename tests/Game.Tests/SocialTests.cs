@@ -270,6 +270,12 @@ public class SocialTests : GameTest
 		var unit = Newtonsoft.Json.JsonConvert.DeserializeObject<UserUnitChatBroadcast>(broadcast.Msg);
 		Assert.Equal(User.Name, unit.UserName);
 		Assert.Equal(7, unit.UserUnit.UnitNum);
+
+		Click("AdventureMap/World0/Node/CoOpNode", 120);
+		Click("CoOpPanel(Clone)/_worldChatBtn");
+		Assert.StartsWith("System: Connected to channel", Find("ChatInterface/FullFrameGO/MessagesTextMesh").GetComponent<TMPro.TextMeshPro>().text);
+		Click("ChatInterface/FullFrameGO/CloseBtn");
+		Assert.False(SolvaraMonoSingleton<ChatInterface>.Instance.IsFullFrameShowing);
 	}
 
 	[Fact]
