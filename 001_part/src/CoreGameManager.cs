@@ -976,10 +976,11 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                     {
                         OrganiseDeposits();
 						
-						if (!CoreGameTutorialManager.RunDemoGame)
+						if (!CoreGameTutorialManager.RunDemoGame && !_isLeavingGame)
 						{
 							// Story saves once per turn; the TurnNum comparison stops a second
-							// save of the same turn, for example after resuming from a save.
+							// save of the same turn, for example after resuming from a save. A game
+							// being left is not saved again, since LeaveGame has dropped its save.
 							if (SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame == null ||
 								SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame.TurnNum != _turnNumber)
 							{
