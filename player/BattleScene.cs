@@ -34,6 +34,8 @@ public static class BattleScene
 		WanJiaQiu template = Resources.Load<WanJiaQiu>("units/PlayerUnit");
 		typeof(MovementController).GetField("_parent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(template.MovementControl, template);
 		Root<CoreGameManager>();
+		// The scene's menu button: its click event opens the in-battle menu.
+		EngineHost.CreateSceneObject<tk2dUIItem>("MenuBtn").OnClick += () => SolvaraMonoSingletonPanel<CoreGameMenuPanel>.Instance.AnimateIn();
 	}
 
 	/// <summary>A root from Resources/scenes/&lt;type name&gt; if it is described there, else a new object carrying T.</summary>

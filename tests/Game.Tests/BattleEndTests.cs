@@ -247,8 +247,8 @@ public class BattleEndTests : GameTest
 	public void InBattleMenuTogglesSoundTurnsOnTheAutoBattleAIAndQuits()
 	{
 		StartStage();
+		Player.Run("click MenuBtn");
 		CoreGameMenuPanel menu = Panel<CoreGameMenuPanel>();
-		menu.AnimateIn();
 		EngineHost.RunSeconds(1f);
 		Assert.Equal("Meadow Path", Text(menu, "_chapterTextMesh"));
 		Assert.Equal("Wave 1/1", Text(menu, "_waveTextMesh"));
