@@ -2,7 +2,8 @@
 // with its four walls, the battle's managers, controllers and overlays, and CoreGameManager with its unit templates.
 // A root described in Resources/scenes/ comes from that description (the field's walls, the title banners, the
 // manager's templates units/PlayerUnit and units/CreepUnit); the others are new objects whose unset references
-// get placeholders before Awake (EngineHost.CreateSceneObject).
+// get placeholders before Awake (EngineHost.CreateSceneObject). The player unit's cast collider carries its own
+// kinematic Rigidbody, so its contacts (the skills' sphere casts) are not reported to the unit a second time.
 using System.Reflection;
 using UnityEngine;
 

@@ -87,7 +87,9 @@ namespace UnityEngine
 		{
 			json.Remove("type");
 			json.Remove("components");
-			using (JsonReader reader = json.CreateReader()) serializer.Populate(reader, target);
+			// a Transform entry places the part: its properties (localPosition, localScale, ...) are set one by one
+			if (target is Transform) foreach (JProperty p in json.Properties()) typeof(Transform).GetProperty(p.Name).SetValue(target, p.Value.ToObject(typeof(Transform).GetProperty(p.Name).PropertyType));
+			else using (JsonReader reader = json.CreateReader()) serializer.Populate(reader, target);
 		}
 
 		internal static Type FindType(string name)
