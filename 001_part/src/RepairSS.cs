@@ -1,38 +1,10 @@
-using UnityEngine;
-
 /// <summary>
-/// Repairs every living teammate at once by a share of this unit's REC. It is the one special
-/// skill that also restores Machine units, which ordinary healing cannot.
+/// The healing wave that also restores Machine units, which ordinary healing cannot (UnitEntity lets a
+/// RepairSS heal a Machine).
 /// </summary>
-public class RepairSS : SpecialSkillBase {
-
-    public float BasePercentage;
-    public float PercentGainPerLvl = 10;
-    public HealingWaveEntity HealingWavePrefab;
+public class RepairSS : HealingWaveSS {
 
     public override string GetDescription(int skillLvl, bool creepVersion = false) {
         return "Repair each teammate, Machines included, for " + (BasePercentage + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") + " of this unit's REC.";
-    }
-
-    public override void Activate() {
-        base.Activate();
-
-        SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = false;
-
-        var units = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(_unitEntity.TeamIndex);
-        for (int i = 0; i < units.Length; i++) {
-            if (units[i] != null) {
-                var go = ObjectPoolManager.InstantiateGO(HealingWavePrefab.gameObject, units[i].transform.position, Quaternion.identity);
-                go.transform.parent = units[i].transform;
-                units[i].RecoverHealth(_unitEntity, this, Utility.FloatToInt(_unitEntity.TotHuiFu * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1))));
-                go.GetComponent<HealingWaveEntity>().Init(units[i]);
-            }
-        }
-
-        // Input stays blocked for the wave animation length, then the skill deactivates.
-        SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(Utility.WaitForSecondsCallBackCoroutine(HealingWaveEntity.AnimationDuration, () => {
-            SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = true;
-            Deactivate();
-        }));
     }
 }

@@ -102,17 +102,6 @@ public class WorldDataService : SolvaraMonoSingleton<WorldDataService>
         return null;
     }
 
-    /// <summary>
-    /// The loaded display image of a chapter, or null when it has none.
-    /// </summary>
-    public Texture2D GetChapterImage(ChapterData chapter)
-    {
-        Texture2D image = null;
-        if (!string.IsNullOrEmpty(chapter.DisplayImageUrl))
-            _chapterImages.TryGetValue(chapter.DisplayImageUrl, out image);
-        return image;
-    }
-
     #endregion
 
     #region Private Functions
