@@ -1,8 +1,8 @@
 // The start: does the Unity player's part and no more. It starts the server stand-in, registers the
 // scene builders (each creates its scene's root objects, as the scene files would), loads scene 0 and
 // runs frames. As the touch screen's stand-in it reads commands from standard input:
-// click <object path> (a last part name[n]: the n-th of that name), type <text> (into the input a click opened),
-// key <KeyCode>, wait <seconds>, screen, quit.
+// click <object path> (a last part name[n]: the n-th of that name), tap <x> <y> (screen pixels from the top left),
+// type <text> (on the keyboard a click or tap opened), key <KeyCode>, wait <seconds>, screen, quit.
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
 // where the server stand-in keeps its accounts between runs.
 using System;
@@ -95,6 +95,14 @@ public static class Player
 					{
 						target.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 					}
+					else if (target.GetComponent<UnityEngine.UI.InputField>() != null && target.GetComponent<UnityEngine.UI.InputField>().interactable)
+					{
+						target.GetComponent<UnityEngine.UI.InputField>().ActivateInputField();
+					}
+					else if (target.GetComponent<UnityEngine.UI.Toggle>() != null && target.GetComponent<UnityEngine.UI.Toggle>().interactable)
+					{
+						target.GetComponent<UnityEngine.UI.Toggle>().isOn = !target.GetComponent<UnityEngine.UI.Toggle>().isOn;
+					}
 				}
 				catch (Exception e)
 				{
@@ -104,17 +112,21 @@ public static class Player
 				EngineHost.RunFrames(1);
 				break;
 			case "type":
-				// the on-screen keyboard: the text goes to the input whose keyboard a click opened
-				foreach (TextMeshProTextInput input in UnityEngine.Object.FindObjectsOfType<TextMeshProTextInput>())
+				// the on-screen keyboard that a click or tap opened: the text is typed, the keyboard is done and hides
+				if (TouchScreenKeyboard.shown == null)
 				{
-					var keyboard = (TouchScreenKeyboard)typeof(TextMeshProTextInput).GetField("_keyboard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(input);
-					if (keyboard != null)
-					{
-						keyboard.text = argument;
-						keyboard.done = true;
-					}
+					Console.WriteLine("no keyboard open");
+				}
+				else
+				{
+					TouchScreenKeyboard.shown.text = argument;
+					TouchScreenKeyboard.shown.done = true;
+					TouchScreenKeyboard.visible = false;
 				}
 				EngineHost.RunFrames(1);
+				break;
+			case "tap":
+				Tap(argument.Split(' '));
 				break;
 			case "key":
 				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), argument));
@@ -131,7 +143,7 @@ public static class Player
 			case "":
 				break;
 			default:
-				Console.WriteLine("commands: click <object path>, type <text>, key <KeyCode>, wait <seconds>, screen, quit");
+				Console.WriteLine("commands: click <object path>, tap <x> <y>, type <text>, key <KeyCode>, wait <seconds>, screen, quit");
 				break;
 		}
 		return true;
@@ -151,7 +163,19 @@ public static class Player
 		return go.transform.parent.Cast<Transform>().Select(t => t.gameObject).Where(g => g.name == go.name && g.activeInHierarchy).ToList();
 	}
 
-	/// <summary>Prints the active objects of the scene, with their paths and texts.</summary>
+	/// <summary>A finger's tap at a screen point, in pixels from the top left: the mouse is down for one frame, up in the next.</summary>
+	static void Tap(string[] xy)
+	{
+		float x = float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), y = float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture);
+		Input.mousePosition = new Vector3(x, UnityEngine.Screen.height - y, 0f);
+		Input.SetMouseButton(0, true);
+		EngineHost.RunFrames(1);
+		Input.SetMouseButton(0, false);
+		EngineHost.RunFrames(1);
+	}
+
+	/// <summary>Prints the active objects of the scene, with their paths and texts, then what OnGUI drew, each with the
+	/// centre of its box (the point to tap) and its size.</summary>
 	static void Screen()
 	{
 		Console.WriteLine("scene " + SceneManager.GetActiveScene().name);
@@ -161,9 +185,15 @@ public static class Player
 			if (go.transform.parent != null && Twins(go).Count > 1) path += "[" + Twins(go).IndexOf(go) + "]";
 			for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
 			string text = go.GetComponent<TMPro.TextMeshPro>() != null ? go.GetComponent<TMPro.TextMeshPro>().text
-				: go.GetComponent<UnityEngine.UI.Text>() != null ? go.GetComponent<UnityEngine.UI.Text>().text : null;
+				: go.GetComponent<UnityEngine.UI.Text>() != null ? go.GetComponent<UnityEngine.UI.Text>().text
+				: go.GetComponent<UnityEngine.UI.InputField>() != null ? go.GetComponent<UnityEngine.UI.InputField>().text : null;
 			bool button = go.GetComponent<tk2dUIItem>() != null || go.GetComponent<UnityEngine.UI.Button>() != null;
-			if (text != null || button) Console.WriteLine("  " + path + (button ? " [button]" : "") + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\""));
+			string kind = button ? " [button]" : go.GetComponent<UnityEngine.UI.InputField>() != null ? " [input]"
+				: go.GetComponent<UnityEngine.UI.Toggle>() != null ? (go.GetComponent<UnityEngine.UI.Toggle>().isOn ? " [toggle on]" : " [toggle off]") : "";
+			if (text != null || kind != "") Console.WriteLine("  " + path + kind + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\""));
 		}
+		foreach (System.Collections.Generic.KeyValuePair<string, Rect> d in GUI.drawn)
+			Console.WriteLine("  gui " + d.Key + " at " + Mathf.RoundToInt(d.Value.x + d.Value.width / 2) + " " + Mathf.RoundToInt(d.Value.y + d.Value.height / 2)
+				+ " (" + Mathf.RoundToInt(d.Value.width) + "x" + Mathf.RoundToInt(d.Value.height) + ")");
 	}
 }

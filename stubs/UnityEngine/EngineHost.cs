@@ -129,7 +129,13 @@ namespace UnityEngine
 			CallAll("Update");
 			ResumeCoroutines(0);
 			CallAll("LateUpdate");
+			foreach (Event e in Input.KeyEvents())
+			{
+				Event.current = e;
+				CallAll("OnGUI");
+			}
 			Event.current = new Event();
+			GUI.BeginRepaint();
 			CallAll("OnGUI");
 			ResumeCoroutines(2);
 			foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Input, Touch, Screen and TouchScreenKeyboard (UnityEngine): state that the start or a test
-// sets (nothing pressed by default); a press or release counts as "Down"/"Up" in the next frame run only.
+// sets (nothing pressed by default); a press or release counts as "Down"/"Up" in the next frame run only, and a key's
+// also comes to OnGUI in that frame as a key event.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,6 +44,16 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return Held(button); }
 		public static bool GetMouseButtonDown(int button) { return Of(button)[0] == Time.frameCount; }
 		public static bool GetMouseButtonUp(int button) { return Of(button)[1] == Time.frameCount; }
+
+		/// <summary>The GUI events of this frame: a KeyDown for each key that went down in it, a KeyUp for each that went up.</summary>
+		internal static List<Event> KeyEvents()
+		{
+			var events = new List<Event>();
+			foreach (KeyValuePair<object, int[]> k in frames)
+				if (k.Key is KeyCode && (k.Value[0] == Time.frameCount || k.Value[1] == Time.frameCount))
+					events.Add(new Event { type = k.Value[0] == Time.frameCount ? EventType.KeyDown : EventType.KeyUp, keyCode = (KeyCode)k.Key });
+			return events;
+		}
 	}
 
 	public static class Screen
@@ -56,14 +67,17 @@ namespace UnityEngine
 	/// <summary>The on-screen keyboard: no device keyboard shows; text and done are set by whoever types.</summary>
 	public class TouchScreenKeyboard
 	{
+		static TouchScreenKeyboard opened;
 		public static bool visible { get; set; }
+		/// <summary>The keyboard on the screen (the last one opened, while visible): the one the start types into.</summary>
+		public static TouchScreenKeyboard shown { get { return visible ? opened : null; } }
 		public string text { get; set; }
 		public bool done { get; set; }
 		public bool wasCanceled { get; set; }
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
 			visible = true;
-			return new TouchScreenKeyboard { text = text };
+			return opened = new TouchScreenKeyboard { text = text };
 		}
 	}
 }

@@ -1,7 +1,10 @@
 // Stand-in for Unity's cameras, renderers, particles, audio, Canvas, RectTransform and immediate-mode GUI
 // (UnityEngine): nothing is drawn or heard; members keep their values. An orthographic camera maps screen pixels
 // to world units around its position; a particle system that does not loop stops playing after its duration
-// and particle lifetime.
+// and particle lifetime. GUI keeps the labels and textures of the last repaint with their boxes on the screen,
+// for the start's screen to list.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Camera : Behaviour
@@ -133,21 +136,65 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static void BeginGroup(Rect position) { }
-		public static void EndGroup() { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void DrawTexture(Rect position, Texture image) { }
-		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
+		// a GUI point p is at offset + scale * p on the screen (GUIUtility.ScaleAroundPivot sets them); groups are in GUI points
+		internal static Vector2 scale = new Vector2(1f, 1f), offset;
+		static readonly Stack<Rect> groups = new Stack<Rect>();
+
+		/// <summary>What the last repaint drew, for the start's screen: each label's "text" or texture's name with its box
+		/// in screen pixels from the top left, cut to its group.</summary>
+		public static readonly List<KeyValuePair<string, Rect>> drawn = new List<KeyValuePair<string, Rect>>();
+
+		// before the repaint's OnGUI calls: nothing drawn yet, no group, no scale
+		internal static void BeginRepaint()
+		{
+			drawn.Clear();
+			groups.Clear();
+			scale = new Vector2(1f, 1f);
+			offset = Vector2.zero;
+		}
+
+		static void Draw(string what, Rect r)
+		{
+			if (string.IsNullOrEmpty(what)) return;
+			if (groups.Count > 0)
+			{
+				Rect g = groups.Peek();
+				float x = Mathf.Max(g.x + r.x, g.x), y = Mathf.Max(g.y + r.y, g.y);
+				r = new Rect(x, y, Mathf.Min(g.x + r.xMax, g.xMax) - x, Mathf.Min(g.y + r.yMax, g.yMax) - y);
+				if (r.width <= 0f || r.height <= 0f) return;
+			}
+			drawn.Add(new KeyValuePair<string, Rect>(what, new Rect(offset.x + scale.x * r.x, offset.y + scale.y * r.y, scale.x * r.width, scale.y * r.height)));
+		}
+
+		public static void BeginGroup(Rect position)
+		{
+			Rect parent = groups.Count > 0 ? groups.Peek() : new Rect();
+			groups.Push(new Rect(parent.x + position.x, parent.y + position.y, position.width, position.height));
+		}
+		public static void EndGroup() { groups.Pop(); }
+		/// <summary>The text's own box: its size at the style's font size, within the position.</summary>
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+			Vector2 size = style.CalcSize(new GUIContent(text));
+			Draw(string.IsNullOrEmpty(text) ? null : "\"" + text + "\"", new Rect(position.x, position.y, Mathf.Min(size.x, position.width), Mathf.Min(size.y, position.height)));
+		}
+		public static void DrawTexture(Rect position, Texture image) { Draw(image.name, position); }
+		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { Draw(image.name, position); }
 	}
 
 	public static class GUIUtility
 	{
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint) { }
+		/// <summary>Scales what is drawn next around the pivot, after the scale already in force.</summary>
+		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
+		{
+			GUI.offset = new Vector2(pivotPoint.x + scale.x * (GUI.offset.x - pivotPoint.x), pivotPoint.y + scale.y * (GUI.offset.y - pivotPoint.y));
+			GUI.scale = new Vector2(scale.x * GUI.scale.x, scale.y * GUI.scale.y);
+		}
 	}
 
 	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
 
-	/// <summary>The GUI event being handled; a repaint unless the start or a test sets a key event.</summary>
+	/// <summary>The GUI event being handled: the engine's loop sets a key event for each key that went down or up, then a repaint.</summary>
 	public class Event
 	{
 		public static Event current { get; set; } = new Event();

@@ -1,5 +1,6 @@
 // Stand-in for Unity UI (UnityEngine.UI) and its events (UnityEngine.Events): widgets keep their values; a Button's
-// onClick runs its listeners when invoked (the start's "click" does that); nothing is drawn.
+// onClick runs its listeners when invoked (the start's "click" does that); an activated InputField takes the text
+// typed on the on-screen keyboard; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -38,6 +39,17 @@ namespace UnityEngine.UI
 	{
 		protected TouchScreenKeyboard m_Keyboard;
 		public string text { get; set; } = "";
+
+		/// <summary>Opens the on-screen keyboard on the field's text, as a tap on the field does on a phone.</summary>
+		public void ActivateInputField() { m_Keyboard = TouchScreenKeyboard.Open(text, TouchScreenKeyboardType.Default, false, false, false, false, ""); }
+
+		// what is typed on the keyboard becomes the text, until the keyboard is done or canceled
+		void LateUpdate()
+		{
+			if (m_Keyboard == null) return;
+			if (!m_Keyboard.wasCanceled) text = m_Keyboard.text;
+			if (m_Keyboard.done || m_Keyboard.wasCanceled) m_Keyboard = null;
+		}
 	}
 
 	public class Toggle : Selectable
