@@ -4,7 +4,7 @@
 // click <object path> (a last part name[n]: the n-th of that name), type <text> (into the input a click opened),
 // key <KeyCode>, wait <seconds>, screen, quit.
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
-// where the server stand-in keeps its accounts between runs.
+// where the server stand-in keeps its accounts between runs, `--policy` has the server show the privacy policy button.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -27,6 +27,7 @@ public static class Player
 		Directory.CreateDirectory(server);
 		GameServer.GameEndpoints.StatePath = Path.Combine(server, "accounts.json");
 		GameServer.AccountServer.StatePath = Path.Combine(server, "users.json");
+		GameServer.Server.ShowPolicy = args.Contains("--policy");
 		Start(data, demo);
 		var commands = new BlockingCollection<string>();
 		var reader = new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) commands.Add(line); commands.CompleteAdding(); }) { IsBackground = true };
