@@ -1,6 +1,6 @@
 // Stand-in for the game server's database of game data: the data set in stubs/GameServer/Data (units, worlds,
-// shops, missions, calendar, arena leagues, battle tower, summon pools, IAP packages, seed users and the new
-// account template), read in the shapes of the game's own data classes.
+// shops, missions, calendar, arena leagues, battle tower, summon pools, IAP packages, seed users, the new
+// account template and the language packs), read in the shapes of the game's own data classes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +31,6 @@ namespace GameServer
 		public static WorldData[] Worlds;
 		public static List<CoinShopItem> CoinShop;
 		public static List<ValorShopItem> ValorShop;
-		public static CalendarData[] Calendar;
 		public static RewardData[] NewBattlerGifts;
 		public static List<ArenaWeeklyRewards> ArenaLeagues;
 		public static BattleTowerTables BattleTower;
@@ -47,7 +46,6 @@ namespace GameServer
 			Worlds = Read<WorldData[]>("worlds");
 			CoinShop = Read<List<CoinShopItem>>("coinShop");
 			ValorShop = Read<List<ValorShopItem>>("valorShop");
-			Calendar = Read<CalendarData[]>("calendar");
 			NewBattlerGifts = Read<RewardData[]>("newBattlerGifts");
 			ArenaLeagues = Read<List<ArenaWeeklyRewards>>("arenaLeagues");
 			BattleTower = Read<BattleTowerTables>("battleTower");
@@ -62,6 +60,19 @@ namespace GameServer
 		public static T Read<T>(string name) { return JsonConvert.DeserializeObject<T>(Text(name)); }
 
 		public static UnitData Unit(int unitNum) { return Array.Find(Units, u => u.Id == unitNum); }
+
+		/// <summary>A language's pack, English texts to their translations (language/&lt;Language&gt;.json); empty for a
+		/// language without one.</summary>
+		public static Dictionary<string, string> LanguagePack(Language language)
+		{
+			return File.Exists(Path.Combine(Dir, "language", language + ".json")) ? Read<Dictionary<string, string>>("language/" + language) : new Dictionary<string, string>();
+		}
+
+		/// <summary>A Blessing passive's asset, read from the game's resources as DynamicAssetsManager loads it.</summary>
+		public static BlessingPS Blessing(string skill)
+		{
+			return JsonConvert.DeserializeObject<BlessingPS>(File.ReadAllText(Path.Combine(UnityEngine.EngineHost.ResourcesPath, "ps", skill + ".json")));
+		}
 
 		/// <summary>The stage of a world's chapter, or null.</summary>
 		public static StageData Stage(int worldId, int chapterId, string stageId)

@@ -2,7 +2,8 @@
 // and data (the JSON of its fields, AES-encrypted with that iv by the game's SolvaraAES); the answer is what each
 // caller reads: "error: ..." (or another plain word such as "duplicate"), plain text, or AES(JSON) with the same
 // iv. Accounts are kept in memory and start from the data set (GameData). A plain stand-in: it keeps the state
-// the replies need and no more game rules than that; store receipts are never accepted.
+// the replies need, and the records the game counts and reads back at its next start, and no more game rules than
+// the game's own code shows; store receipts are never accepted.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -148,9 +149,10 @@ namespace GameServer
 				case "dataWorlds": return EncText(c, GameData.Text("worlds"));
 				case "dataSummonHighlights": return EncText(c, GameData.Text("summonHighlights"));
 				case "dataLanguage":
+					Language language = c.Get<Language>("preferredLanguage");
 					if (accounts.TryGetValue(c.Str("user") ?? "", out a))
-						a.User.PreferredLanguage = c.Get<Language>("preferredLanguage");
-					return Enc(c, new TranslationData { Version = 1, CurrentLanguage = c.Get<Language>("preferredLanguage"), Dictionary = new Dictionary<string, string>() });
+						a.User.PreferredLanguage = language;
+					return Enc(c, new TranslationData { Version = 1, CurrentLanguage = language, Dictionary = GameData.LanguagePack(language) });
 				case "dataIAPItems": return EncText(c, GameData.Text("iapItems"));
 				case "dataIAPPackages":
 				case "dataIAPPackages_CN":
@@ -164,6 +166,7 @@ namespace GameServer
 				case "dataUser":
 					a = Me(c);
 					a.User.LastLoginTime = Now();
+					a.User.CalendarRecords.CalendarRewards = Calendars();
 					Tower(a.User);
 					return Enc(c, a.User);
 				case "accountRename":
@@ -219,10 +222,14 @@ namespace GameServer
 					return Enc(c, FriendOf(Find(x => x.User.Name == c.Str("userName"), "user not found").User));
 				case "friendSearchAndAdd":
 					a = Find(x => x.User.Name == c.Str("friendName"), "user not found");
-					AddFriendRequest(Find(x => x.User.Name == c.Str("userName"), "invalid user").User, a.User);
+					u = Find(x => x.User.Name == c.Str("userName"), "invalid user").User;
+					CheckFriendLimit(u);
+					AddFriendRequest(u, a.User);
 					return Enc(c, FriendOf(a.User));
 				case "friendRequest":
-					AddFriendRequest(Me(c).User, Other(c.Str("friendId")).User);
+					u = Me(c).User;
+					CheckFriendLimit(u);
+					AddFriendRequest(u, Other(c.Str("friendId")).User);
 					return "success";
 				case "friendAccept":
 					u = Me(c).User;
@@ -230,6 +237,8 @@ namespace GameServer
 					if (request == null)
 						throw new Refusal("no such friend request");
 					a = Other(request.MongoId);
+					CheckFriendLimit(u);
+					CheckFriendLimit(a.User);
 					u.Friends.PendingSelfApproval.Remove(request);
 					u.Friends.Active.Add(request);
 					a.User.Friends.PendingOtherApproval.RemoveAll(x => x.MongoId == u.MongoId);
@@ -242,8 +251,11 @@ namespace GameServer
 						RemoveFriend(a.User, u.MongoId);
 					return "success";
 				case "friendSendOrbs":
+					// The sender gets the orbs FriendListPanel shows: 15 within the orb summon event, else 5.
 					u = Me(c).User;
-					Other(c.Str("friend")).User.Currencies.Orbs += 1;
+					Other(c.Str("friend"));
+					u.Currencies.Orbs += Now() > u.OrbSummonEventStartTimestamp && Now() <= u.OrbSummonEventEndTimestamp ? 15 : 5;
+					u.Records.ServerUpdated.FriendOrbsTotalTimeSent++;
 					foreach (FriendData friend in u.Friends.Active.Where(x => x.MongoId == c.Str("friend")))
 						friend.LastOrbSendTime = Now();
 					return Enc(c, new UserDataService.SendFriendOrbReturnData { CurrentOrbs = u.Currencies.Orbs, SentTime = Now() });
@@ -258,6 +270,7 @@ namespace GameServer
 						if (!u.FbFriendInviteTimestamp.ContainsKey(invited))
 							invites[invited] = u.FbFriendInviteTimestamp[invited] = Now();
 					}
+					u.Records.ServerUpdated.TotalFriendsInvited += invites.Count;
 					return Enc(c, new UserDataService.FacebookInviteReturnData { NewInvites = invites });
 
 				// Stages
@@ -272,9 +285,20 @@ namespace GameServer
 					if (c.Get<bool>("hasPreReq"))
 						a.User.Progression.StagesCleared[c.Str("stage")] = Now();
 					UserUnitData[] captured = ApplyEarnings(a.User, c.Get<JObject>("earnings"));
+					// Counted as CompleteGame counts a clear: by the stage's world ("world-chapter-stage") and the mode.
+					WorldData stageWorld = Array.Find(GameData.Worlds, x => x.Id.ToString() == c.Str("stage").Split('-')[0]);
+					if (stageWorld != null && stageWorld.Type == WorldTypeEnum.Story)
+						a.User.Records.ServerUpdated.AdvStagesCleared++;
+					else if (stageWorld != null && stageWorld.Type == WorldTypeEnum.Event)
+						a.User.Records.ServerUpdated.EventStagesCleared++;
+					if (c.Get<GameModeEnum>("mode") == GameModeEnum.Coop)
+						a.User.Records.ServerUpdated.CoopModeCleared++;
+					a.User.Records.ClientUpdated = c.Get<UserRecordsClientUpdated>("clientRecords") ?? a.User.Records.ClientUpdated;
 					return Enc(c, new UserDataService.EndGameReturnData { StaminaLeft = a.User.Currencies.Stamina, LastStamRegen = a.User.Currencies.LastStamRegen, UnitsCaptured = captured });
 				case "stageQuit":
-					Me(c).GameId = null;
+					a = Me(c);
+					a.GameId = null;
+					a.User.Records.ClientUpdated = c.Get<UserRecordsClientUpdated>("records") ?? a.User.Records.ClientUpdated;
 					return "success";
 				case "stageRevive":
 					u = Me(c).User;
@@ -327,7 +351,8 @@ namespace GameServer
 					if (pieces < 100)
 						throw new Refusal("not enough shards");
 					u.Shards[shardKey] = pieces - 100;
-					return Enc(c, new UserUnitDataService.ShardSummonReturnData { Unit = AddUnit(u, c.Int("unitNum"), (int)AttributeTypeEnum.Balance), PiecesLeft = pieces - 100 });
+					CountUnit(u.Records.ServerUpdated, c.Int("unitNum"), false);
+					return Enc(c, new UserUnitDataService.ShardSummonReturnData { Unit = AddUnit(u, c.Int("unitNum"), random.Next(1, 9)), PiecesLeft = pieces - 100 });
 
 				// Shop
 				case "shopCoinsItemsList": return EncText(c, GameData.Text("coinShop"));
@@ -339,6 +364,7 @@ namespace GameServer
 						throw new Refusal("no such item");
 					PayGems(u, coinItem.Price);
 					u.Currencies.Coins += coinItem.Coins;
+					u.Records.ServerUpdated.TotalCoinsGained += coinItem.Coins;
 					return Enc(c, new ShopService.ValorItemPurchaseReturnData { Currencies = u.Currencies });
 				case "shopBuyValorItem": return ShopBuyValorItem(c);
 				case "shopRestoreStam":
@@ -462,6 +488,7 @@ namespace GameServer
 			if (u.Currencies.Coins < coins)
 				throw new Refusal("not enough coins");
 			u.Currencies.Coins -= coins;
+			u.Records.ServerUpdated.TotalCoinsUsed += coins;
 		}
 
 		static UserUnitData AddUnit(UserData u, int unitNum, int attrType)
@@ -469,6 +496,7 @@ namespace GameServer
 			var unit = new UserUnitData { MongoId = NewId(), UnitNum = unitNum, AttrType = (AttributeTypeEnum)attrType };
 			u.Units.Add(unit);
 			u.Records.ServerUpdated.AddUnitsOwnBeforeIfNotExist(unitNum);
+			u.Records.ServerUpdated.TotalUnitsEverOwned++;
 			return unit;
 		}
 
@@ -518,8 +546,8 @@ namespace GameServer
 			UserCurrencies currencies = u.Currencies;
 			switch (r.Type)
 			{
-				case RewardData.RewardTypeEnum.Coin: currencies.Coins += r.Qty; break;
-				case RewardData.RewardTypeEnum.Orb: currencies.Orbs += r.Qty; break;
+				case RewardData.RewardTypeEnum.Coin: currencies.Coins += r.Qty; u.Records.ServerUpdated.TotalCoinsGained += r.Qty; break;
+				case RewardData.RewardTypeEnum.Orb: currencies.Orbs += r.Qty; u.Records.ServerUpdated.TotalOrbsGained += r.Qty; break;
 				case RewardData.RewardTypeEnum.Gem: currencies.Gems += r.Qty; break;
 				case RewardData.RewardTypeEnum.Stamina: currencies.Stamina += r.Qty; break;
 				case RewardData.RewardTypeEnum.BoxSpace: currencies.BoxSpace += r.Qty; break;
@@ -545,6 +573,27 @@ namespace GameServer
 		static void AddMail(UserData u, string title, string body, RewardData reward)
 		{
 			u.Mail.Add(new MailData { MongoId = NewId(), Title = title, Body = body, Reward = reward });
+		}
+
+		/// <summary>Counts a summoned or captured unit, in all and by its element, as the client's services do.</summary>
+		static void CountUnit(UserRecordsServerUpdated records, int unitNum, bool captured)
+		{
+			if (captured) records.TotalUnitsCaptured++; else records.TotalUnitsSummoned++;
+			switch (GameData.Unit(unitNum).Elem)
+			{
+				case ElementEnum.Fire: if (captured) records.FireUnitsCaptured++; else records.FireUnitsSummoned++; break;
+				case ElementEnum.Water: if (captured) records.WaterUnitsCaptured++; else records.WaterUnitsSummoned++; break;
+				case ElementEnum.Nature: if (captured) records.GrassUnitsCaptured++; else records.GrassUnitsSummoned++; break;
+				case ElementEnum.Light: if (captured) records.LightUnitsCaptured++; else records.LightUnitsSummoned++; break;
+				case ElementEnum.Dark: if (captured) records.DarkUnitsCaptured++; else records.DarkUnitsSummoned++; break;
+			}
+		}
+
+		/// <summary>Refuses a friend more for a user whose friend list already holds FriendLimit friends.</summary>
+		static void CheckFriendLimit(UserData u)
+		{
+			if (u.Friends.Active.Count >= u.FriendLimit)
+				throw new Refusal("the friend list of " + u.Name + " is full");
 		}
 
 		static FriendData FriendOf(UserData u)
@@ -589,21 +638,29 @@ namespace GameServer
 		}
 
 		/// <summary>Adds a stage's earnings as the client adds them (coins, gems, orbs, experience) and keeps its
-		/// captured units, which get ids.</summary>
+		/// captured units, which get ids; the records count them as the client's services do.</summary>
 		static UserUnitData[] ApplyEarnings(UserData u, JObject earnings)
 		{
 			var captured = new List<UserUnitData>();
 			if (earnings != null)
 			{
-				u.Currencies.Coins += (int?)earnings["CoinsEarned"] ?? 0;
-				u.Currencies.Gems += (int?)earnings["GemsEarned"] ?? 0;
-				u.Currencies.Orbs += (int?)earnings["OrbsEarned"] ?? 0;
+				int coins = (int?)earnings["CoinsEarned"] ?? 0, gems = (int?)earnings["GemsEarned"] ?? 0, orbs = (int?)earnings["OrbsEarned"] ?? 0;
+				u.Currencies.Coins += coins;
+				u.Currencies.Gems += gems;
+				u.Currencies.Orbs += orbs;
 				u.Progression.Exp += (int?)earnings["PlayerExpEarned"] ?? 0;
+				UserRecordsServerUpdated records = u.Records.ServerUpdated;
+				records.TotalCoinsGained += coins;
+				records.CoinsFromStages += coins;
+				records.TotalOrbsGained += orbs;
+				records.GemsFromStages += gems;
+				records.TotalEventTokensGained += (int?)earnings["EventTokensEarned"] ?? 0;
 				foreach (UserUnitData unit in earnings["CapturedUnits"] == null ? new List<UserUnitData>() : earnings["CapturedUnits"].ToObject<List<UserUnitData>>())
 				{
 					UserUnitData added = AddUnit(u, unit.UnitNum, (int)unit.AttrType);
 					added.Exp = unit.Exp;
 					captured.Add(added);
+					CountUnit(records, unit.UnitNum, true);
 				}
 			}
 			return captured.ToArray();
@@ -615,7 +672,7 @@ namespace GameServer
 
 		static string General(string name, Call c)
 		{
-			if (name == "logMisc" || name == "stageCompleteDuel" || name == "chatBlockUser")
+			if (name == "logMisc" || name == "chatBlockUser")
 				return "success";
 			UserData u = Me(c).User;
 			switch (name)
@@ -634,6 +691,10 @@ namespace GameServer
 					break;
 				case "completeTutorial":
 					u.Progression.TutorialClearedTimestamp = c.Int("tutorialCompleteTime");
+					break;
+				case "stageCompleteDuel":
+					u.Records.ServerUpdated.LiveDuelAttempted++;
+					u.Records.ServerUpdated.LiveDuelStagesWon += c.Int("wasMatchWon");
 					break;
 				case "stopAskForReview":
 					u.StopAskForReview = true;
@@ -669,7 +730,7 @@ namespace GameServer
 			u.DailyMissions = missions.DailyMissions.ToList();
 			u.LifetimeMissions = missions.LifetimeMissions.ToList();
 			u.EventMissions = missions.EventMissions.ToList();
-			u.CalendarRecords.CalendarRewards = GameData.Read<CalendarData[]>("calendar");
+			u.CalendarRecords.CalendarRewards = Calendars();
 			foreach (MailData mail in u.Mail)
 				mail.MongoId = NewId();
 
@@ -697,7 +758,7 @@ namespace GameServer
 		}
 
 		/// <summary>Takes the stage's stamina and starts a game. A helper brought earns 2 orbs; single player also gets
-		/// a few strangers (battlers not yet friends) to pick from next time.</summary>
+		/// a few strangers (battlers not yet friends) to pick from next time. The records count the start.</summary>
 		static string StageStart(Call c, bool coOp)
 		{
 			Account a = Me(c);
@@ -712,10 +773,19 @@ namespace GameServer
 			int orbsEarned = c.Str("friendId") != null ? 2 : 0;
 			u.Currencies.Orbs += orbsEarned;
 			a.GameId = NewId();
+			u.Records.ServerUpdated.TotalStaminaUsed += stage.StaminaReq;
 			if (coOp)
+			{
 				a.CoOpCount++;
+				u.Records.ServerUpdated.CoopModeAttempted++;
+			}
 
 			FriendData[] strangers = coOp ? new FriendData[0] : accounts.Values.Where(x => x.User != u && !IsRelated(u, x.User.MongoId)).Take(3).Select(x => FriendOf(x.User)).ToArray();
+			// As StartSinglePlayerGame counts it: strangers handed out count a stranger used, else the friend brought.
+			if (strangers.Length > 0)
+				u.Records.ServerUpdated.StrangersUsed++;
+			else if (!coOp && c.Str("friendId") != null)
+				u.Records.ServerUpdated.FriendsUsed++;
 			return Enc(c, new UserDataService.StartGameReturnData
 			{
 				WorldId = worldId, ChapterId = chapterId, StageData = stage, StaminaLeft = u.Currencies.Stamina, LastStamRegen = u.Currencies.LastStamRegen,
@@ -723,12 +793,27 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>One reward a day from the month's calendar (its id is "year-month", or "0-0" for any month), sent
-		/// as mail; the answer is the number collected this month.</summary>
+		/// <summary>The data set's calendars, its "0-0" one (any month) as the calendar of the server's current month:
+		/// year, month and the "year-month" id that UserData.FindCalendarRewards looks for.</summary>
+		static CalendarData[] Calendars()
+		{
+			DateTime now = DateTimeOffset.FromUnixTimeSeconds(Now()).UtcDateTime;
+			CalendarData[] calendars = GameData.Read<CalendarData[]>("calendar");
+			foreach (CalendarData calendar in calendars.Where(x => x.Id == "0-0"))
+			{
+				calendar.Year = now.Year;
+				calendar.Month = now.Month;
+				calendar.Id = now.Year + "-" + now.Month;
+			}
+			return calendars;
+		}
+
+		/// <summary>One reward a day from the month's calendar (its id is "year-month"), sent as mail; the answer is
+		/// the number collected this month.</summary>
 		static string CalendarClaim(Call c)
 		{
 			UserData u = Me(c).User;
-			CalendarData calendar = Array.Find(GameData.Calendar, x => x.Id == c.Str("calendarId"));
+			CalendarData calendar = Array.Find(Calendars(), x => x.Id == c.Str("calendarId"));
 			if (calendar == null)
 				throw new Refusal("no such calendar");
 			CalendarRecords records = u.CalendarRecords;
@@ -760,7 +845,10 @@ namespace GameServer
 		}
 
 		/// <summary>Fusion as FusionPanel counts it: each seed costs 10 coins per level of the main unit (below its
-		/// max level) and of the seed, and gives its FusionExp plus 60% of its experience.</summary>
+		/// max level) and of the seed, and gives its FusionExp plus 60% of its experience, half as much again for a seed
+		/// of the main unit's element. Seeds of max level 1 whose first passive is a Blessing raise the main unit's
+		/// blessing of its attribute, lowest rarity first, while all its blessings stay below the Blessing's cap; a
+		/// Purify seed takes the blessings it had away.</summary>
 		static string UnitsLevelUp(Call c)
 		{
 			UserData u = Me(c).User;
@@ -768,16 +856,45 @@ namespace GameServer
 			List<UserUnitData> seeds = UnitsOf(u, c.Get<string[]>("seedIds"));
 			if (seeds.Count == 0 || seeds.Contains(main))
 				throw new Refusal("invalid fusion");
+			UnitData mainData = GameData.Unit(main.UnitNum);
 			int mainLvl = Lvl(main), cost = 0, expUp = 0;
+			int[] bless = new int[4];
+			var blessSeeds = new List<UnitData>();
 			foreach (UserUnitData seed in seeds)
 			{
-				cost += (mainLvl < GameData.Unit(main.UnitNum).MaxLvl ? mainLvl * 10 : 0) + Lvl(seed) * 10;
-				expUp += GameData.Unit(seed.UnitNum).FusionExp + (int)Math.Floor(seed.Exp * 0.6f);
+				UnitData data = GameData.Unit(seed.UnitNum);
+				cost += (mainLvl < mainData.MaxLvl ? mainLvl * 10 : 0) + Lvl(seed) * 10;
+				int exp = data.FusionExp + (int)Math.Floor(seed.Exp * 0.6f);
+				expUp += data.Elem == mainData.Elem ? (int)Math.Floor(exp * 1.5f) : exp;
+				if (data.MaxLvl == 1 && data.Passives.Length > 0 && data.Passives[0].Contains("Bless"))
+					blessSeeds.Add(data);
+				else if (data.MaxLvl == 1 && data.Passives.Length > 0 && data.Passives[0].Contains("Purify"))
+					bless = new[] { -main.HpBless, -main.AtkBless, -main.SpdBless, -main.RecBless };
+			}
+			int blessings = main.HpBless + main.AtkBless + main.SpdBless + main.RecBless;
+			foreach (UnitData data in blessSeeds.OrderBy(x => x.Rarity))
+			{
+				BlessingPS blessing = GameData.Blessing(data.Passives[0]);
+				if (blessings < blessing.BlessMaxLevel)
+				{
+					blessings++;
+					bless[(int)blessing.AttributeType]++;
+				}
 			}
 			PayCoins(u, cost);
 			main.Exp += expUp;
+			main.HpBless += bless[(int)AttributeEnum.HP];
+			main.AtkBless += bless[(int)AttributeEnum.ATK];
+			main.SpdBless += bless[(int)AttributeEnum.SPD];
+			main.RecBless += bless[(int)AttributeEnum.REC];
 			RemoveUnits(u, seeds);
-			return Enc(c, new UserUnitDataService.FuseUnitReturnData { CoinsLeft = u.Currencies.Coins, Multiplier = 1f, ExpUp = expUp });
+			u.Records.ServerUpdated.LevelUpFusions++;
+			u.Records.ServerUpdated.UnitsFusedForLeveling += seeds.Count;
+			return Enc(c, new UserUnitDataService.FuseUnitReturnData
+			{
+				CoinsLeft = u.Currencies.Coins, Multiplier = 1f, ExpUp = expUp,
+				HpBlessUp = bless[(int)AttributeEnum.HP], AtkBlessUp = bless[(int)AttributeEnum.ATK], SpdBlessUp = bless[(int)AttributeEnum.SPD], RecBlessUp = bless[(int)AttributeEnum.REC]
+			});
 		}
 
 		/// <summary>The evolved unit is a new unit (level 1, skills kept) that takes the base unit's team slots and
@@ -805,6 +922,14 @@ namespace GameServer
 						team[i] = evolved.MongoId;
 			if (u.LeaderUnit == null || u.LeaderUnit.MongoId == baseUnit.MongoId)
 				u.LeaderUnit = evolved;
+			UserRecordsServerUpdated records = u.Records.ServerUpdated;
+			records.EvolveFusions++;
+			records.UnitsFusedForEvolution += materials.Count;
+			records.TotalUnitsEverOwned++;
+			if (GameData.Unit(evolved.UnitNum).Rarity == 4)
+				records.Rarity4UnitsEvolved++;
+			else if (GameData.Unit(evolved.UnitNum).Rarity == 5)
+				records.Rarity5UnitsEvolved++;
 			materials.Add(baseUnit);
 			RemoveUnits(u, materials);
 			return Enc(c, new UserUnitDataService.EvolveUnitReturnData { EvolvedUnit = evolved, LeaderUnit = u.LeaderUnit, CoinsUsed = evolve.CoinCost });
@@ -822,24 +947,36 @@ namespace GameServer
 				if (unit == null || u.LeaderUnit != null && u.LeaderUnit.MongoId == id)
 					continue;
 				UnitData data = GameData.Unit(unit.UnitNum);
-				u.Currencies.Coins += data.SellValue + data.SellValueLvl * (Lvl(unit) - 1);
+				int coins = data.SellValue + data.SellValueLvl * (Lvl(unit) - 1);
+				u.Currencies.Coins += coins;
+				u.Records.ServerUpdated.CoinsFromSellingUnits += coins;
+				u.Records.ServerUpdated.TotalCoinsGained += coins;
 				sold.Add(unit);
 			}
 			RemoveUnits(u, sold);
 			return Enc(c, new UserUnitDataService.SellUnitsReturnData { SoldUnitsIds = sold.Select(x => x.MongoId).ToArray(), CoinsLeft = u.Currencies.Coins });
 		}
 
-		/// <summary>count summons at GameGlobals' cost each, drawn by the weights of the gem or orb pool.</summary>
+		/// <summary>count summons at GameGlobals' cost each, drawn by the weights of the gem or orb pool; the records
+		/// count them as GachaUnit does.</summary>
 		static string Gacha(Call c, bool gems)
 		{
 			UserData u = Me(c).User;
-			int count = Math.Max(1, c.Int("count"));
+			UserRecordsServerUpdated records = u.Records.ServerUpdated;
+			int count = Math.Max(1, c.Int("count")), cost = (gems ? GameGlobals.GemGachaCost : GameGlobals.OrbGachaCost) * count;
 			if (gems)
-				PayGems(u, GameGlobals.GemGachaCost * count);
-			else if (u.Currencies.Orbs < GameGlobals.OrbGachaCost * count)
+			{
+				PayGems(u, cost);
+				records.GemsUsedToSummonUnits += cost;
+			}
+			else if (u.Currencies.Orbs < cost)
 				throw new Refusal("not enough orbs");
 			else
-				u.Currencies.Orbs -= GameGlobals.OrbGachaCost * count;
+			{
+				u.Currencies.Orbs -= cost;
+				records.OrbsUsedToSummonUnits += cost;
+				records.TotalOrbsUsed += cost;
+			}
 
 			KeyValuePair<int, float>[] pool = gems
 				? GameData.Gacha.UnitGemGacha.Select(x => new KeyValuePair<int, float>(x.UnitNum, x.Chance)).ToArray()
@@ -850,6 +987,7 @@ namespace GameServer
 				double roll = random.NextDouble() * pool.Sum(x => x.Value);
 				KeyValuePair<int, float> drawn = pool.First(x => (roll -= x.Value) < 0 || x.Key == pool[pool.Length - 1].Key);
 				units.Add(AddUnit(u, drawn.Key, random.Next(1, 9)));
+				CountUnit(records, drawn.Key, false);
 			}
 			return Enc(c, new UserUnitDataService.GachaReturnData { Units = units.ToArray(), OrbsLeft = u.Currencies.Orbs, GemsLeft = u.Currencies.Gems, CoinsLeft = u.Currencies.Coins });
 		}
@@ -894,6 +1032,11 @@ namespace GameServer
 				if (mission.Reward != null)
 					Grant(u, mission.Reward, units, shards);
 				mission.Claimed = true;
+				// MissionService counts a claim outside the daily missions as an achievement.
+				if (name == "missionClaimDaily")
+					u.Records.ServerUpdated.DailyMissionsClaimed++;
+				else
+					u.Records.ServerUpdated.AchievementsClaimed++;
 			}
 			if (name == "missionClaimEvent")
 				return Enc(c, new MissionService.ClaimEventMissionReturnData { NewUnits = units.ToArray(), Currencies = u.Currencies, Shards = shards });
@@ -934,6 +1077,7 @@ namespace GameServer
 				if (unitId != null)
 					tower.UsedUnits[unitId] = tower.CurStageNum;
 			a.GameId = NewId();
+			a.User.Records.ServerUpdated.BattleTowerStagesAttempted++;
 			return Enc(c, new BattleTowerService.StartStageReturnData { RandomSeed = random.Next(), GameInstanceId = a.GameId, CoOpLeft = tower.CoOpLeft });
 		}
 
@@ -949,6 +1093,7 @@ namespace GameServer
 			tower.CurStageTurnCount += c.Get<int>("turnCount");
 			if (c.Get<bool>("isStageCleared"))
 			{
+				a.User.Records.ServerUpdated.BattleTowerStagesCleared++;
 				tower.CurStageNum++;
 				tower.CurStageData = TowerStage(tower.CurStageNum);
 				tower.CurStageWave = 0;
@@ -1044,6 +1189,7 @@ namespace GameServer
 			if (me.User.Currencies.ArenaTickets <= 0)
 				throw new Refusal("no arena tickets left");
 			me.User.Currencies.ArenaTickets--;
+			me.User.Records.ServerUpdated.ArenaStagesAttempted++;
 
 			ArenaWeeklyRewards league = GameData.ArenaLeagues[League(Ranked(x => x.ArenaRating).First(x => x.Value == me).Key, me.ArenaRating)];
 			me.ArenaOpponent = opponent;
@@ -1069,6 +1215,7 @@ namespace GameServer
 			if (isWin)
 			{
 				me.ArenaWins++;
+				me.User.Records.ServerUpdated.ArenaStagesWon++;
 				me.User.Currencies.Coins += game.CoinsIfWin;
 				me.User.Currencies.Gems += game.GemsIfWin;
 				me.User.Currencies.ValorPoints += game.ValorIfWin;

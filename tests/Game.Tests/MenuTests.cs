@@ -235,6 +235,7 @@ public class MenuTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "PreLoadScene", 120));
 		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenuScene", 1200));
 		Assert.Equal(Language.Thai, SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage);
+		Assert.NotEqual("Let's check Collie Town out!", SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate("Let's check Collie Town out!"));
 		PullUser();
 		Assert.Equal(Language.Thai, User.PreferredLanguage);
 	}

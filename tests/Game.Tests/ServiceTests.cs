@@ -162,6 +162,7 @@ public class ServiceTests : GameTest
 		Run(() => mailed);
 		Assert.Equal(1, User.CalendarRecords.NumOfCalendarCollectionThisMonth);
 		Assert.Equal(mails + 1, User.Mail.Count);
+		Assert.Equal(DateTime.UtcNow.Month, User.FindCalendarRewards().Month);
 	}
 
 	#endregion
@@ -192,6 +193,32 @@ public class ServiceTests : GameTest
 		SolvaraMonoSingleton<UserDataService>.Instance.UpdateFriendList(ok => listed = ok);
 		Run(() => listed);
 		Assert.Contains(User.Friends.Active, f => f.MongoId == second);
+	}
+
+	[Fact]
+	public void FriendAcceptIsRefusedWhenTheListIsFull()
+	{
+		string me = Accounts.SignUpNewPlayer();
+		int limit = User.FriendLimit;
+		for (int i = 0; i < limit; i++)
+		{
+			Accounts.SignUpNewPlayer();
+			bool? sent = null;
+			SolvaraMonoSingleton<UserDataService>.Instance.CreateFriendRequest(new FriendData { MongoId = me }, (ok, msg) => sent = ok);
+			Run(() => sent == true);
+		}
+		User.MongoId = me;
+		bool pulled = false;
+		SolvaraMonoSingleton<UserDataService>.Instance.PullDataFromServer(() => pulled = true);
+		Run(() => pulled);
+		foreach (FriendData request in User.Friends.PendingSelfApproval.ToArray())
+		{
+			SolvaraMonoSingleton<UserDataService>.Instance.AcceptFriendRequest(request);
+			Run(() => User.Friends.Active.Contains(request) || SolvaraMonoSingletonPanel<DialogPanel>.Instance.IsShowing);
+		}
+		Assert.Equal(limit, User.Friends.Active.Count);
+		Assert.Single(User.Friends.PendingSelfApproval);
+		Assert.EndsWith("is full", SolvaraMonoSingletonPanel<DialogPanel>.Instance.DialogBoxText.text);
 	}
 
 	#endregion
@@ -236,6 +263,32 @@ public class ServiceTests : GameTest
 		Assert.Equal(new[] { spare.MongoId }, sold.SoldUnitsIds);
 		Assert.Single(User.Units);
 		AssertWalletMatchesServer();
+		Assert.Equal(2 * GameGlobals.OrbGachaCost, User.Records.ServerUpdated.OrbsUsedToSummonUnits);
+		Assert.Equal(2, User.Records.ServerUpdated.TotalUnitsSummoned);
+	}
+
+	[Fact]
+	public void FusionCountsTheMainUnitsElementAndBlessSeeds()
+	{
+		Accounts.SignUpNewPlayer();
+		LoadUnitData();
+		var shop = SolvaraMonoSingleton<ShopService>.Instance;
+		bool listed = false;
+		shop.PullValorShopItems(ok => listed = ok);
+		Run(() => listed);
+		bool? bought = null;
+		shop.PurchaseValorItem(shop.ValorShopItems.Single(x => x.Reward.Type == RewardData.RewardTypeEnum.Unit && x.Reward.Params[0] == 23), (ok, r) => bought = ok);
+		Run(() => bought == true);
+		UserUnitData starter = User.Units[0], charm = User.Units.Last();
+
+		UserUnitDataService.FuseUnitReturnData fused = null;
+		SolvaraMonoSingleton<UserUnitDataService>.Instance.OnFusionComplete += r => fused = r;
+		SolvaraMonoSingleton<UserUnitDataService>.Instance.FuseUnits(starter, new[] { charm });
+		Run(() => fused != null);
+		Assert.Equal(SolvaraMonoSingleton<UnitDataService>.Instance.GetLocalGameUnitData(charm.UnitNum).FusionExp * 3 / 2, fused.ExpUp);
+		Assert.Equal(1, starter.HpBless);
+		AssertWalletMatchesServer();
+		Assert.Equal(1, User.Units[0].HpBless);
 	}
 
 	#endregion

@@ -98,8 +98,10 @@ public class SocialTests : GameTest
 
 		Click(SolvaraMonoSingletonPanel<FriendListPanel>.Instance.BackBtn);
 		Click("SocialPanel(Clone)/_friendsBtn");
+		int orbs = User.Currencies.Orbs;
 		Click(rows[0].Btn2);
 		Assert.True(friend.LastOrbSendTime > 0);
+		Assert.Equal(orbs + 5, User.Currencies.Orbs);
 		Click(rows[0].MainBtn);
 		Assert.Equal(friend.Name, Find("FriendDetailPanel(Clone)/_nameTextMesh").GetComponent<TMPro.TextMeshPro>().text);
 
