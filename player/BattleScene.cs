@@ -1,4 +1,4 @@
-// The battle's scene (build index 2, CoreGameScene), as the scene file holds it: the camera anchors, the field
+// The battle's scene (build index 2, CoreGameScene), as the scene file holds it: the camera and its anchors, the field
 // with its four walls, the battle's managers, controllers and overlays, and CoreGameManager with its unit templates.
 // A root described in Resources/scenes/ comes from that description (the field's walls, the title banners, the
 // manager's templates units/PlayerUnit and units/CreepUnit); the others are new objects whose unset references
@@ -13,6 +13,7 @@ public static class BattleScene
 	/// reads the setup it puts in place for the first battle; CoreGameManager starts the battle from CoreGameManager.Setup.</summary>
 	public static void Build()
 	{
+		Root<tk2dCamera>();
 		Root<CameraAnchor>();
 		Root<DynamicAssetsManager>();
 		Root<GameField>();

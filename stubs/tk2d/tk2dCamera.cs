@@ -20,6 +20,12 @@ public class tk2dCamera : MonoBehaviour
 	public int nativeResolutionWidth = 1080, nativeResolutionHeight = 1920;
 	public float ZoomFactor = 1f;
 
+	/// <summary>A tk2d camera sits on a Unity camera (Camera.main).</summary>
+	void Awake()
+	{
+		if (!GetComponent<Camera>()) gameObject.AddComponent<Camera>();
+	}
+
 	/// <summary>The Unity camera on the object, sized to show ScreenExtents.</summary>
 	public Camera ScreenCamera
 	{
