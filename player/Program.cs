@@ -1,8 +1,9 @@
 // The start: does the Unity player's part and no more. It starts the server stand-in, registers the
 // scene builders (each creates its scene's root objects, as the scene files would), loads scene 0 and
 // runs frames. As the touch screen's stand-in it reads commands from standard input:
-// click <object path> (a last part name[n]: the n-th of that name), type <text> (into the input a click opened),
-// key <KeyCode>, wait <seconds>, screen, quit.
+// click <object path> (any part name[n]: the n-th of that name), type <text> (into the input a click opened),
+// key <KeyCode>, wait <seconds>, screen, quit;
+// drag <object path> <dx> <dy> or drag <object path> at <target path> (a press, a pull over a few frames, a release).
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
 // where the server stand-in keeps its accounts between runs.
 using System;
@@ -48,6 +49,8 @@ public static class Player
 				Thread.Sleep(seconds < 0 ? 16 : 0);
 			}
 		}
+		// the game leaves the screen, as on a device: the pause lets it save
+		EngineHost.SendApplicationPause(true);
 		GameServer.Server.Stop();
 		return 0;
 	}
@@ -123,6 +126,9 @@ public static class Player
 			case "wait":
 				EngineHost.RunSeconds(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture));
 				break;
+			case "drag":
+				Drag(argument);
+				break;
 			case "screen":
 				Screen();
 				break;
@@ -131,24 +137,82 @@ public static class Player
 			case "":
 				break;
 			default:
-				Console.WriteLine("commands: click <object path>, type <text>, key <KeyCode>, wait <seconds>, screen, quit");
+				Console.WriteLine("commands: click <object path>, drag <object path> <dx> <dy>, drag <object path> at <target path>, type <text>, key <KeyCode>, wait <seconds>, screen, quit");
 				break;
 		}
 		return true;
 	}
 
-	/// <summary>The active object at a path; a last part "name[n]" is the n-th active object of that name under its parent.</summary>
+	/// <summary>Presses the object's tk2dUIItem, moves the pointer over a few frames and releases it: by dx, dy pixels,
+	/// or "at" a target: a full pull (350 pixels) away from it, so the battle's active unit shoots toward it.</summary>
+	static void Drag(string argument)
+	{
+		int at = argument.IndexOf(" at ");
+		string[] words = argument.Split(' ');
+		GameObject target = at >= 0 ? Find(argument.Substring(at + 4).Trim()) : null;
+		WanJiaQiu unit = SolvaraMonoSingleton<CoreGameManager>.Reference != null ? SolvaraMonoSingleton<CoreGameManager>.Reference.CurActivePlayerUnit : null;
+		GameObject pressed = Find(at >= 0 ? argument.Substring(0, at) : string.Join(" ", words.Take(words.Length - 2)));
+		tk2dUIItem item = pressed != null ? pressed.GetComponent<tk2dUIItem>() : null;
+		if (item == null || (at >= 0 && target == null) || !tk2dUIManager.Instance.InputEnabled)
+		{
+			Console.WriteLine("no active object " + argument);
+			return;
+		}
+		if (at >= 0 && unit == null)
+		{
+			Console.WriteLine("no unit's turn");
+			return;
+		}
+		Vector3 pull = at >= 0 ? (Vector3)((Vector2)(unit.transform.position - target.transform.position)).normalized * 350f
+			: new Vector3(float.Parse(words[words.Length - 2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[words.Length - 1], System.Globalization.CultureInfo.InvariantCulture));
+		Vector3 press = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+		try
+		{
+			Input.mousePosition = press;
+			Input.SetMouseButton(0, true);
+			item.SimulateDown();
+			for (int i = 1; i <= 4; i++)
+			{
+				EngineHost.RunFrames(1);
+				Input.mousePosition = press + pull * i / 4f;
+			}
+			EngineHost.RunFrames(1);
+			Input.SetMouseButton(0, false);
+			item.SimulateRelease();
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
+		EngineHost.RunFrames(1);
+	}
+
+	/// <summary>The active object at a path; a part "name[n]" is the n-th active object of that name under its parent.</summary>
 	public static GameObject Find(string path)
 	{
-		int open = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
-		GameObject first = GameObject.Find(open < 0 ? path : path.Substring(0, open));
-		if (open < 0 || first == null || first.transform.parent == null) return first;
-		return Twins(first).ElementAtOrDefault(int.Parse(path.Substring(open + 1, path.Length - open - 2)));
+		string[] parts = path.TrimStart('/').Split('/');
+		var found = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => !path.StartsWith("/") || g.transform.parent == null).ToList();
+		for (int i = 0; i < parts.Length; i++)
+		{
+			string part = parts[i];
+			int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+			string name = open < 0 ? part : part.Substring(0, open);
+			if (i > 0) found = found.SelectMany(g => g.transform.Cast<Transform>().Select(t => t.gameObject)).ToList();
+			found = found.Where(g => g.name == name && g.activeInHierarchy && (open < 0 || Twins(g).IndexOf(g) == int.Parse(part.Substring(open + 1, part.Length - open - 2)))).ToList();
+		}
+		return found.FirstOrDefault();
 	}
 
 	static System.Collections.Generic.List<GameObject> Twins(GameObject go)
 	{
-		return go.transform.parent.Cast<Transform>().Select(t => t.gameObject).Where(g => g.name == go.name && g.activeInHierarchy).ToList();
+		var siblings = go.transform.parent != null ? go.transform.parent.Cast<Transform>().Select(t => t.gameObject) : UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null);
+		return siblings.Where(g => g.name == go.name && g.activeInHierarchy).ToList();
+	}
+
+	/// <summary>A part of a path: the name, with [n] when it has active twins.</summary>
+	static string Part(GameObject go)
+	{
+		return Twins(go).Count > 1 ? go.name + "[" + Twins(go).IndexOf(go) + "]" : go.name;
 	}
 
 	/// <summary>Prints the active objects of the scene, with their paths and texts.</summary>
@@ -157,9 +221,8 @@ public static class Player
 		Console.WriteLine("scene " + SceneManager.GetActiveScene().name);
 		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.activeInHierarchy))
 		{
-			string path = go.name;
-			if (go.transform.parent != null && Twins(go).Count > 1) path += "[" + Twins(go).IndexOf(go) + "]";
-			for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+			string path = Part(go);
+			for (Transform t = go.transform.parent; t != null; t = t.parent) path = Part(t.gameObject) + "/" + path;
 			string text = go.GetComponent<TMPro.TextMeshPro>() != null ? go.GetComponent<TMPro.TextMeshPro>().text
 				: go.GetComponent<UnityEngine.UI.Text>() != null ? go.GetComponent<UnityEngine.UI.Text>().text : null;
 			bool button = go.GetComponent<tk2dUIItem>() != null || go.GetComponent<UnityEngine.UI.Button>() != null;
