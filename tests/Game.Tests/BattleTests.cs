@@ -131,6 +131,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void SpecialSkillReadiesOverDamagingTurnsAndFiresFromItsIconAndPassiveTriggersOnSupportHit()
 	{
+		Resources.Load<FieryHitPS>("ps/Fiery Hit").PercentChance = 1f; // the healer's passive, sure to trigger here
 		StartStage("1-1-2", 1, 9);
 		WanJiaQiu fire = Game.Team1PlayerUnits[0], healer = Game.Team1PlayerUnits[1];
 		UIUnitsPanelUnitIcon icon = SolvaraMonoSingleton<CoreGameBtmPanel>.Instance.UnitIcons[1];
@@ -230,6 +231,15 @@ public class BattleTests : GameTest
 		RunToNextTurn();
 		Assert.True(bat == null);
 		Assert.Equal(0, CoreGameManager.Earnings.PlayerExpEarned);
+
+		// the wave cleared, the next brings the boss: its guardian passive cuts the damage it takes, not all of it
+		WanJiaQiu striker = Game.Team1PlayerUnits[0];
+		striker.DealDamageToTargetInDmgObj(striker.CreateDamageObj(imp, imp.transform.position, 1000000, DamageType.Strike));
+		RunToNextTurn();
+		CreepUnit boss = Game.CreepUnits.Single(c => c);
+		Assert.True(boss.AssignedCreepUnitData.IsBoss);
+		striker.DealDamageToTargetInDmgObj(striker.CreateDamageObj(boss, boss.transform.position, 100, DamageType.Strike));
+		Assert.True(boss.CurHp < boss.TotMing);
 	}
 
 	/// <summary>The skills written for creeps: a creep holds them as its attacks or passives.</summary>
