@@ -57,7 +57,7 @@ public static class GameScenes
 
 	/// <summary>Build index 1: the map (world 0 with the portal to world 1, the special nodes and the battle tower
 	/// portal; world 1 with chapters 1 and 2; the battle tower), the chat overlay (hidden), the top bar (the package side
-	/// bar's first item, a button itself, in its scroll area), the bottom bar and the menu tutorial.</summary>
+	/// bar's first item, a button itself, in its scroll area), the bottom bar, the menu tutorial and the hall of fame button.</summary>
 	public static void MainMenu()
 	{
 		Root<CameraAnchor>();
@@ -101,6 +101,8 @@ public static class GameScenes
 		Root<MainMenuBtmBar>();
 		Root<MainMenuTutorialManager>();
 		Root<MainMenuManager>();
+		// The hall of fame button: its click event opens the hall of fame.
+		EngineHost.CreateSceneObject<tk2dUIItem>("HallOfFameBtn").OnClick += () => SolvaraMonoSingletonPanel<ArenaHallOfFamePanel>.Instance.AnimateIn();
 	}
 
 	static T World<T>(int id, Transform map) where T : AdventureMapWorld

@@ -28,13 +28,15 @@ public class AccountPnHandler   : BaseScreenHandler
         ddGender.AddOptions(gender_options);
     }
 
-    void Start()
+    // Filled each time the panel is shown, so it shows the user logged in now.
+    void OnEnable()
     {
         UserProfile user_profile = MelveLor.MelveLor.Instance.UserSession.CurrentUser;
 
         txtAccount.text = user_profile.UserName;
         ifNickName.text = user_profile.NickName;
         ifEmail.text = user_profile.Email;
+        ddGender.value = (int)user_profile.Gender;
     }
 
     public void OnBtnEditProfileClicked()

@@ -1,4 +1,5 @@
 using System.Text;
+using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
 
@@ -49,7 +50,8 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
 	}
 
 	/// <summary>
-	/// One line per stored message, oldest first, as "Sender: message".
+	/// One line per stored message, oldest first, as "Sender: message"; a unit broadcast, whose body
+	/// is a UserUnitChatBroadcast, as "Name summoned|captured|evolved Unit".
 	/// </summary>
 	void RefreshMessages()
 	{
@@ -58,7 +60,16 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
 
 		var sb = new StringBuilder();
 		foreach (var message in SolvaraMonoSingleton<ChatService>.Instance.Messages)
-			sb.Append(message.Sender).Append(": ").Append(message.Msg).Append('\n');
+		{
+			if (message.Type == ChatService.ChatMessageTypeEnum.UnitBroadcast)
+			{
+				var broadcast = JsonConvert.DeserializeObject<UserUnitChatBroadcast>(message.Msg);
+				string verb = broadcast.Type == UserUnitChatBroadcastType.Summon ? " summoned " : broadcast.Type == UserUnitChatBroadcastType.Capture ? " captured " : " evolved ";
+				sb.Append(broadcast.UserName).Append(verb).Append(SolvaraMonoSingleton<UnitDataService>.Instance.GetLocalGameUnitData(broadcast.UserUnit.UnitNum).Name).Append('\n');
+			}
+			else
+				sb.Append(message.Sender).Append(": ").Append(message.Msg).Append('\n');
+		}
 		MessagesTextMesh.text = sb.ToString();
 	}
 }

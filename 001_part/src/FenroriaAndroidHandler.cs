@@ -30,6 +30,7 @@ public class FenroriaAndroidHandler
 		BrarolinAndroidPlugin.OnStartTutorialComplete += r => bridge.CallStatic("trackTutorialStarts");
 		BrarolinAndroidPlugin.OnEndTutorialComplete += r => bridge.CallStatic("trackTutorialCompletes");
 		BrarolinAndroidPlugin.OnTrackEnterScreen += r => bridge.CallStatic("trackEnterScreen", r.screenName);
+		BrarolinAndroidPlugin.OnPauseGame += r => bridge.CallStatic("trackPauseGame");
 		BrarolinAndroidPlugin.OnLevelStart += r => bridge.CallStatic("trackLevelStarts", r.levelName, r.levelNumber);
 		BrarolinAndroidPlugin.OnLevelComplete += r => bridge.CallStatic("trackLevelCompletes");
 		BrarolinAndroidPlugin.OnAchievementComplete += r => bridge.CallStatic("trackAchievementCompletes", r.achievementName, r.achievementReward);

@@ -197,6 +197,7 @@ namespace MelveLor {
         }
 
         public static void pauseGameTracking() {
+            OnPauseGameInvok(null);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Resources (UnityEngine): Load reads <EngineHost.ResourcesPath>/<path>.<ext>:
 // a JSON {"type": "X", ...fields} is a ScriptableObject X, {"components": [{"type": "X", ...fields}, ...]} a prefab
-// GameObject (not in the scene); other files are TextAssets; missing art loads as a blank asset, anything else as null.
+// GameObject (not in the scene; an inline part may name the "parent" part it goes under and be "active": false);
+// other files are TextAssets; missing art loads as a blank asset, anything else as null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,19 +56,21 @@ namespace UnityEngine
 			{
 				JObject json = null;
 				try { json = JObject.Parse(File.ReadAllText(file)); } catch (JsonException) { }
-				if (json != null && (json["type"] != null || json["components"] != null)) return Build(json, name);
+				if (json != null && (json["type"] != null || json["components"] != null)) return Build(json, name, null);
 			}
 			return new TextAsset(File.ReadAllBytes(file)) { name = name };
 		}
 
-		// the prefab object whose components are being populated: inline objects of its fields become its children
+		// the prefab object whose components are being populated: inline objects of its fields become its children (a
+		// prefab loaded by its path is a root of its own)
 		static GameObject owner;
 
-		internal static Object Build(JObject json, string name)
+		internal static Object Build(JObject json, string name, GameObject parent)
 		{
 			if (json["components"] == null) return ScriptableObject.Create(FindType((string)json["type"]), name, so => { Populate(json, so); EngineHost.Fill(so, 0); });
-			var go = new GameObject(name, false);
-			if (owner != null) go.transform.SetParent(owner.transform, false);
+			// a "parent" part is one described before this one
+			var go = new GameObject(name, false) { activeSelfValue = (bool?)json["active"] ?? true };
+			if (parent != null) go.transform.SetParent(json["parent"] != null ? parent.transform.Find((string)json["parent"]) : parent.transform, false);
 			GameObject outer = owner;
 			owner = go;
 			try
@@ -138,7 +141,7 @@ namespace UnityEngine
 					return list;
 				}
 				if (token.Type == JTokenType.String) return Load((string)token, objectType);
-				Object built = token.Type == JTokenType.Object ? Build((JObject)token, field.Length > 0 ? field : objectType.Name) : null;
+				Object built = token.Type == JTokenType.Object ? Build((JObject)token, field.Length > 0 ? field : objectType.Name, owner) : null;
 				return built is GameObject && typeof(Component).IsAssignableFrom(objectType) ? ((GameObject)built).GetComponent(objectType) : built;
 			}
 		}

@@ -14,6 +14,7 @@ public abstract class GameTest : IDisposable
 	{
 		Directory.CreateDirectory(DataPath);
 		EngineHost.Reset(DataPath);
+		Input.ResetState(); // a key pressed in an earlier test is not down again when the frame count comes round
 		GameServer.Server.Start();
 	}
 

@@ -119,7 +119,8 @@ public class MenuTests : GameTest
 		Click(Dialog.OkBtn);
 
 		string name = "n" + Guid.NewGuid().ToString("N").Substring(0, 10);
-		rename.NameInput.Text = name;
+		Player.Run("click ChangeNamePanel(Clone)/NameInput/UIItem");
+		Player.Run("type " + name);
 		Click(rename.ConfirmBtn);
 		AssertDialog("Success");
 		Click(Dialog.OkBtn);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using MelveLor;
 using UnityEngine;
 using UnityEngine.UI;
@@ -122,6 +123,9 @@ public class SdkTests : GameTest
 	{
 		string name = RegisterAndLogIn();
 		Sdk.LogOut();
+		string other = NewName();
+		Assert.True(Await<Result>(h => Sdk.OnRegister += h, () => Sdk.Register(other, "secret", other + "@mail.test", "Ally", "US", "", Gender.Female, "")).Succeeded);
+		Sdk.LogOut();
 		EngineHost.RegisterScene(3, "Canvas", DemoScene.Build);
 		UnityEngine.SceneManagement.SceneManager.LoadScene(3);
 		Assert.True(EngineHost.RunUntil(() => Sdk.isGetAppInfo, 120));
@@ -147,8 +151,19 @@ public class SdkTests : GameTest
 		Assert.True(Sdk.UserSession.HasLoggedIn);
 		EngineHost.RunFrames(5);
 
+		Player.Run("click Canvas/pnContent/pnTracking/pnContentWhenPlaygoundInited/btnPauseGame");
+		Assert.Equal("com.fenroria.unitybridge.FenroRiaBridge.trackPauseGame()", AndroidJavaClass.Calls.Last());
 		Player.Run("click Canvas/btnGameAPIs");
 		Assert.True(GameObject.Find("Canvas/pnContent/pnGameAPIs").activeSelf);
 		Assert.False(tracking.activeSelf);
+
+		// after a log out and another login, the account panel shows the second user, gender included
+		Player.Run("click Canvas/btnAccountAPIs");
+		Player.Run("click Canvas/btnLogOutMain");
+		Assert.True(Await<Result>(h => Sdk.OnLogin += h, () => Sdk.Login(other, "secret")).Succeeded);
+		Player.Run("click Canvas/btnAccountAPIs");
+		var account = GameObject.Find("Canvas/pnContent/pnAccountAPIs").GetComponent<AccountPnHandler>();
+		Assert.Equal("Ally", account.ifNickName.text);
+		Assert.Equal((int)Gender.Female, account.ddGender.value);
 	}
 }

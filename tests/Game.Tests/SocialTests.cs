@@ -155,8 +155,7 @@ public class SocialTests : GameTest
 		Click("ArenaPanel(Clone)/_weeklyRewardsBtn");
 		Assert.Equal(arena.ArenaWeeklyRewardsList.Last().Name, Find("ArenaPanel(Clone)/_weeklyRewardsTab").GetComponentInChildren<ArenaPanelRewardScrollItem>().LeagueNameTextMesh.text);
 
-		SolvaraMonoSingletonPanel<ArenaHallOfFamePanel>.Instance.AnimateIn();
-		EngineHost.RunFrames(60);
+		Click("HallOfFameBtn");
 		Assert.Equal(arena.ArenaPrevRankingTopList[0].Name, Find("ArenaHallOfFamePanel(Clone)").GetComponentInChildren<ArenaHallOfFamePanelScrollItem>().NameTextMesh.text);
 		Click("ArenaHallOfFamePanel(Clone)/_battleTowerTabBtn");
 		Assert.NotNull(SolvaraMonoSingleton<BattleTowerService>.Instance.AllTimeRankingList);
@@ -239,9 +238,10 @@ public class SocialTests : GameTest
 		Click("AdventureMap/World0/Node/CoOpNode", 120);
 		var coOp = SolvaraMonoSingletonPanel<CoOpPanel>.Instance;
 		Assert.True(coOp.IsShowing);
-		Click("CoOpPanel(Clone)/_joinGameBtn");
-		coOp.HostNameInput.Text = "Aria";
-		Click("CoOpPanel(Clone)/_selectedTeamSearchGameBtn", 120);
+		Click("CoOpPanel(Clone)/_mainNode/_joinGameBtn");
+		Player.Run("click CoOpPanel(Clone)/_joinGameSelectTeam/_hostNameInput/UIItem");
+		Player.Run("type Aria");
+		Click("CoOpPanel(Clone)/_joinGameSelectTeam/_selectedTeamSearchGameBtn", 120);
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Equal("Game does not exist", SolvaraMonoSingletonPanel<DialogPanel>.Instance.DialogBoxText.text);
 
@@ -251,7 +251,7 @@ public class SocialTests : GameTest
 		Click("PreBattlePanel(Clone)/_startBtn", 120);
 		Assert.True(PhotonNetwork.inRoom);
 		Assert.True(coOp.IsShowing);
-		Click("CoOpPanel(Clone)/_startBattleBtn");
+		Click("CoOpPanel(Clone)/_joinedRoomNode/_startBattleBtn");
 		Assert.Equal("Cannot start game with only 1 player", SolvaraMonoSingletonPanel<DialogPanel>.Instance.DialogBoxText.text);
 	}
 
@@ -273,7 +273,9 @@ public class SocialTests : GameTest
 
 		Click("AdventureMap/World0/Node/CoOpNode", 120);
 		Click("CoOpPanel(Clone)/_worldChatBtn");
-		Assert.StartsWith("System: Connected to channel", Find("ChatInterface/FullFrameGO/MessagesTextMesh").GetComponent<TMPro.TextMeshPro>().text);
+		string messages = Find("ChatInterface/FullFrameGO/MessagesTextMesh").GetComponent<TMPro.TextMeshPro>().text;
+		Assert.StartsWith("System: Connected to channel", messages);
+		Assert.Contains(User.Name + " summoned " + SolvaraMonoSingleton<UnitDataService>.Instance.GetLocalGameUnitData(7).Name + "\n", messages);
 		Click("ChatInterface/FullFrameGO/CloseBtn");
 		Assert.False(SolvaraMonoSingleton<ChatInterface>.Instance.IsFullFrameShowing);
 	}
