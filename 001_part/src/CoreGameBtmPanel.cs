@@ -137,13 +137,13 @@ public class CoreGameBtmPanel : SolvaraMonoSingleton<CoreGameBtmPanel>
 
     /// <summary>
     /// A special skill fires only on its own team's turn, before the active unit has moved, from
-    /// the player who owns that unit, and while no other special skill is still running.
+    /// the player who owns that unit, and while no other special skill is still running; also while
+    /// the shot input is off, as in the tutorial's skill lesson.
     /// </summary>
     private void HandleUnitIconOnClick(WanJiaQiu unit)
     {
         CoreGameManager manager = SolvaraMonoSingleton<CoreGameManager>.Instance;
-        if (!SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput
-            || unit == null || unit.SSSkillBase == null || unit.SpecialSkillTurnsBeforeUsable > 0
+        if (unit == null || unit.SSSkillBase == null || unit.SpecialSkillTurnsBeforeUsable > 0
             || manager.CurActiveTeamIdx != unit.TeamIndex || !manager.IsOwnerOfCurActivePlayerUnit
             || manager.CurActivePlayerUnit == null || manager.CurActivePlayerUnit.HasMadeMoveYet)
         {

@@ -151,6 +151,7 @@ public class BattleTests : GameTest
 		Assert.Equal("", icon.SSCooldownTM.text);
 		int heals = 0;
 		foreach (WanJiaQiu unit in Game.Team1PlayerUnits) unit.AfterRecoverHp += (skill, hp) => heals++;
+		SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = false; // as in the tutorial's skill lesson
 		icon.UIItem.SimulateClick();
 		EngineHost.RunSeconds(3f);
 		Assert.Equal(2, heals);
@@ -275,9 +276,10 @@ public class BattleTests : GameTest
 		{
 			foreach (string kind in new[] { "fs", "ss", "ps" })
 				foreach (string name in Directory.GetFiles(Path.Combine(EngineHost.ResourcesPath, kind)).Select(Path.GetFileNameWithoutExtension))
-					// a skill that picks its targets at random may miss them all once: it gets a second go
+					// a skill that picks its targets at random may miss them all once: it gets a second go, with another seed
 					for (int attempt = 0; attempt < 2; attempt++)
 					{
+						CoreGameManager.Setup.RandomSeed += attempt;
 						// a fresh field: new creeps, the team at full health with no statuses (but a poison for the cleansers),
 						// a player turn not yet played, the holder and the active unit up close
 						EngineHost.RunUntil(() => Game.CurActivePlayerUnit != null && !Game.CurActivePlayerUnit.HasMadeMoveYet, 1200);
