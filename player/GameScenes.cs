@@ -56,8 +56,9 @@ public static class GameScenes
 	}
 
 	/// <summary>Build index 1: the map (world 0 with the portal to world 1, the special nodes and the battle tower
-	/// portal; world 1 with chapters 1 and 2; the battle tower), the chat overlay (hidden), the top bar (the package side
-	/// bar's first item, a button itself, in its scroll area), the bottom bar, the menu tutorial and the hall of fame button.</summary>
+	/// portal; world 1 with chapters 1 and 2; the battle tower with its portal back to world 0), the chat overlay (hidden),
+	/// the top bar (the package side bar's first item, a button itself, in its scroll area), the bottom bar, the menu
+	/// tutorial and the hall of fame button.</summary>
 	public static void MainMenu()
 	{
 		Root<CameraAnchor>();
@@ -81,7 +82,7 @@ public static class GameScenes
 			Node<AdventureMapNode>(story, "Chapter1", AdvMapNodeType.AdventureChapter, 1, 1),
 			Node<AdventureMapNode>(story, "Chapter2", AdvMapNodeType.AdventureChapter, 2, 1),
 		};
-		tower.Nodes = new AdventureMapNode[0];
+		tower.Nodes = new[] { Node<AdventureMapNode>(tower, "World0Portal", AdvMapNodeType.WorldPortal, 0, 0) };
 		tower.StageBtnTemplate = Node<AdventureMapBattleTowerStageNode>(tower, "StageBtnTemplate", AdvMapNodeType.BattleTowerStage, 0, GameGlobals.BATTLE_TOWER_WORLD_ID);
 		Set(map, "_worlds", new[] { hub, story, tower });
 		Finish(map);

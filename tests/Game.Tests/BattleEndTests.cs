@@ -151,6 +151,26 @@ public class BattleEndTests : GameTest
 		PullUser();
 		Assert.True(Data.User.Progression.StagesCleared["1-1-1"] > 1);
 		Assert.Single(Data.User.Units, u => u.UnitNum == 20);
+
+		// a first clear of 1-1-3 earns its gem reward (and the warden's kill gem)
+		Data.User.Progression.StagesCleared["1-1-2"] = Data.User.Progression.StagesCleared["1-1-1"];
+		Click(SolvaraMonoSingleton<AdventureMap>.Instance.FindNode(1, AdvMapNodeType.AdventureChapter, 1).UIItem, 2f);
+		Click(((AdventurePanelStageScrollItem)Panel<AdventurePanel>().StageQuickScroll.ScrollListItemInstances[2]).StartSPBtn);
+		Click(Btn(Panel<FriendListPanel>(), "_skipBtn"));
+		Click(Btn(Panel<PreBattlePanel>(), "_startBtn"), 0f);
+		Assert.True(EngineHost.RunUntil(() =>
+		{
+			if (SceneManager.GetActiveScene().name != "CoreGameScene") return false;
+			WanJiaQiu unit = Game.CurActivePlayerUnit;
+			if (unit != null && !unit.HasMadeMoveYet && SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput)
+			{
+				foreach (CreepUnit creep in Game.CreepUnits) unit.DealDamageToTargetInDmgObj(unit.CreateDamageObj(creep, creep.transform.position, 100000, DamageType.Strike));
+				SolvaraMonoSingleton<CoreGameInputController>.Instance.ForceTurnOver();
+			}
+			return Panel<StageEndPanel>().IsShowing;
+		}, 60 * 300));
+		Assert.Equal("1-1-3", CoreGameManager.Setup.StageId);
+		Assert.Equal(5 + 1, CoreGameManager.Earnings.GemsEarned);
 	}
 
 	[Fact]

@@ -187,17 +187,20 @@ public class BattleTests : GameTest
 		Assert.Equal(creep.TotMing - Mathf.RoundToInt(creep.TotMing * 0.05f) - 30, creep.CurHp);
 		Assert.Equal(atk, first.TotGongJi);
 
-		// the stunned unit's turn passes without a move; the stun is gone after it
+		// the stunned unit's turn passes without a move; the stun and its label are gone after it
 		Vector3 stunnedAt = second.transform.position;
+		Assert.True(second.StatusDisplayTextMesh.gameObject.activeInHierarchy);
 		RunToNextTurn();
 		Assert.Equal(stunnedAt, second.transform.position);
 		Assert.Null(second.StatusControl.Find<StunStatus>());
+		Assert.False(second.StatusDisplayTextMesh.gameObject.activeInHierarchy);
 
 		input.ForceTurnOver();
 		RunToNextTurn();
 		Assert.Equal(creep.TotMing - 2 * (Mathf.RoundToInt(creep.TotMing * 0.05f) + 30), creep.CurHp);
 		Assert.Empty(creep.StatusControl.Statuses);
 		Assert.Empty(first.StatusControl.Statuses);
+		Assert.False(creep.StatusDisplayTextMesh.gameObject.activeInHierarchy || first.StatusDisplayTextMesh.gameObject.activeInHierarchy);
 	}
 
 	[Fact]

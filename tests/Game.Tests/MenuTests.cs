@@ -337,7 +337,9 @@ public class MenuTests : GameTest
 		details.AnimateIn();
 		EngineHost.RunSeconds(1f);
 		details.transform.Find("_lockToggle").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.True(details.GetComponentsInChildren<UnitDescriptionPanelSkillNStatusScrollItem>().Length > 1);
 		Click(details.BackBtn);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<UnitDescriptionPanelSkillNStatusScrollItem>());
 		PullUser();
 		Assert.True(User.Units[0].Lock);
 

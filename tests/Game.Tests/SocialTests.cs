@@ -146,6 +146,10 @@ public class SocialTests : GameTest
 		Click("ArenaPanel(Clone)/_battlersTab/_refreshBtn");
 		Assert.NotSame(opponents, arena.OpponentList);
 		Assert.Equal(tickets - 1, User.Currencies.ArenaTickets);
+		Click("ArenaPanel(Clone)/_battlersTab/_victoryAuraViewMoreBtn");
+		Assert.EndsWith("per win: +1", Find("_victoryAuraBonusesRootGO/_victoryAuraDetailsGO").GetComponent<TMPro.TextMeshPro>().text);
+		Click("ArenaPanel(Clone)/_battlersTab/_victoryAuraBonusesCloseBtn");
+		Assert.Null(GameObject.Find("_victoryAuraDetailsGO"));
 
 		Click("ArenaPanel(Clone)/_rankingsBtn");
 		var ranked = Find("ArenaPanel(Clone)/_rankingsTab").GetComponentsInChildren<ArenaPanelRankingScrollItem>();
@@ -203,6 +207,7 @@ public class SocialTests : GameTest
 		stage = SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance.StageTab;
 		Click(stage.ChestsUIItem[0]);
 		Assert.True(SolvaraMonoSingletonPanel<RewardCollectionPanel>.Instance.IsShowing);
+		Assert.False(stage.ChestsUIItem[0].gameObject.activeInHierarchy);
 		Click(stage.ChestsUIItem[1]);
 		Click(SolvaraMonoSingletonPanel<GemOrAdDialogPanel>.Instance.ViewAdBtn);
 		Assert.Single(User.BattleTower.OpenedChests["1"]);
@@ -224,6 +229,7 @@ public class SocialTests : GameTest
 		Click(SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance.BackBtn);
 		Click(stage.RulesAndRewardsBtn);
 		Assert.True(SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance.BattleTowerRulesAndRewardsTab.gameObject.activeSelf);
+		Assert.Equal(SolvaraMonoSingleton<BattleTowerService>.Instance.RewardPool.Length, Find("BattleTowerRulesAndRewardsTab").GetComponentsInChildren<BattleTowerRulesAndRewardsTabRewardIcon>().Length);
 		Click(SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance.BackBtn);
 
 		Click(stage.UnitIcons[0].Btn);
@@ -231,6 +237,12 @@ public class SocialTests : GameTest
 		Click(stage.CoOpBtn, 120);
 		Assert.True(PhotonNetwork.inRoom);
 		Assert.True(SolvaraMonoSingletonPanel<CoOpPanel>.Instance.IsShowing);
+
+		// from the tower the map goes back to the hub and on to chapter 1
+		Click("AdventureMap/World100000/Node/World0Portal", 120);
+		Click("AdventureMap/World0/Node/World1Portal", 120);
+		Click("AdventureMap/World1/Node/Chapter1", 120);
+		Assert.True(SolvaraMonoSingletonPanel<AdventurePanel>.Instance.IsShowing);
 	}
 
 	[Fact]
