@@ -1,7 +1,8 @@
 // The start: does the Unity player's part and no more. It starts the server stand-in, registers the
 // scene builders (each creates its scene's root objects, as the scene files would), loads scene 0 and
 // runs frames. As the touch screen's stand-in it reads commands from standard input:
-// click <object path> (any part name[n]: the n-th of that name), tap <x> <y> (screen pixels from the top left),
+// click <object path> (any part name[n]: the n-th of that name; a Dropdown moves to its next option),
+// tap <x> <y> (screen pixels from the top left),
 // type <text> (on the keyboard a click or tap opened), key <KeyCode>, wait <seconds>, screen, quit;
 // drag <object path> <dx> <dy> or drag <object path> at <target path> (a press, a pull over a few frames, a release).
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
@@ -106,6 +107,12 @@ public static class Player
 					else if (target.GetComponent<UnityEngine.UI.Toggle>() != null && target.GetComponent<UnityEngine.UI.Toggle>().interactable)
 					{
 						target.GetComponent<UnityEngine.UI.Toggle>().isOn = !target.GetComponent<UnityEngine.UI.Toggle>().isOn;
+					}
+					else if (target.GetComponent<UnityEngine.UI.Dropdown>() != null && target.GetComponent<UnityEngine.UI.Dropdown>().interactable)
+					{
+						// the list opens and its next option is picked (after the last, the first)
+						UnityEngine.UI.Dropdown dropdown = target.GetComponent<UnityEngine.UI.Dropdown>();
+						dropdown.value = dropdown.options.Count > 0 ? (dropdown.value + 1) % dropdown.options.Count : 0;
 					}
 				}
 				catch (Exception e)
@@ -239,8 +246,8 @@ public static class Player
 		EngineHost.RunFrames(1);
 	}
 
-	/// <summary>Prints the active objects of the scene, with their paths and texts, then what OnGUI drew, each with the
-	/// centre of its box (the point to tap) and its size.</summary>
+	/// <summary>Prints the active objects of the scene, with their paths and texts (a dropdown's option shown, a toggle's
+	/// state), then what OnGUI drew, each with the centre of its box (the point to tap) and its size.</summary>
 	static void Screen()
 	{
 		Console.WriteLine("scene " + SceneManager.GetActiveScene().name);
@@ -248,11 +255,15 @@ public static class Player
 		{
 			string path = Part(go);
 			for (Transform t = go.transform.parent; t != null; t = t.parent) path = Part(t.gameObject) + "/" + path;
+			UnityEngine.UI.Dropdown dropdown = go.GetComponent<UnityEngine.UI.Dropdown>();
+			tk2dUIToggleButton toggle = go.GetComponent<tk2dUIToggleButton>();
 			string text = go.GetComponent<TMPro.TextMeshPro>() != null ? go.GetComponent<TMPro.TextMeshPro>().text
 				: go.GetComponent<UnityEngine.UI.Text>() != null ? go.GetComponent<UnityEngine.UI.Text>().text
-				: go.GetComponent<UnityEngine.UI.InputField>() != null ? go.GetComponent<UnityEngine.UI.InputField>().text : null;
+				: go.GetComponent<UnityEngine.UI.InputField>() != null ? go.GetComponent<UnityEngine.UI.InputField>().text
+				: dropdown != null && dropdown.options.Count > 0 ? dropdown.options[dropdown.value].text : null;
 			bool button = go.GetComponent<tk2dUIItem>() != null || go.GetComponent<UnityEngine.UI.Button>() != null;
-			string kind = button ? " [button]" : go.GetComponent<UnityEngine.UI.InputField>() != null ? " [input]"
+			string kind = toggle != null ? (toggle.IsOn ? " [toggle on]" : " [toggle off]") : button ? " [button]" : go.GetComponent<UnityEngine.UI.InputField>() != null ? " [input]"
+				: dropdown != null ? " [dropdown]"
 				: go.GetComponent<UnityEngine.UI.Toggle>() != null ? (go.GetComponent<UnityEngine.UI.Toggle>().isOn ? " [toggle on]" : " [toggle off]") : "";
 			if (text != null || kind != "") Console.WriteLine("  " + path + kind + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\""));
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
+using Newtonsoft.Json;
 
 [Serializable]
 public struct CoreGameEarnings {
@@ -64,14 +65,19 @@ public struct CoreGameEarnings {
         }
     }
     /// <summary>
-    /// Created on first read, since a default struct leaves the list null.
+    /// Created on first read, since a default struct leaves the list null. A save is read into a new
+    /// list through the setter, as the getter may run on a copy of the struct.
     /// </summary>
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
     public List<UserUnitData> CapturedUnits {
         get {
             if (_capturedUnits == null) {
                 _capturedUnits = new List<UserUnitData>(8);
             }
             return _capturedUnits;
+        }
+        set {
+            _capturedUnits = value;
         }
     }
 

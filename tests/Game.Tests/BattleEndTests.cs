@@ -182,7 +182,7 @@ public class BattleEndTests : GameTest
 	static string BattleState()
 	{
 		return Game.TurnNumber + " " + Game.WaveNumber + " " + Game.Team1CurHP + "/" + Game.Team1MaxHP
-			+ string.Concat(Game.CreepUnits.ConvertAll(c => " creep " + c.CurHp + " cd " + string.Join(",", c.AttackSkillsCooldown)))
+			+ string.Concat(Game.CreepUnits.ConvertAll(c => c == null ? " -" : " creep " + c.CurHp + " cd " + string.Join(",", c.AttackSkillsCooldown)))
 			+ string.Concat(Game.Team1PlayerUnits.ConvertAll(u => u == null ? " -" : " unit " + u.SpecialSkillTurnsBeforeUsable + " at " + u.transform.localPosition));
 	}
 
@@ -191,6 +191,9 @@ public class BattleEndTests : GameTest
 	{
 		StartStage();
 		CreepUnit imp = Game.CreepUnits[0];
+		// the shot finishes one imp, which is captured
+		imp.CurHp = 1;
+		imp.AssignedCreepUnitData.CaptureData = new[] { new CreepUnitCaptureData { UnitNum = 20, Chance = 1 } };
 		Shoot((imp.transform.position - Game.CurActivePlayerUnit.transform.position).normalized * 350f);
 		Assert.True(EngineHost.RunUntil(() => Data.SaveGame != null && Data.SaveGame.TurnNum == 1, 1800));
 		string state = BattleState();
@@ -203,6 +206,15 @@ public class BattleEndTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "CoreGameScene" && Game.CurActivePlayerUnit != null, 1200));
 		Assert.Equal(state, BattleState());
 		Assert.Equal(1, Data.SaveGame.ResumeCount);
+
+		// the capture is kept to the stage end and reaches the server
+		Assert.Single(CoreGameManager.Earnings.CapturedUnits);
+		CreepUnit last = Game.CreepUnits.Find(c => c != null);
+		last.CurHp = 1;
+		Shoot((last.transform.position - Game.CurActivePlayerUnit.transform.position).normalized * 350f);
+		Assert.True(EngineHost.RunUntil(() => Panel<StageEndPanel>().IsShowing && Game.SubmitGameComplete, 1800));
+		PullUser();
+		Assert.Single(Data.User.Units, u => u.UnitNum == 20);
 	}
 
 	[Fact]

@@ -239,6 +239,15 @@ public class MenuTests : GameTest
 		Assert.NotEqual("Let's check Collie Town out!", SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate("Let's check Collie Town out!"));
 		PullUser();
 		Assert.Equal(Language.Thai, User.PreferredLanguage);
+
+		// Simplified Chinese comes with the game: its pack is read from Resources
+		Click(BtmBar.SettingsBtn);
+		Click(Btn(Panel<SettingsPanel>(), "_languageBtn"));
+		Panel<LanguagePanel>().LanguageBtnGrp.SelectedIndex = 1;
+		Click(Panel<LanguagePanel>().ConfirmBtn, 0f);
+		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "PreLoadScene", 120));
+		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenuScene", 1200));
+		Assert.Equal("嗨，我是鲍勃！我们从雷恩半岛开始吧！", SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate("Hi, I'm Bob! Let's get started in Reyn Peninsular!"));
 	}
 
 	[Fact]

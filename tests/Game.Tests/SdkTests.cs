@@ -165,5 +165,13 @@ public class SdkTests : GameTest
 		var account = GameObject.Find("Canvas/pnContent/pnAccountAPIs").GetComponent<AccountPnHandler>();
 		Assert.Equal("Ally", account.ifNickName.text);
 		Assert.Equal((int)Gender.Female, account.ddGender.value);
+
+		// the gender picked on the panel is kept after edit profile and another login
+		Player.Run("click Canvas/pnContent/pnAccountAPIs/ddGender");
+		Assert.True(Await<Result>(h => Sdk.OnEditProfile += h, () => Player.Run("click Canvas/pnContent/pnAccountAPIs/btnEditProfile")).Succeeded);
+		Player.Run("click Canvas/btnLogOutMain");
+		Assert.True(Await<Result>(h => Sdk.OnLogin += h, () => Sdk.Login(other, "secret")).Succeeded);
+		Player.Run("click Canvas/btnAccountAPIs");
+		Assert.Equal((int)Gender.Other, account.ddGender.value);
 	}
 }
