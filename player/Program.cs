@@ -5,7 +5,8 @@
 // type <text> (on the keyboard a click or tap opened), key <KeyCode>, wait <seconds>, screen, quit;
 // drag <object path> <dx> <dy> or drag <object path> at <target path> (a press, a pull over a few frames, a release).
 // `--seconds N` ends a run without input; `--data <folder>` is the device's data folder, `--server <folder>`
-// where the server stand-in keeps its accounts between runs, `--policy` has the server show the privacy policy button.
+// where the server stand-in keeps its accounts between runs (and the Photon stand-in its rooms, shared by the runs that
+// name the same folder), `--policy` has the server show the privacy policy button.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -28,6 +29,7 @@ public static class Player
 		Directory.CreateDirectory(server);
 		GameServer.GameEndpoints.StatePath = Path.Combine(server, "accounts.json");
 		GameServer.AccountServer.StatePath = Path.Combine(server, "users.json");
+		PhotonNetwork.Folder = Path.Combine(server, "photon");
 		GameServer.Server.ShowPolicy = args.Contains("--policy");
 		Start(data, demo);
 		var commands = new BlockingCollection<string>();

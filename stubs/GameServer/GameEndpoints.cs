@@ -1,7 +1,8 @@
 // Stand-in for the game's web server endpoints (/<endpoint>.php). A request's form carries build, restarts, iv
 // and data (the JSON of its fields, AES-encrypted with that iv by the game's SolvaraAES); the answer is what each
 // caller reads: "error: ..." (or another plain word such as "duplicate"), plain text, or AES(JSON) with the same
-// iv. Accounts are kept in memory and start from the data set (GameData). A plain stand-in: it keeps the state
+// iv. Accounts are kept in memory and start from the data set (GameData); runs that share a StatePath take turns on
+// it (a lock file) and read it again after another run's change. A plain stand-in: it keeps the state
 // the replies need, and the records the game counts and reads back at its next start, and no more game rules than
 // the game's own code shows; store receipts are never accepted.
 using System;
@@ -79,6 +80,8 @@ namespace GameServer
 		static int referralCounter = 1000;
 		/// <summary>A file that keeps the accounts between runs (the start points it into its data folder); null keeps them in memory only.</summary>
 		public static string StatePath;
+		/// <summary>When this process last read or wrote StatePath: a later change is another run's, read again.</summary>
+		static DateTime stateTime;
 
 		/// <summary>The answer of one request, or null for a path the server does not have.</summary>
 		public static Reply Answer(string path, NameValueCollection form)
@@ -97,19 +100,22 @@ namespace GameServer
 
 			string answer;
 			lock (gate)
+			using (System.IO.FileStream runs = StatePath == null ? null : Lock(StatePath + ".lock"))
 			{
-				if (accounts.Count == 0)
-				{
-					if (StatePath != null && System.IO.File.Exists(StatePath))
-						JsonConvert.PopulateObject(System.IO.File.ReadAllText(StatePath), accounts, settings);
+				bool first = accounts.Count == 0;
+				if (StatePath != null && System.IO.File.Exists(StatePath) && System.IO.File.GetLastWriteTimeUtc(StatePath) != stateTime)
+					JsonConvert.PopulateObject(System.IO.File.ReadAllText(StatePath), accounts, settings);
+				if (first)
 					foreach (UserData seed in GameData.SeedUsers)
 						accounts[seed.MongoId] = new Account { User = seed };
-				}
 				try
 				{
 					answer = Dispatch(path.Substring(1, path.Length - 5), call);
 					if (StatePath != null)
+					{
 						System.IO.File.WriteAllText(StatePath, JsonConvert.SerializeObject(accounts, settings));
+						stateTime = System.IO.File.GetLastWriteTimeUtc(StatePath);
+					}
 				}
 				catch (Refusal refusal)
 				{
@@ -117,6 +123,16 @@ namespace GameServer
 				}
 			}
 			return answer == null ? null : Text(answer, "text/plain; charset=utf-8");
+		}
+
+		/// <summary>The file that one run at a time holds while it answers, as the runs on one folder share its accounts.</summary>
+		static System.IO.FileStream Lock(string path)
+		{
+			for (;;)
+			{
+				try { return new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None); }
+				catch (System.IO.IOException) { System.Threading.Thread.Sleep(5); }
+			}
 		}
 
 		static Reply Text(string text, string contentType)
@@ -434,7 +450,7 @@ namespace GameServer
 		static int Day(int timestamp) { return timestamp / 86400; }
 
 		/// <summary>A new 24-digit id whose first 8 hex digits are the time of creation, as the client reads them.</summary>
-		static string NewId() { return Now().ToString("x8") + (++idCounter).ToString("x16"); }
+		static string NewId() { return Now().ToString("x8") + Environment.ProcessId.ToString("x6") + (++idCounter).ToString("x10"); }
 
 		static string Enc(Call c, object value) { return EncText(c, JsonConvert.SerializeObject(value, settings)); }
 
@@ -778,6 +794,14 @@ namespace GameServer
 			{
 				a.CoOpCount++;
 				u.Records.ServerUpdated.CoopModeAttempted++;
+				// the partners play the same game and end it themselves
+				foreach (string uid in c.Get<string[]>("playersUid") ?? new string[0])
+					if (uid != u.MongoId && accounts.ContainsKey(uid))
+					{
+						accounts[uid].GameId = a.GameId;
+						accounts[uid].CoOpCount++;
+						accounts[uid].User.Records.ServerUpdated.CoopModeAttempted++;
+					}
 			}
 
 			FriendData[] strangers = coOp ? new FriendData[0] : accounts.Values.Where(x => x.User != u && !IsRelated(u, x.User.MongoId)).Take(3).Select(x => FriendOf(x.User)).ToArray();
@@ -1077,6 +1101,9 @@ namespace GameServer
 				if (unitId != null)
 					tower.UsedUnits[unitId] = tower.CurStageNum;
 			a.GameId = NewId();
+			// the friend plays the same game and ends it itself
+			if (c.Str("friend") != null && accounts.ContainsKey(c.Str("friend")))
+				accounts[c.Str("friend")].GameId = a.GameId;
 			a.User.Records.ServerUpdated.BattleTowerStagesAttempted++;
 			return Enc(c, new BattleTowerService.StartStageReturnData { RandomSeed = random.Next(), GameInstanceId = a.GameId, CoOpLeft = tower.CoOpLeft });
 		}
@@ -1090,6 +1117,9 @@ namespace GameServer
 				throw new Refusal("invalid game");
 			a.GameId = null;
 			BattleTowerData tower = Tower(a.User);
+			// a helper earns, and the floor it helped on is the host's
+			if (!c.Get<bool>("isHost"))
+				return Enc(c, new BattleTowerService.SubmitGameReturnData { BattleTowerData = tower, StaminaLeft = a.User.Currencies.Stamina, LastStamRegen = a.User.Currencies.LastStamRegen, UnitsCaptured = ApplyEarnings(a.User, c.Get<JObject>("earnings")) });
 			tower.CurStageTurnCount += c.Get<int>("turnCount");
 			if (c.Get<bool>("isStageCleared"))
 			{

@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN classic's PhotonView: RPC runs the [PunRPC] methods of the view's own object at once
-// when the local player is among the targets (offline, there is no other player to reach), passing a
-// PhotonMessageInfo when the method takes one.
+// when the local player is among the targets, and leaves the call for each other player it is meant for in the
+// room's folder (PhotonNetwork.sendRpc), where that player's run picks it up for its view of the same viewID,
+// passing a PhotonMessageInfo with the sender when the method takes one.
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -10,10 +11,16 @@ public class PhotonView : MonoBehaviour
 	public int viewID;
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
-		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered || (target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient))
-			return;
 		parameters = parameters ?? new object[0];
-		var info = new PhotonMessageInfo { sender = PhotonNetwork.player, photonView = this, timestamp = Time.realtimeSinceStartup };
+		if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient)
+			PhotonNetwork.sendRpc(viewID, methodName, parameters, target == PhotonTargets.MasterClient);
+		if (target == PhotonTargets.MasterClient ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered)
+			run(methodName, parameters, PhotonNetwork.player);
+	}
+
+	internal void run(string methodName, object[] parameters, PhotonPlayer sender)
+	{
+		var info = new PhotonMessageInfo { sender = sender, photonView = this, timestamp = Time.realtimeSinceStartup };
 		foreach (var behaviour in GetComponents<MonoBehaviour>())
 		{
 			var method = rpcMethod(behaviour.GetType(), methodName);

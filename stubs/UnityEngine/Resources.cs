@@ -1,6 +1,7 @@
 // Stand-in for Unity's Resources (UnityEngine): Load reads <EngineHost.ResourcesPath>/<path>.<ext>:
 // a JSON {"type": "X", ...fields} is a ScriptableObject X, {"components": [{"type": "X", ...fields}, ...]} a prefab
-// GameObject (not in the scene; an inline part may name the "parent" part it goes under and be "active": false);
+// GameObject (not in the scene; an inline part may name the "parent" part it goes under and be "active": false; a
+// reference field "." is the component of the field's type on the part's own object, added when it has none);
 // other files are TextAssets; missing art loads as a blank asset, anything else as null.
 using System;
 using System.Collections;
@@ -140,6 +141,7 @@ namespace UnityEngine
 						if (objectType.IsArray) list[i] = items[i]; else list.Add(items[i]);
 					return list;
 				}
+				if (token.Type == JTokenType.String && (string)token == ".") return owner.GetComponent(objectType) ?? owner.Add(objectType);
 				if (token.Type == JTokenType.String) return Load((string)token, objectType);
 				Object built = token.Type == JTokenType.Object ? Build((JObject)token, field.Length > 0 ? field : objectType.Name, owner) : null;
 				return built is GameObject && typeof(Component).IsAssignableFrom(objectType) ? ((GameObject)built).GetComponent(objectType) : built;

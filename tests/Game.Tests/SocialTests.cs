@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -236,6 +239,9 @@ public class SocialTests : GameTest
 	[Fact]
 	public void CoOpJoiningFailsOfflineAndAHostedRoomWantsASecondPlayerToStart()
 	{
+		EngineHost.RegisterScene(2, "CoreGameScene", BattleScene.Build);
+		string server = Path.Combine(DataPath, "server"), folder = PhotonNetwork.Folder;
+		PhotonNetwork.Folder = Path.Combine(server, "photon");
 		OpenMenu();
 		Click("AdventureMap/World0/Node/CoOpNode", 120);
 		var coOp = SolvaraMonoSingletonPanel<CoOpPanel>.Instance;
@@ -255,6 +261,43 @@ public class SocialTests : GameTest
 		Assert.True(coOp.IsShowing);
 		Click("CoOpPanel(Clone)/_joinedRoomNode/_startBattleBtn");
 		Assert.Equal("Cannot start game with only 1 player", SolvaraMonoSingletonPanel<DialogPanel>.Instance.DialogBoxText.text);
+		Click("DialogPanel(Clone)/OkBtn");
+
+		// a second run of the start, on the same --server folder, signs up and joins by the host's name
+		var joiner = Process.Start(new ProcessStartInfo("dotnet", "player.dll --data \"" + Path.Combine(DataPath, "joiner") + "\" --server \"" + server + "\"")
+			{ WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true });
+		try
+		{
+			joiner.BeginOutputReadLine();
+			joiner.StandardInput.Write(string.Join("\n", "wait 5", "click LanguagePanel(Clone)/LanguageBtnGrp/ToggleBtns[0]", "click LanguagePanel(Clone)/ConfirmBtn", "wait 5",
+				"click PreLoadSceneManager/SkipTutorialBtn", "wait 2", "click DialogPanel(Clone)/OkBtn", "wait 3", "click InitialUnitSelectionPanel(Clone)/_unitSelectionBtns[0]",
+				"click InitialUnitSelectionPanel(Clone)/_okBtn", "wait 3", "click LoginPanel(Clone)/NameInput/UIItem", "type Rival2", "click LoginPanel(Clone)/GuestLoginBtn", "wait 10",
+				"click MainMenuBtmBar/AdditionalUI/_coOpHotkey", "wait 3", "click CoOpPanel(Clone)/_mainNode/_joinGameBtn", "click CoOpPanel(Clone)/_joinGameSelectTeam/_hostNameInput/UIItem",
+				"type " + User.Name, "click CoOpPanel(Clone)/_joinGameSelectTeam/_selectedTeamSearchGameBtn", ""));
+			joiner.StandardInput.Flush();
+			Assert.True(RunUntilInRealTime(() => PhotonNetwork.room.playerCount == 2, 120), "the second player joins");
+			Assert.Contains(coOp.GetComponentsInChildren<CoOpPanelJoinedRoomPlayerScrollItem>(), x => x.UsernameTextMesh.text == "Rival2");
+
+			Click("CoOpPanel(Clone)/_joinedRoomNode/_startBattleBtn");
+			// both load the battle: the joiner takes its seat (playerIdx 1) when the host's StartCoOpGame reaches it
+			Assert.True(RunUntilInRealTime(() => SceneManager.GetActiveScene().name == "CoreGameScene" && 1.Equals(PhotonNetwork.playerList[1].customProperties["playerIdx"]), 60));
+			Assert.Equal(GameModeEnum.Coop, CoreGameManager.Setup.GameMode);
+			Assert.Equal(new[] { User.Name, "Rival2" }, CoreGameManager.Setup.CoopPlayerNames);
+		}
+		finally
+		{
+			joiner.Kill(true);
+			joiner.WaitForExit();
+			PhotonNetwork.Folder = folder;
+		}
+	}
+
+	/// <summary>Runs frames until the condition holds or the seconds (of real time: another run is at work) are over.</summary>
+	static bool RunUntilInRealTime(Func<bool> condition, int seconds)
+	{
+		for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); !condition() && DateTime.UtcNow < end; Thread.Sleep(10))
+			EngineHost.RunFrames(1);
+		return condition();
 	}
 
 	[Fact]
