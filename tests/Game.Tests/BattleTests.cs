@@ -27,7 +27,8 @@ public class BattleTests : GameTest
 			Assert.True(success);
 			UserUnitData[] units = team.Select(n => new UserUnitData { UnitNum = n }).ToArray();
 			CoreGameManager.IsLoadingSavedGame = false;
-			CoreGameManager.Setup = new CoreGameSetup { GameMode = GameModeEnum.Story, RandomSeed = data.RandomSeed, GameInstanceId = data.GameInstanceId,
+			CoreGameManager.Setup = new CoreGameSetup { GameMode = GameModeEnum.Story, RandomSeed = 1, // the same layout each run
+				GameInstanceId = data.GameInstanceId,
 				Team1StartingUnits = units, Team1UnitsPlayerIdx = new int[units.Length], TeamIdx = 1, WorldId = world.Id, ChapterId = chapter.Id,
 				StageId = stageId, StageData = data.StageData, WorldType = world.Type };
 			SceneManager.LoadScene(2);
