@@ -249,7 +249,7 @@ public class SocialTests : GameTest
 	}
 
 	[Fact]
-	public void CoOpJoiningFailsOfflineAndAHostedRoomWantsASecondPlayerToStart()
+	public void CoOpJoinFailsForAWrongHostAndAHostedRoomStartsOnceASecondRunJoins()
 	{
 		EngineHost.RegisterScene(2, "CoreGameScene", BattleScene.Build);
 		string server = Path.Combine(DataPath, "server"), folder = PhotonNetwork.Folder;
