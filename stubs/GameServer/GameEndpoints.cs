@@ -1138,8 +1138,8 @@ namespace GameServer
 			return Enc(c, new BattleTowerService.SubmitGameReturnData { BattleTowerData = tower, StaminaLeft = a.User.Currencies.Stamina, LastStamRegen = a.User.Currencies.LastStamRegen, UnitsCaptured = captured });
 		}
 
-		/// <summary>A chest opened with gems is the rare one. GemsLeft is the balance before a gem reward, which the
-		/// client adds itself.</summary>
+		/// <summary>A chest opened with gems is the rare one: it gives the floor's rare reward, the one the stage tab
+		/// shows. GemsLeft is the balance before a gem reward, which the client adds itself.</summary>
 		static string TowerOpenChest(Call c)
 		{
 			UserData u = Me(c).User;
@@ -1156,7 +1156,7 @@ namespace GameServer
 				tower.OpenedRareChests = tower.OpenedRareChests.Concat(new[] { c.Int("stageNum") }).ToArray();
 
 			RewardData[] pool = rare ? GameData.BattleTower.RareRewards : GameData.BattleTower.RewardPool;
-			RewardData reward = pool[random.Next(pool.Length)];
+			RewardData reward = rare && c.Int("stageNum") <= tower.StageRareRewards.Length ? tower.StageRareRewards[c.Int("stageNum") - 1] : pool[random.Next(pool.Length)];
 			int gemsLeft = u.Currencies.Gems;
 			Grant(u, reward, new List<UserUnitData>(), new Dictionary<string, int>());
 			return Enc(c, new BattleTowerService.OpenChestReturnData { IsRareChest = rare, Reward = reward, GemsLeft = gemsLeft });

@@ -1,6 +1,7 @@
 // Stand-in for the Job/JobManager coroutine helper: a Job runs an IEnumerator as a coroutine of a hidden
 // MonoBehaviour (nested IEnumerators and yield instructions are the engine's), from the frame after Make so that
-// callers can subscribe to jobComplete first; Kill stops it. jobComplete tells whether it was killed.
+// callers can subscribe to jobComplete first; Kill stops it. jobComplete tells whether it was killed. The manager lives
+// in the scene it was made in, so a job ends with that scene as the scene's own coroutines do.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -15,9 +16,7 @@ public class JobManager : MonoBehaviour
 		{
 			if (_instance == null)
 			{
-				var go = new GameObject("JobManager");
-				DontDestroyOnLoad(go);
-				_instance = go.AddComponent<JobManager>();
+				_instance = new GameObject("JobManager").AddComponent<JobManager>();
 			}
 			return _instance;
 		}

@@ -295,6 +295,7 @@ public class BattleEndTests : GameTest
 		Click(Panel<DialogPanel>().OkBtn);
 		Data.User.Progression.StagesCleared["1-1-1"] = 1;
 		Click(Btn(Panel<AutoBattlePanel>(), "_autoBattleBtn"));
+		Click(Btn(Panel<AutoBattlePanel>(), "_autoReplayBtn"));
 		Click(Panel<AutoBattlePanel>().BackBtn, 0f);
 		Assert.True(EngineHost.RunUntil(() => Game.CurActivePlayerUnit.HasMadeMoveYet, 300), "the AI did not shoot");
 
@@ -308,12 +309,16 @@ public class BattleEndTests : GameTest
 		{
 			Click(Panel<DialogPanel>().OkBtn, 0f);
 			TapThroughLoadingOverlay();
+			EngineHost.RunSeconds(3f);
 		}
 		finally
 		{
 			Console.SetOut(console);
 		}
 		Assert.Contains("Single Player: Incomplete Game", log.ToString());
+		// the battle's AI jobs end with its scene
+		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.Null(GameObject.Find("StageEndPanel(Clone)"));
 	}
 
 	[Fact]

@@ -151,8 +151,10 @@ public class SocialTests : GameTest
 		Assert.Equal(tickets - 1, User.Currencies.ArenaTickets);
 		Click("ArenaPanel(Clone)/_battlersTab/_victoryAuraViewMoreBtn");
 		Assert.EndsWith("per win: +1", Find("_victoryAuraBonusesRootGO/_victoryAuraDetailsGO").GetComponent<TMPro.TextMeshPro>().text);
-		Click("ArenaPanel(Clone)/_battlersTab/_victoryAuraBonusesCloseBtn");
+		Assert.Equal(5, Find("_victoryAuraBonusesRootGO").GetComponentsInChildren<TMPro.TextMeshPro>().Count(x => x.text.StartsWith("Level ")));
+		Click("_victoryAuraBonusesRootGO/_victoryAuraBonusesCloseBtn");
 		Assert.Null(GameObject.Find("_victoryAuraDetailsGO"));
+		Assert.Null(GameObject.Find("_victoryAuraBonusesCloseBtn"));
 
 		Click("ArenaPanel(Clone)/_rankingsBtn");
 		var ranked = Find("ArenaPanel(Clone)/_rankingsTab").GetComponentsInChildren<ArenaPanelRankingScrollItem>();
@@ -217,8 +219,16 @@ public class SocialTests : GameTest
 		Click(stage.ChestsUIItem[1]);
 		Click(SolvaraMonoSingletonPanel<GemOrAdDialogPanel>.Instance.GemBtn);
 		Assert.Equal(2, User.BattleTower.OpenedChests["1"].Length);
+		// the rare chest gives the floor's own rare reward and marks it collected; floor 2's is a unit whose icon opens its details
+		EngineHost.RunSeconds(2f);
+		Assert.Equal("Gem x " + User.BattleTower.StageRareRewards[0].Qty, Find("RewardCollectionPanel(Clone)/DialogBoxText").GetComponent<TMPro.TextMeshPro>().text);
+		Assert.True(stage.RareRewardCollectedNodeGO.activeInHierarchy);
 
 		Click(stage.RightBtn);
+		Assert.False(stage.RareRewardCollectedNodeGO.activeInHierarchy);
+		Click(stage.RareRewardIcon.Btn);
+		Assert.Equal(User.BattleTower.StageRareRewards[1].Params[0], SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.UserUnitToShow.UnitNum);
+		Click(SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.BackBtn);
 		int gems = User.Currencies.Gems;
 		Click(stage.UnitIcons[0].Btn);
 		Click(SolvaraMonoSingletonPanel<BattleTowerPanel>.Instance.InventoryTab.GetComponentsInChildren<UnitSelectionGridUnitIcon>().First(x => x.AssociatedPlayerUnitData == unit).UIItem);
