@@ -132,18 +132,20 @@ public class BattleTests : GameTest
 	[Fact]
 	public void SpecialSkillReadiesOverDamagingTurnsAndFiresFromItsIconAndPassiveTriggersOnSupportHit()
 	{
-		Resources.Load<FieryHitPS>("ps/Fiery Hit").PercentChance = 1f; // the healer's passive, sure to trigger here
+		Resources.Load<FieryHitPS>("ps/Fiery Hit").PercentChance = 1f; // the fire unit's passive, sure to trigger here
 		StartStage("1-1-2", 1, 9);
 		WanJiaQiu fire = Game.Team1PlayerUnits[0], healer = Game.Team1PlayerUnits[1];
 		UIUnitsPanelUnitIcon icon = SolvaraMonoSingleton<CoreGameBtmPanel>.Instance.UnitIcons[1];
 		Assert.Equal("3", icon.SSCooldownTM.text);
 
 		// the bumped ally's support hits carry its passive (Fiery Hit: the target takes more damage)
+		var added = new List<StatusData>(); // a creep that the hits kill takes its statuses with it
+		foreach (CreepUnit creep in Game.CreepUnits) creep.StatusControl.AfterAddingStatus += added.Add;
 		Shoot(fire, Game.CreepUnits.First(c => c).transform.position);
 		RunToNextTurn();
 		Shoot(healer, fire.transform.position);
 		RunToNextTurn();
-		Assert.Contains(Game.CreepUnits.Where(c => c).SelectMany(c => c.StatusControl.Statuses), st => st.Name == "Fiery Hit" && st is DefenseBoostStatus);
+		Assert.Contains(added, st => st.Name == "Fiery Hit" && st is DefenseBoostStatus);
 		Shoot(fire, Game.CreepUnits.First(c => c).transform.position);
 		RunToNextTurn();
 
