@@ -27,7 +27,7 @@ public class BattleTests : GameTest
 			Assert.True(success);
 			UserUnitData[] units = team.Select(n => new UserUnitData { UnitNum = n }).ToArray();
 			CoreGameManager.IsLoadingSavedGame = false;
-			CoreGameManager.Setup = new CoreGameSetup { GameMode = GameModeEnum.Story, RandomSeed = 1, // the same layout each run
+			CoreGameManager.Setup = new CoreGameSetup { GameMode = GameModeEnum.Story, RandomSeed = 1, // the skills' rolls repeat each run (the engine's Random does not)
 				GameInstanceId = data.GameInstanceId,
 				Team1StartingUnits = units, Team1UnitsPlayerIdx = new int[units.Length], TeamIdx = 1, WorldId = world.Id, ChapterId = chapter.Id,
 				StageId = stageId, StageData = data.StageData, WorldType = world.Type };
