@@ -36,6 +36,7 @@ public class AbilityHitEffect : PooledAnimationEffect {
         position.y += Random.Range(-maxRadius/4.0f, maxRadius/4.0f);
         // Each later hit sits 0.001 closer to the camera so overlapping flashes do not z-fight.
         position.z = -23 - (0.001f * _numCountOnFrame);
+        _numCountOnFrame++;
 
         transform.position = position;
 
