@@ -120,11 +120,11 @@ public class ArenaHallOfFamePanel : NonStackablePanel<ArenaHallOfFamePanel>
                         LoadSpinnerDialogPanel.Instance.AnimateIn();
 
                         // The callback ignores isSuccessful. On failure the list stays null,
-                        // HandleLoadIfReady returns false, and the spinner is not dismissed by
-                        // this panel.
+                        // HandleLoadIfReady returns false, and the spinner is dismissed here.
                         ArenaService.Instance.GetArenaPrevTopRankings((isSuccessful) =>
                             {
-                                HandleLoadIfReady();
+                                if (!HandleLoadIfReady())
+                                    LoadSpinnerDialogPanel.Instance.AnimateOut(false);
                             }
                         );
                     }
@@ -147,7 +147,8 @@ public class ArenaHallOfFamePanel : NonStackablePanel<ArenaHallOfFamePanel>
                             _lastBattleTowerRankingPull = GeneralService.Instance.ServerTimestamp;
                             // If the player switches tabs before this returns, _activeTab has
                             // changed, so this call shows whichever tab is active now.
-                            HandleLoadIfReady();
+                            if (!HandleLoadIfReady())
+                                LoadSpinnerDialogPanel.Instance.AnimateOut(false);
                         }
                     );
                 }
@@ -165,7 +166,8 @@ public class ArenaHallOfFamePanel : NonStackablePanel<ArenaHallOfFamePanel>
                     {
                         // Same as the tower tab: the timestamp is set whatever isSuccessful is.
                         _lastCoOpRankingPull = GeneralService.Instance.ServerTimestamp;
-                        HandleLoadIfReady();
+                        if (!HandleLoadIfReady())
+                            LoadSpinnerDialogPanel.Instance.AnimateOut(false);
                     });
                 }
                 break;

@@ -607,7 +607,7 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
 	
 	/// <summary>
 	/// Replaces the all-time list on success. On error the previous list remains and onComplete is
-	/// not called.
+	/// called with false.
 	/// </summary>
 	public void GetAllTimeRankingList(Action<bool> onComplete)
 	{
@@ -632,6 +632,8 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
 			if (www.text.StartsWith("error:"))
 			{
 				Debug.LogError("WWW call to [" + www.url + "] resulted in error [" + www.text + "]!");
+				if (onComplete != null)
+					onComplete(false);
 				return true;
 			}
 			

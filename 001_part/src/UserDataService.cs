@@ -2176,8 +2176,8 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
     }
 
     /// <summary>
-    /// Fetches the co-op ranking list and replaces the cached CoOpRankingList. onComplete is called
-    /// only on success, with true.
+    /// Fetches the co-op ranking list and replaces the cached CoOpRankingList. onComplete gets true
+    /// on success and false on an error reply.
     /// </summary>
     public void GetCoOpRankingList(Action<bool> onComplete) {
         var www = new WWWForm();
@@ -2196,6 +2196,8 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
             } else {
                 if (www2.text.StartsWith("error:")) {
                     Debug.LogError("WWW call to [" + www2.url + "] resulted in error [" + www2.text + "]!");
+                    if (onComplete != null)
+                        onComplete(false);
                     return true;
                 } else {
                     if (Debug.isDebugBuild)
