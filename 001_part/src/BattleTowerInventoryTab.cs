@@ -77,9 +77,9 @@ public class BattleTowerInventoryTab : SolvaraMonoBehaviour
 
 	void Refresh(bool bruteForce = true)
 	{
-		// Rows of five, one extra slot counted for the remove icon. For example, 10 units give (10
-		// - 1) / 5 + 1 = 2.
-		var contentLength = (SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.Count - 1) / 5 + 1;
+		// Rows of five, one extra slot counted for the remove icon. For example, 10 units give 10
+		// / 5 + 1 = 3.
+		var contentLength = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.Count / 5 + 1;
 
 		_unitsSelectionGrid.SetContentLength(contentLength);
 
