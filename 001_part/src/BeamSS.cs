@@ -187,11 +187,15 @@ public class BeamSS : SpecialSkillBase
 				{
 					if (targets.Count <= 0)
 					{
+						Deactivate();
+						CoreGameInputController.Instance.EnableUserInput = true;
 						yield break;
 					}
 					int targetIdx = i % targets.Count;
 					if (targets[targetIdx].Unit == null)
 					{
+						Deactivate();
+						CoreGameInputController.Instance.EnableUserInput = true;
 						yield break;
 					}
 					Vector2 direction = targets[targetIdx].Unit.transform.position - _unitEntity.transform.position;
