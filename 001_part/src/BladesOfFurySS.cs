@@ -66,6 +66,8 @@ public class BladesOfFurySS : SpecialSkillBase
 			}
 			if (target == null)
 			{
+				Deactivate();
+				CoreGameInputController.Instance.EnableUserInput = true;
 				yield break;
 			}
 			// The offset is at most half the target's radius and never more than 100 units.
