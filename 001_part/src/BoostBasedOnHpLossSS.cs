@@ -95,6 +95,10 @@ public class BoostBasedOnHpLossSS : SpecialSkillBase {
     }
 
     if (target == null) {
+      Deactivate();
+      if (userUnit != null) {
+        CoreGameInputController.Instance.EnableUserInput = true;
+      }
       yield break;
     }
 
