@@ -52,13 +52,14 @@ public class CalendarPanel : NonStackablePanel<CalendarPanel> {
         }
 
         if (!_isInitialised || reset) {
-            _isInitialised = true;
-
-            // With no data or all 28 days already collected the panel closes, but the setup below
-            // still runs and dereferences _calendarData.
+            // With no data or all 28 days already collected the panel closes and the setup below
+            // is skipped.
             if (_calendarData == null || SolvaraMonoSingleton<PersistentDataController>.Instance.User.CalendarRecords.NumOfCalendarCollectionThisMonth >= 28) {
                 AnimateOut(true);
+                return;
             }
+
+            _isInitialised = true;
 
             // The grid and the back handler are created once; a reset only refreshes contents, so
             // the handler is not subscribed twice.
