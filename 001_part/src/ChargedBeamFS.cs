@@ -178,7 +178,7 @@ public class ChargedBeamFS : FriendshipSkillBase
             }
             // A random pick can land on a null slot, so it retries up to 50 times. If every pick
             // is null, target stays null and the beam loop exits.
-            for (int i = 0; i < 50 && target == null; i++)
+            for (int i = 0; i < 50 && target == null && targets.Length > 0; i++)
             {
                 target = targets[_random.Range(0, targets.Length)];
             }
