@@ -185,10 +185,12 @@ public class ChatService : SolvaraMonoSingleton<ChatService>
 			{
 				// All non-digit characters are stripped and the rest is parsed as the ban end
 				// time, compared against the server timestamp. If parsing fails, TryParse writes 0
-				// there. Processing then continues into JSON parsing of the same "banned:" text.
+				// there. Processing then stops without JSON parsing of the "banned:" text.
 				int.TryParse (Regex.Replace (www.text, "[^0-9]", string.Empty), out PersistentDataController.Instance.User.DisableChatTillTime);
 				if(OnChatBan != null)
 					OnChatBan ();
+				_isGetting = false;
+				return true;
 			}
 				
 			string decrypted = www.text; 
@@ -304,6 +306,7 @@ public class ChatService : SolvaraMonoSingleton<ChatService>
 				int.TryParse (Regex.Replace (www.text, "[^0-9]", string.Empty), out PersistentDataController.Instance.User.DisableChatTillTime);
 				if(OnChatBan != null)
 					OnChatBan();
+				return true;
 			}
 
 			string decrypted = www.text; 	
@@ -326,7 +329,11 @@ public class ChatService : SolvaraMonoSingleton<ChatService>
 			_curChannel = channel;
 
 			if(whisperIds != null)
+			{
+				if(returnData.Msgs == null)
+					returnData.Msgs = new List<ChatMessage>();
 				returnData.Msgs.Insert(0, new ChatMessage{Msg = msg, Sender = "To: " +  whisperIds[0], Type = ChatMessageTypeEnum.Whisper, MicroTS = 0f});
+			}
 
 			if (returnData.Msgs != null) 
 			{
