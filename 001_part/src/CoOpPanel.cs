@@ -588,11 +588,13 @@ public class CoOpPanel : NonStackablePanel<CoOpPanel>
 			}
 		}
 
+		startTime = Time.timeSinceLevelLoad;
 		while (!PhotonNetwork.networkingPeer.insideLobby)
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("CO-OP", "Connected!\nAuthenticating...", null, null, true, false);
 			yield return null;
-			if (PhotonNetwork.connectionStateDetailed == ClientState.Disconnected)
+			if (PhotonNetwork.connectionStateDetailed == ClientState.Disconnected 
+			    || Time.timeSinceLevelLoad - startTime > 10f)
 			{
 				SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("CO-OP", "Fail to join server!", "Ok", null, true, false);
 				yield break;
@@ -672,9 +674,16 @@ public class CoOpPanel : NonStackablePanel<CoOpPanel>
 			}
 		}
 
+		startTime = Time.timeSinceLevelLoad;
 		while (!PhotonNetwork.networkingPeer.insideLobby)
 		{
 			yield return null;
+			if (PhotonNetwork.connectionStateDetailed == ClientState.Disconnected 
+			    || Time.timeSinceLevelLoad - startTime > 10f)
+			{
+				SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("CO-OP", "Fail to join server!", "Ok", null, true, false);
+				yield break;
+			}
 		}
 
 		startTime = Time.timeSinceLevelLoad;
@@ -1222,6 +1231,10 @@ public class CoOpPanel : NonStackablePanel<CoOpPanel>
 		CoreGameSetup setup = JsonConvert.DeserializeObject<CoreGameSetup>(SolvaraAES.Instance.Decrypt(coreGameSetupString));
 
 		var plrList = PhotonNetwork.playerList;
+		System.Array.Sort(plrList, delegate (PhotonPlayer x, PhotonPlayer y)
+		{
+			return x.ID.CompareTo(y.ID);
+		});
 		for (int i = 0; i < plrList.Length; ++i)
 		{
 			if (plrList[i] == PhotonNetwork.player)
