@@ -199,7 +199,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
   {
     var userUnit2 = SolvaraMonoSingleton<CoreGameManager>.Instance.CurActivePlayerUnit;
     // Resetting here means each turn's search starts from scratch.
-    _highestScoreMove = -1;
+    _highestScoreMove = int.MinValue;
     _highestScoreDirection = Vector2.zero;
     while (_searchBestMove)
     {
