@@ -56,7 +56,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
         while (!_textAppearSlowlyJob.Completed) yield return null;
 
         // Ross - TALK
-        SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetCutsceneSpriteByName("bobRossAngry");
+        SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetCutsceneSpriteByName("rossAngry");
         // Right-side speakers use scale one and y 440, the same as the opening speaker, so that
         // scale and height match when portraits switch.
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale = new Vector3(1f, 1f, 1f);
