@@ -27,7 +27,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
         _textAppearSlowlyJob = Job.Make(TextAppearSlowlyCoroutine("I don't like this mountain...", true));
         while (!_textAppearSlowlyJob.Completed) yield return null;
 
-        CutscenesPanel.Instance.CutsceneSprites[0].sprite = DynamicAssetsManager.Instance.GetCutsceneSpriteByName("bobHappy");
+        CutscenesPanel.Instance.CutsceneSprites[0].sprite = DynamicAssetsManager.Instance.GetCutsceneSpriteByName("godfreyHappy");
         // A negative x scale mirrors the portrait so that a character on the left faces inward.
         CutscenesPanel.Instance.CutsceneSprites[0].transform.localScale = new Vector3(-1f, 1f, 1f);
         CutscenesPanel.Instance.CutsceneSprites[0].transform.localPosition = new Vector3(-240f, 440f, .5f);
