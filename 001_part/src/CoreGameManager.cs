@@ -1815,15 +1815,14 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
             InitialisePlayerUnits();
         }
         
-        // Current HP is set before max, so it is clamped against the old max; a saved current
-        // above the old max is cut down.
-        Team1CurHP = savedState.Team1CurHp;
+        // Max HP is set before current, so the saved current is clamped against the restored max.
         Team1MaxHP = savedState.Team1MaxHp;
+        Team1CurHP = savedState.Team1CurHp;
 
         if (Setup.GameMode == GameModeEnum.Duel)
         {
-            Team2CurHP = savedState.Team2CurHp;
             Team2MaxHP = savedState.Team2MaxHp;
+            Team2CurHP = savedState.Team2CurHp;
         }
 
         // Wave number is set after the creeps are built, since the comparison above needs the
@@ -2011,7 +2010,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 
         // trim the _deposits list if it is larger than savedDeposits
         // this is done in the second loop in case the prefabs are deleted from the list and reloaded again
-        for (int i = savedDeposits.Length; i < _deposits.Count;)
+        for (int i = savedDeposits == null ? 0 : savedDeposits.Length; i < _deposits.Count;)
         {
             if (_deposits[i] != null)
                 Destroy(_deposits[i].gameObject);
