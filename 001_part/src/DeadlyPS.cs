@@ -4,8 +4,8 @@ using UnityEngine;
 /// Chance per damage event to add a percentage of the base damage.
 /// </summary>
 public class DeadlyPS : PassiveSkillBase {
-    public float PercentChance = 20;
-    public float ChanceGain = 3;
+    public float PercentChance = 0.2f;
+    public float ChanceGain = 0.03f;
     public float AdditionalDamagePercent = 0.2f;
 
     UnityRandom _random;
@@ -22,8 +22,7 @@ public class DeadlyPS : PassiveSkillBase {
         _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
 
         unitEntity.BeforeDamageTarget += (DamageObject obj) => {
-            // Compares a 0 to 1 roll with the chance, so the value must be a fraction; a default
-            // of 20 would always trigger.
+            // Compares a 0 to 1 roll with the chance, so the value is a fraction.
             if (_random.Range(0f, 1f) < PercentChance + ChanceGain * (skillLvl - 1))
             {
                  // A 0.2 bonus on 150 base damage adds 30.
