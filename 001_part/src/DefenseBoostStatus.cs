@@ -46,6 +46,7 @@ public class DefenseBoostStatus : StatusData {
 	}
 
 	public override void CleanUp () {
+		AffectedUnit.AfterTakingDamage -= HandleAfterTakingDamage;
 		AffectedUnit.StatusControl.Parameters.DmgReduction -= AddedDmgReduction;
 		AffectedUnit.StatusControl.Parameters.DmgReductionMult -= AddedDmgReductionMult;
 		base.CleanUp();
