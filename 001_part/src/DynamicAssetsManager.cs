@@ -638,9 +638,9 @@ public class DynamicAssetsManager : SolvaraMonoSingleton<DynamicAssetsManager>
       catch (System.Exception ex)
       {
         Debug.LogError(ex.Message);
-        // Returning true after an exception stops the retries, leaving _languageLoading set and
-        // _languageLoaded false.
-        return true;
+        // Returning false after an exception makes the request try again, as for a WWW error;
+        // _languageLoading stays set while it retries.
+        return false;
       }
     });
   }
