@@ -140,6 +140,7 @@ public class EggBombFS : FriendshipSkillBase
         while (projectile.gameObject.activeSelf)
             yield return null;
         _rotationTweens[projectile].destroy();
+        _rotationTweens.Remove(projectile);
         projectile.OnCollideWithUnit -= HandleCollideWithUnit;
     }
     
