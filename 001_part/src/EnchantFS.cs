@@ -130,7 +130,7 @@ public class EnchantFS : FriendshipSkillBase
                     var validTargets = new List<UnitEntity>(5);
                     for (var i = 0; i < targets.Length; i++)
                     {
-                        if (targets == null) continue;
+                        if (targets[i] == null) continue;
                         if (targets[i] == _unitEntity)
                         {
                             if (CanCastOnSelf) validTargets.Add(targets[i]);
@@ -139,6 +139,10 @@ public class EnchantFS : FriendshipSkillBase
                         {
                             validTargets.Add(targets[i]);
                         }
+                    }
+                    if (validTargets.Count > 0)
+                    {
+                        enchantTarget = validTargets[_random.Range(0, validTargets.Count)];
                     }
                 }
             }
