@@ -49,7 +49,7 @@ public class EnrageEffect : BaseAnimationEffect
 		}
 		// Recycling waits one particle lifetime so particles already emitted can fade out before
 		// the object returns to the pool.
-		SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(Utility.WaitForSecondsCallBackCoroutine(_particleSys.startLifetime, delegate
+		SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(Utility.WaitForSecondsCallBackCoroutine(((bool)_particleSys) ? _particleSys.startLifetime : 0f, delegate
 		{
 			ObjectPoolManager.RecycleToPool(base.gameObject);
 		}));
