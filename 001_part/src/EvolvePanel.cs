@@ -469,6 +469,10 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
 
 	private void UpdateUI()
 	{
+		if (_gameUnitData.EvolvedForms.Length == 0)
+		{
+			return;
+		}
 		bool enoughSameUnitEvolveMaterials = true;
 		int evolvePathIdx = 0;
 
@@ -507,6 +511,10 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
 
 	private void HandleEvolveBtnOnClick()
 	{
+		if (_gameUnitData.EvolvedForms.Length == 0)
+		{
+			return;
+		}
 		int evolvePathIdx = 0;
 
 		EvolveData evolveData = _gameUnitData.EvolvedForms[evolvePathIdx];
