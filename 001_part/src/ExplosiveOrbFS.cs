@@ -89,9 +89,9 @@ public class ExplosiveOrbFS : FriendshipSkillBase
 			Vector2 boundsPos = target.collider.ClosestPointOnBounds(_unitEntity.transform.position);
 			GameObject go = ObjectPoolManager.InstantiateGO(ExplosivePrefab.gameObject, _unitEntity.transform.position, Quaternion.identity);
 			LobExplosionEntity explosive = go.GetComponent<LobExplosionEntity>();
-			// Explosion radius grows with the target point's distance from the world origin
-			// divided by 6, clamped to the min/max; e.g. a point at 600 gives 100 before clamping.
-			explosive.Init(_unitEntity, boundsPos, ModifierTypeHelper.CalculateDamageBasedOnModifier(DamageModifier, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity), 1, Mathf.Clamp(boundsPos.magnitude / 6f, MinExplosionRadius, MaxExplosionRadius), 1f);
+			// Explosion radius grows with the target point's distance from the shooter
+			// divided by 6, clamped to the min/max; e.g. a point 600 away gives 100 before clamping.
+			explosive.Init(_unitEntity, boundsPos, ModifierTypeHelper.CalculateDamageBasedOnModifier(DamageModifier, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity), 1, Mathf.Clamp(Vector2.Distance(_unitEntity.transform.position, boundsPos) / 6f, MinExplosionRadius, MaxExplosionRadius), 1f);
 			if (ActivateSkillSfx != null) {
 				tk2dUIAudioManager.Instance.Play(ActivateSkillSfx);
 			}
