@@ -50,7 +50,7 @@ public class FlamingSkinPS : PassiveSkillBase
 					burnStatus.Duration = this.Duration;
 					// Damage is floored. A rate of 0.26 with 1234 ATK gives 320 per tick.
 					burnStatus.DamageAmt = Mathf.FloorToInt((this.PercentDamage + this.PercentDmgGainPerLvl * (float)(skillLvl - 1)) * (float)unitEntity.TotGongJi);
-					burnStatus.OriginatorElem = obj.Target.AssignedUnitData.Elem;
+					burnStatus.OriginatorElem = this._unitEntity.AssignedUnitData.Elem;
 					obj.Target.StatusControl.Add(burnStatus, this._unitEntity);
 				}
 				else
