@@ -25,6 +25,7 @@ public class FullBloomSS : SpecialSkillBase {
         // same setup.
         _random = new UnityRandom(_unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
         _sporeBurst = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.LoadSkill(SkillType.fs, SporeBurstFSSOName) as SporeBurstFS;
+        if (_sporeBurst == null) return;
         _sporeBurst.Init(unitEntity, 1);
         // Pool size equals the burst count for this level, e.g. 5 base plus 2 per level at level 3
         // gives 9.
@@ -36,6 +37,7 @@ public class FullBloomSS : SpecialSkillBase {
 
         if (_sporeBurst == null) {
             if (Debug.isDebugBuild) Debug.Log("Full Bloom Error. Unit does not have Spore burst FS attached");
+            Deactivate();
             return;
         }
 
