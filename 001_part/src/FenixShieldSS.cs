@@ -120,6 +120,11 @@ public class FenixShieldSS : SpecialSkillBase
 
 		if (target == null)
 		{
+			this.Deactivate();
+			if (userUnit != null)
+			{
+				CoreGameInputController.Instance.EnableUserInput = true;
+			}
 			yield break;
 		}
 

@@ -83,7 +83,11 @@ public class FungalArmorSS : SpecialSkillBase {
         }
 
         // The target may have been destroyed during the transfer tween.
-        if (targetUnit == null) yield break;
+        if (targetUnit == null) {
+            Deactivate();
+            SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = true;
+            yield break;
+        }
 
         //hit effect
         var hitFxGO = ObjectPoolManager.InstantiateGO(GrassHitEffectPrefab.gameObject, targetUnit.transform.position, Quaternion.identity);

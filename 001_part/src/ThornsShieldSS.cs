@@ -99,7 +99,12 @@ public class ThornsShieldSS : SpecialSkillBase
 
 		//check for null unit 
 		if(target == null)
+		{
+			Deactivate();
+			if(userUnit != null)
+				CoreGameInputController.Instance.EnableUserInput = true;
 			yield break;
+		}
 
 		// An existing status from this skill and caster only has its duration reset, so reflect
 		// percent never stacks.
