@@ -89,7 +89,7 @@ public class HomingFS : FriendshipSkillBase
 			}
 			// Up to 50 more random picks are made to land on a non-null slot; if all fail, the
 			// shot is fired in a random direction with no target.
-			for (int i = 0; i < 50 && target == null; ++i) {
+			for (int i = 0; i < 50 && target == null && targets.Length > 0; ++i) {
 				target = targets[_random.Range(0, targets.Length)];
 			}
 			Vector2 facing = Vector2.zero;
