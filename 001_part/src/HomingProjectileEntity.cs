@@ -84,7 +84,9 @@ public class HomingProjectileEntity : ProjectileEntity
             _curTorque = Mathf.Clamp(_curTorque, 0f, _maxTorque);
 
         }
-        else if (_reTarget)
+        // A shot fired with no target has none to re-target from; a destroyed target still
+        // gives its team.
+        else if (_reTarget && (object)_target != null)
         {
             // Need to re-target
             UnitEntity[] newTarget = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(_target.TeamIndex);
