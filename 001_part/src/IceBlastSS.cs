@@ -13,7 +13,7 @@ public class IceBlastSS : SpecialSkillBase {
     public int NumberOfShots = 3;
     public int TurnsDelayed = 2;
 
-    private List<SpinningProjectileEntity> _curProjectiles = new List<SpinningProjectileEntity>();
+    private List<ProjectileEntity> _curProjectiles = new List<ProjectileEntity>();
     private float _activeTillTime;
     private UnityRandom _random;
 
@@ -35,6 +35,7 @@ public class IceBlastSS : SpecialSkillBase {
 
     public override void Activate() {
         base.Activate();
+        _activeTillTime = float.MaxValue;
         SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(ActivateEnumerator());
     }
 
@@ -52,7 +53,7 @@ public class IceBlastSS : SpecialSkillBase {
          yield return Utility.WaitForFixedUpdate;
          for (int i = 0; i < NumberOfShots; i++) {
             // Stops firing if the caster has been destroyed.
-            if (!_unitEntity) yield break;
+            if (!_unitEntity) { _activeTillTime = 0f; yield break; }
 
             float angle = 0;
             var opposingUnits = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(SolvaraMonoSingleton<CoreGameManager>.Instance.GetOpposingTeamIdx(_unitEntity.TeamIndex));
@@ -77,8 +78,10 @@ public class IceBlastSS : SpecialSkillBase {
             var projectile = obj.GetComponent<HomingProjectileEntity>();
             ((ProjectileEntity)projectile).Init(_unitEntity, shootDirection, 700, ModifierTypeHelper.CalculateDamageBasedOnModifier(ModifierTypeEnum.ATK, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity), false, 0f, false, 1f, DamageType.SS);
             projectile.BeforeFSDamageTarget += HandleBeforeFSDamageTarget;
+            _curProjectiles.Add(projectile);
         }
 
+        _activeTillTime = 0f;
         // Loops until no tracked projectile's object is active; an empty list ends it at once.
         bool _hasActiveProjectile = true;
         while (_hasActiveProjectile) {
