@@ -25,6 +25,8 @@ public class InitialUnitSelectionPanel : NonStackablePanel<InitialUnitSelectionP
 
     private bool _isInitialised;
 
+    private bool _handlersAdded;
+
     public int SelectedUnitNum {
         get {
             // Returns the baby form number of the chosen index; evolved forms share the same
@@ -52,20 +54,23 @@ public class InitialUnitSelectionPanel : NonStackablePanel<InitialUnitSelectionP
         }
         base.AnimateIn(offset);
 
-        // These handlers are added every time the panel opens and never removed.
-        for (int i = 0; i < _unitSelectionBtns.Length; i++) {
-            int idx = i;
-            _unitSelectionBtns[i].OnClick += delegate {
-                HandleUnitClicked(idx);
+        // These handlers are added once, the first time the panel opens.
+        if (!_handlersAdded) {
+            _handlersAdded = true;
+            for (int i = 0; i < _unitSelectionBtns.Length; i++) {
+                int idx = i;
+                _unitSelectionBtns[i].OnClick += delegate {
+                    HandleUnitClicked(idx);
+                };
+            }
+            _okBtn.OnClick += delegate {
+                SolvaraMonoSingletonPanel<LoginPanel>.Instance.AnimateIn();
+            };
+            _selectAgainBtn.OnClick += delegate {
+                _initialSelectionNode.SetActive(true);
+                _descriptionNode.SetActive(false);
             };
         }
-        _okBtn.OnClick += delegate {
-            SolvaraMonoSingletonPanel<LoginPanel>.Instance.AnimateIn();
-        };
-        _selectAgainBtn.OnClick += delegate {
-            _initialSelectionNode.SetActive(true);
-            _descriptionNode.SetActive(false);
-        };
     }
 
     private void HandleUnitClicked(int idx) {
