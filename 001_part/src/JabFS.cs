@@ -91,7 +91,10 @@ public class JabFS : FriendshipSkillBase
 
 			// no more targets
 			if (enemyTarget == null) {
-				yield break;
+				if (_curSlashes.Count == 0) {
+					yield break;
+				}
+				break;
 			}
 
 			#region Calculate jab position
