@@ -37,7 +37,7 @@ public class LanguagePanelMENA : NonStackablePanel<LanguagePanelMENA>
         if (LanguageBtnGrp.SelectedIndex == 0)
         {
             // Switching to English only changes the preference and pulls no pack. Arabic is
-            // compared with the loaded pack and pulls a new one.
+            // compared with the preference and the loaded pack, and pulls a new pack if needed.
             if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage != Language.English)
             {
                 SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage = Language.English;
@@ -50,10 +50,12 @@ public class LanguagePanelMENA : NonStackablePanel<LanguagePanelMENA>
         }
         else if (LanguageBtnGrp.SelectedIndex == 1)
         {
-            if (SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage != Language.Arabic)
+            if (SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage != Language.Arabic
+                || SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage != Language.Arabic)
             {
                 SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage = Language.Arabic;
-                SolvaraMonoSingleton<DynamicAssetsManager>.Instance.PullLanguagePack();
+                if (SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage != Language.Arabic)
+                    SolvaraMonoSingleton<DynamicAssetsManager>.Instance.PullLanguagePack();
 
                 if (SceneManager.GetActiveScene().buildIndex != 0)
                 {
