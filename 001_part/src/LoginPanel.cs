@@ -52,6 +52,7 @@ public class LoginPanel : NonStackablePanel<LoginPanel>
             // characters, which stays inside the 4–16 limit.
             _defaultUsername = "user" + UnityEngine.Random.Range(1, 100000000);
             NameInput.Text = _defaultUsername;
+            _bsEmailInputPosition = EmailInputField.transform.localPosition;
 
             // In the China region the guest button moves into the Facebook slot, the hint labels
             // line up with the remaining buttons, and Facebook is hidden. No Facebook handler is
