@@ -1150,7 +1150,7 @@ public class MainMenuTutorialManager : SolvaraMonoBehaviour
 		{
 			missionItem = (MissionPanelScrollItem)SolvaraMonoSingletonPanel<MissionPanel>.Instance.QuickScrollableArea.ScrollListItemInstances[i];
 
-			if (missionItem.AttachedMission.IsComplete && !missionItem.AttachedMission.Claimed)
+			if (missionItem.AttachedMission != null && missionItem.AttachedMission.IsComplete && !missionItem.AttachedMission.Claimed)
 			{
 				missionData = missionItem.AttachedMission;
 				Go.to(SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.ForegroundTransform, .5f, new TweenConfig().scale(Vector3.one));
@@ -1171,15 +1171,18 @@ public class MainMenuTutorialManager : SolvaraMonoBehaviour
 			yield return null;
 		}
 
-		// This waits until the chosen achievement has been claimed. missionData is set only in the
-		// loop above.
-		while (!missionData.Claimed)
+		// This waits until the chosen achievement, if one was found, has been claimed. missionData
+		// is set only in the loop above.
+		while (missionData != null && !missionData.Claimed)
 		{
 			yield return null;
 		}
 
 		SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.PointerSprite.gameObject.SetActive(false);
-		missionItem.CollectBtn.transform.position = oldBtnPos;
+		if (missionData != null)
+			missionItem.CollectBtn.transform.position = oldBtnPos;
+		else
+			Go.to(SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.ForegroundTransform, .5f, new TweenConfig().scale(Vector3.one));
 
 		SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.TutorialSprite.transform.localPosition = new Vector3(250, 350, SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.TutorialSprite.transform.localPosition.z);
 		SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance.TitleTextMesh.text = "GOOD LUCK";
