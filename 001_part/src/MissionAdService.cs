@@ -46,8 +46,8 @@ public class MissionAdService : SolvaraMonoSingleton<MissionAdService>
         Vungle.init("YOUR_VUNGLE_ANDROID_APP_ID", "YOUR_VUNGLE_IOS_APP_ID", string.Empty);
         Vungle.onAdFinishedEvent += HandleOnAdFinishedEvent;
 
-        // Seeded from server time rather than the device clock; WatchAd would fail with a null
-        // reference if it were called before this point.
+        // Seeded from server time rather than the device clock; WatchAd drops any request made
+        // before this point.
         _random = new UnityRandom(GeneralService.Instance.TryGetServerTime);
         // Chartboost finishes initialising on its own schedule, so caching and the completion hook
         // wait for it; until then Chartboost ads are not offered.
@@ -59,8 +59,8 @@ public class MissionAdService : SolvaraMonoSingleton<MissionAdService>
     public void WatchAd(Action OnViewComplete)
     {
         // Only one ad may be in flight, so a second request while one plays is dropped and its
-        // callback is never stored or run.
-        if (_isPlaying) return;
+        // callback is never stored or run; the same holds before the random source is seeded.
+        if (_isPlaying || _random == null) return;
 
         _isPlaying = true;
         _actionOnViewCompleted = OnViewComplete;
