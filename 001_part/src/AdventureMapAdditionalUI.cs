@@ -152,7 +152,7 @@ public class AdventureMapAdditionalUI : SolvaraMonoBehaviour {
 				totalUnclaimed++;
 			}
 		}
-		for (int a = 0; a < SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; a++) {
+		for (int a = 0; SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions != null && a < SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; a++) {
 			if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions [a].IsComplete && 
 				!SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions [a].Claimed) {
 				totalUnclaimed++;
@@ -167,7 +167,7 @@ public class AdventureMapAdditionalUI : SolvaraMonoBehaviour {
 
 		// The event label shows while any event mission is unclaimed, complete or not, so it can
 		// show with a zero badge.
-		if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count > 0) {
+		if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions != null && SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count > 0) {
 			bool isHasUnclaimed = false;
 			for (int a = 0; a < SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; a++) {
 				if (!SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions [a].Claimed) {

@@ -517,7 +517,7 @@ public class MissionPanel : NonStackablePanel<MissionPanel>
 
 	/// <summary>
 	/// Counts complete but unclaimed missions for each tab's badge, and hides a badge when its
-	/// count is zero. EventMissions must not be null here.
+	/// count is zero. A null EventMissions list counts as zero.
 	/// </summary>
 	public void UpdateMissionCount()
 	{
@@ -544,7 +544,7 @@ public class MissionPanel : NonStackablePanel<MissionPanel>
 		_lifetimeMissionUnclaimedText.text = lifetimeMissionCount.ToString(); 
 		
 		int eventMissionCount = 0;
-		for (int i = 0; i < SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; i++)
+		for (int i = 0; SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions != null && i < SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; i++)
 		{
 			if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions[i].IsComplete && !SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions[i].Claimed)
 			{

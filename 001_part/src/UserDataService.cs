@@ -1020,7 +1020,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
         hashtable["updatedDailyMissions"] = updatedMissionList.ToArray();
 
         List<UpdatedMission> updatedEventMissionList = new List<UpdatedMission>(4);
-        for(int i=0; i<SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; i++) {
+        for(int i=0; SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions != null && i<SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions.Count; i++) {
             MissionData mission = SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions[i];
 
             if(mission.IsUpdatedOnClient) {
