@@ -582,7 +582,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                 // The seed picks the background set, so every client with the same seed sees the
                 // same set; the suffix 1 to 3 comes from the shared random source and can differ
                 // between clients.
-                string bgName = bgLists[Setup.RandomSeed % bgLists.Length] + UnityEngine.Random.Range(1, 4);
+                string bgName = bgLists[Mathf.Abs(Setup.RandomSeed) % bgLists.Length] + UnityEngine.Random.Range(1, 4);
                 SolvaraMonoSingleton<GameField>.Instance.SetBackground(bgName);
     
             }

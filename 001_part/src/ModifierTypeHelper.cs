@@ -320,7 +320,7 @@ public static class ModifierTypeHelper
             var creepUnit = target as CreepUnit;
             if (creepUnit)
             {
-                creepUnit.IncreaseAtkCd(amount > 0 ? -1 : 1, (CoreGameManager.Setup.RandomSeed + originator.UnitIdx + creepUnit.UnitIdx + SolvaraMonoSingleton<CoreGameManager>.Instance.TurnNumber) % creepUnit.FSSkills.Length);
+                creepUnit.IncreaseAtkCd(amount > 0 ? -1 : 1, Mathf.Abs(CoreGameManager.Setup.RandomSeed + originator.UnitIdx + creepUnit.UnitIdx + SolvaraMonoSingleton<CoreGameManager>.Instance.TurnNumber) % creepUnit.FSSkills.Length);
             }
 		}
 		if (Contains(modifiers, ModifierTypeEnum.REC))
@@ -441,7 +441,7 @@ public static class ModifierTypeHelper
 			var creepUnit = target as CreepUnit;
 			if (creepUnit)
 			{
-				creepUnit.IncreaseAtkCd(amount > 0 ? -1 : 1, (CoreGameManager.Setup.RandomSeed + originator.UnitIdx + creepUnit.UnitIdx + SolvaraMonoSingleton<CoreGameManager>.Instance.TurnNumber) % creepUnit.FSSkills.Length);
+				creepUnit.IncreaseAtkCd(amount > 0 ? -1 : 1, Mathf.Abs(CoreGameManager.Setup.RandomSeed + originator.UnitIdx + creepUnit.UnitIdx + SolvaraMonoSingleton<CoreGameManager>.Instance.TurnNumber) % creepUnit.FSSkills.Length);
 			}
 		}
 		if (Contains(modifiers, ModifierTypeEnum.REC))
