@@ -63,7 +63,7 @@ public class OrbBarrageSS : SpecialSkillBase
             int chance = 50;
             // Empty team slots are null, so up to 50 more random picks are tried. If every pick
             // stays null, the orb flies in a random direction.
-            while (target == null && chance > 0)
+            while (target == null && chance > 0 && targets.Length > 0)
             {
                 target = targets[_random.Range(0, targets.Length)];
                 chance--;
