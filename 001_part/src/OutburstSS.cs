@@ -49,7 +49,11 @@ public class OutburstSS : SpecialSkillBase
 
 		WanJiaQiu unit = _unitEntity as WanJiaQiu;
 		if (unit == null)
+		{
+			Deactivate();
+			CoreGameInputController.Instance.EnableUserInput = true;
 			yield break;
+		}
 
 		// Subscribing before the first FSSkill.Activate makes sure every projectile it creates is
 		// tracked and boosted.

@@ -50,11 +50,15 @@ public class QuillSpraySS : SpecialSkillBase
     {
         SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = false;
 
-        // Only this unit type has the support skill. For any other unit the coroutine exits with
-        // input still disabled.
+        // Only this unit type has the support skill. For any other unit the skill ends at once and
+        // input comes back.
         WanJiaQiu unit = _unitEntity as WanJiaQiu;
         if (unit == null)
+        {
+            Deactivate();
+            SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = true;
             yield break;
+        }
 
         // Spreads the repeats across ActivationInterval. With 5 triggers and 0.5 s, the gap is 0.5
         // / 4 = 0.125 s. With a single trigger this gap is never waited on.
