@@ -232,6 +232,7 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
         }
 
         Thread saveThread = new Thread(SerialiseNSaveThread);
+        saveThread.Start();
     }
 
     //————————————————————————————————————————————————————————————————————————————————————
@@ -242,11 +243,8 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
             settings.TypeNameHandling = TypeNameHandling.Auto;
             string dataJson = JsonConvert.SerializeObject(_data, Formatting.None, settings);
 
-            if (Debug.isDebugBuild) {
-                Debug.Log("Writing user data to path: "+Application.persistentDataPath+SAVE_PATH);
-            }
-
-            EncryptedFileStream.Write(Application.persistentDataPath+SAVE_PATH, dataJson);
+            // Off the main thread: the path cached in Start, and no engine calls.
+            EncryptedFileStream.Write(_persistentDataPath, dataJson);
         }
     }
 }
