@@ -77,7 +77,7 @@ public class EnvenomSS : SpecialSkillBase
 				ps = new PoisonStatus();
 				ps.Name = this.name;
 				ps.Duration = 3;
-				ps.OriginatorElem = dmgObj.Target.AssignedUnitData.Elem;
+				ps.OriginatorElem = _unitEntity.AssignedUnitData.Elem;
 
 				dmgObj.Target.StatusControl.Add(ps, _unitEntity);
 			}

@@ -64,8 +64,8 @@ public class PoisonDaggerSS : SpecialSkillBase
 				pStatus = new PoisonStatus();
 				pStatus.Name = this.name;
 				pStatus.Duration = PoisonDuration;
-				// OriginatorElem is set from the target's element, not the caster's.
-				pStatus.OriginatorElem = dmgObj.Target.AssignedUnitData.Elem;
+				// OriginatorElem is set from the caster's element, not the target's.
+				pStatus.OriginatorElem = _unitEntity.AssignedUnitData.Elem;
 
 				dmgObj.Target.StatusControl.Add(pStatus, _unitEntity);
 			}

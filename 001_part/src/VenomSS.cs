@@ -42,8 +42,7 @@ public class VenomSS : SpecialSkillBase {
 			status = new PoisonStatus();
 			status.Name = name;
 			status.Duration = BaseDurationTurns + Utility.FloatToInt(_skillLvl % 2 == 1 ? (_skillLvl - 1) * DurationGainPerLvl : _skillLvl * DurationGainPerLvl);
-			// The poison takes the target's own element, not the attacker's.
-			status.OriginatorElem = dmgObj.Target.AssignedUnitData.Elem;
+			status.OriginatorElem = _unitEntity.AssignedUnitData.Elem;
 			dmgObj.Target.StatusControl.Add(status, _unitEntity);
 			SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(_unitEntity.transform.position, "POISON", SolvaraColor.ElementColor1[(int)_unitEntity.AssignedUnitData.Elem],
 				SolvaraColor.ElementColor2[(int)_unitEntity.AssignedUnitData.Elem], 0.7f);

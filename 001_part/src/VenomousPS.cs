@@ -34,7 +34,7 @@ public class VenomousPS : PassiveSkillBase
 					{
 						Name = base.name,
 						Duration = Duration,
-						OriginatorElem = obj.Target.AssignedUnitData.Elem
+						OriginatorElem = _unitEntity.AssignedUnitData.Elem
 					};
 					obj.Target.StatusControl.Add(poisonStatus, _unitEntity);
 				}
