@@ -206,6 +206,7 @@ public class PounceFS : FriendshipSkillBase
             // The unit may be destroyed during the leap, and then no damage is dealt.
             if(_unitEntity == null)
             {
+                Destroy(tempColliderGO);
                 yield break;
             }
 
@@ -240,8 +241,7 @@ public class PounceFS : FriendshipSkillBase
                 creep.transform.localPosition = buf;
             }
         }
-        // Skipped when the unit was destroyed mid-leap, since that path leaves through yield
-        // break.
+        // When the unit was destroyed mid-leap, it is destroyed before that path's yield break.
         Destroy(tempColliderGO);
     }
 
