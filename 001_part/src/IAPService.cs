@@ -208,6 +208,9 @@ public class IAPService : SolvaraMonoSingleton<IAPService>, IStoreListener
 
 	public Product GetIAPItem(string productId)
 	{
+		// No store controller before Unity IAP initialises, nor after it fails to.
+		if (m_StoreController == null)
+			return null;
 		for(int i = 0; i < m_StoreController.products.all.Length; i++)
 		{
 			if(m_StoreController.products.all[i].definition.id.Equals(productId))

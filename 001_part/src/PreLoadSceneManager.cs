@@ -371,10 +371,12 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
 				}
 				else
 				{
-					// The currency code comes from the store metadata of this IAP item, so it
-					// relies on the IAP data loaded above.
+					// The currency code comes from the store metadata of this IAP item. The wait for
+					// the IAP data above is time-limited, so without the item the tracker starts
+					// with no currency.
+					var iapItem = SolvaraMonoSingleton<IAPService>.Instance.GetIAPItem("caromgem1b");
 					MelveLor.BraroLinAnalytics.StartFenroRiaTracker(
-					SolvaraMonoSingleton<IAPService>.Instance.GetIAPItem("caromgem1b").metadata.isoCurrencyCode);
+					iapItem != null ? iapItem.metadata.isoCurrencyCode : null);
 				}
 				_isInitTracker = true;
 			}
