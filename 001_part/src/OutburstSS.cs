@@ -77,7 +77,8 @@ public class OutburstSS : SpecialSkillBase
 			_timesActivated++;
 		}
 
-		while (IsActive)
+		// The support skill spawns its projectiles in its own later fixed steps.
+		while (IsActive || CoreGameManager.Instance.CurActivePlayerUnit.FSSkill.IsActive)
 		{
 			yield return null;
 		}

@@ -82,8 +82,12 @@ public class QuillSpraySS : SpecialSkillBase
             unit.FSSkill.Activate();            
         }
 
+        // The support skill spawns its projectiles in its own later fixed steps, so its own busy
+        // time is waited on too before unhooking and restoring input.
+        yield return null;
+
         // Waits for all tracked projectiles to end before unhooking and restoring input.
-        while (this.IsActive)
+        while (this.IsActive || unit.FSSkill.IsActive)
         {
             yield return null;
         }
