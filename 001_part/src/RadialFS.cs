@@ -91,6 +91,7 @@ public class RadialFS : FriendshipSkillBase
 
             if(!_unitEntity)
             {
+                _curProjectiles.Clear();
                 yield break;
             }
             
