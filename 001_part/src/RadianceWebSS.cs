@@ -95,6 +95,7 @@ public class RadianceWebSS : SpecialSkillBase
                 do
                 {
                     maxRand -= 10f;
+                    isLandingSpotClear = true;
                     landingPos = midpoint + directionToTravel * _random.Range(280f, maxRand);
                     var detection = Physics.OverlapSphere(landingPos, (_unitEntity.Radius + _unitEntity.HalfHeight) / 2f);
                     for (int a = 0; a < detection.Length; ++a)
@@ -179,6 +180,7 @@ public class RadianceWebSS : SpecialSkillBase
                 do
                 {
                     maxRand -= 10f;
+                    isLandingSpotClear = true;
                     landingPos = midpoint + directionToTravel * _random.Range(280f, maxRand);
                     var detection = Physics.OverlapSphere(landingPos, 100f);
                     for (int a = 0; a < detection.Length; ++a)
