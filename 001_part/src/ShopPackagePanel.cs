@@ -185,7 +185,7 @@ public class ShopPackagePanel : NonStackablePanel<ShopPackagePanel>
 							// 170 apart down, counted from the template. The template fills slot
 							// 0. For example, the 6th item (Count+1 = 5) lands in column 0, one
 							// row below.
-							GameObject shopPackageItemGO = ObjectPoolManager.InstantiateGO (_packageItemTemplate.gameObject, new Vector3 (_packageItemTemplate.transform.position.x + ((_activePackageItems.Count + 1) % 5) * 160f, shopPackageItem.transform.position.y - ((_activePackageItems.Count + 1) / 5) * 170f, shopPackageItem.transform.position.z));
+							GameObject shopPackageItemGO = ObjectPoolManager.InstantiateGO (_packageItemTemplate.gameObject, new Vector3 (_packageItemTemplate.transform.position.x + ((_activePackageItems.Count + 1) % 5) * 160f, _packageItemTemplate.transform.position.y - ((_activePackageItems.Count + 1) / 5) * 170f, shopPackageItem.transform.position.z));
 							shopPackageItem = shopPackageItemGO.GetComponent<ShopPackageItem> ();
 							shopPackageItem.transform.parent = _packageItemTemplate.transform.parent;
 							_activePackageItems.Add (shopPackageItem);
@@ -217,7 +217,7 @@ public class ShopPackagePanel : NonStackablePanel<ShopPackagePanel>
 					{
 						if (ctr > 0)
 						{
-							GameObject shopPackageItemGO = ObjectPoolManager.InstantiateGO (_packageUnitTemplate.gameObject, new Vector3 (_packageUnitTemplate.transform.position.x + ((_activePackageUnits.Count + 1) % 5) * 160f, shopPackageItem.transform.position.y - ((_activePackageUnits.Count + 1) / 5) * 170f, shopPackageItem.transform.position.z));
+							GameObject shopPackageItemGO = ObjectPoolManager.InstantiateGO (_packageUnitTemplate.gameObject, new Vector3 (_packageUnitTemplate.transform.position.x + ((_activePackageUnits.Count + 1) % 5) * 160f, _packageUnitTemplate.transform.position.y - ((_activePackageUnits.Count + 1) / 5) * 170f, shopPackageItem.transform.position.z));
 							shopPackageItem = shopPackageItemGO.GetComponent<ShopPackageItem> ();
 							shopPackageItem.transform.parent = _packageUnitTemplate.transform.parent;
 							_activePackageUnits.Add (shopPackageItem);
