@@ -60,6 +60,7 @@ public class BlitzSS : SpecialSkillBase {
     ShakeTarget(unitAffected);
 
     // Assumes the caster is a WanJiaQiu; the hit prefab is read from that type.
+    if ((_unitEntity as WanJiaQiu).HitPrefab == null) return;
     GameObject hitGO = ObjectPoolManager.InstantiateGO((_unitEntity as WanJiaQiu).HitPrefab, new Vector3(unitAffected.transform.position.x, unitAffected.transform.position.y, unitAffected.transform.position.z), Quaternion.identity);
     PooledAnimationEffect effect = hitGO.GetComponent<PooledAnimationEffect>();
     effect.Activate();

@@ -59,6 +59,7 @@ public class DeathNovaFS : FriendshipSkillBase
         ShakeTarget(unitAffected);
         // The caster is cast to WanJiaQiu for its HitPrefab, so this handler assumes the caster is
         // that type.
+        if ((_unitEntity as WanJiaQiu).HitPrefab == null) return;
         GameObject go = ObjectPoolManager.InstantiateGO((_unitEntity as WanJiaQiu).HitPrefab, new Vector3(unitAffected.transform.position.x, unitAffected.transform.position.y, unitAffected.transform.position.z), Quaternion.identity);
         PooledAnimationEffect paef = go.GetComponent<PooledAnimationEffect>();
         paef.Activate();

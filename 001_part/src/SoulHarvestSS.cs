@@ -34,8 +34,8 @@ public class SoulHarvestSS : SpecialSkillBase
 		_hitPrefab = Resources.Load("hitFx/" + _unitEntity.AssignedUnitData.HitEffect) as GameObject;
 		if(_hitPrefab != null)
 		{
-			// Hit effect pools are created only when the effect prefab loads; Activate still
-			// instantiates it unconditionally.
+			// Hit effect pools are created only when the effect prefab loads; Activate only
+			// instantiates it when it has loaded.
 			ObjectPoolManager.CreatePool(_hitPrefab, NumberOfTimesToHit);
 		}
 	}
@@ -96,20 +96,29 @@ public class SoulHarvestSS : SpecialSkillBase
 				target = nonNullTargets[_random.Range(0, nonNullTargets.Count)];
 			}
 
-			// If no enemy has ever been found the skill ends here, leaving input disabled and the
-			// skill not deactivated.
+			// If no living enemy is left the strikes stop: orbs already flying are still waited on
+			// below; with none, the skill ends here, re-enabling input and deactivating the skill.
 			if(target == null)
+			{
+				if(_curHomingEntities.Count > 0)
+					break;
+				Deactivate();
+				CoreGameInputController.Instance.EnableUserInput = true;
 				yield break;//coroutine end
+			}
 			
 			// Hit offset is at most half the target radius and never more than 100 units on each
 			// axis.
 			float perturbMax = Mathf.Min(target.Radius / 2, 100);
 			Vector3 perturb = new Vector3(_random.Range(-perturbMax, perturbMax),
 				_random.Range(-perturbMax, perturbMax), 0);
-			GameObject hitFxGO = ObjectPoolManager.InstantiateGO(_hitPrefab.gameObject,
-			target.transform.position + perturb, Quaternion.identity);
-			PooledAnimationEffect hitFx = hitFxGO.GetComponent<PooledAnimationEffect>();
-			hitFx.Activate();
+			if(_hitPrefab != null)
+			{
+				GameObject hitFxGO = ObjectPoolManager.InstantiateGO(_hitPrefab.gameObject,
+				target.transform.position + perturb, Quaternion.identity);
+				PooledAnimationEffect hitFx = hitFxGO.GetComponent<PooledAnimationEffect>();
+				hitFx.Activate();
+			}
 			tk2dUIAudioManager.Instance.Play(UIToastController.Instance.GetHitSfx);
 			DamageObject dmgObj = _unitEntity.CreateDamageObj(target,
 				(Vector2)(target.transform.position + perturb),
