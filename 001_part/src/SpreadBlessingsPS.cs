@@ -66,11 +66,16 @@ public class SpreadBlessingsPS : PassiveSkillBase
         for (int i = 0; i < teamUnits.Length; ++i)
         {
             int unitIdx = (i + randomIdx) % teamUnits.Length;
-            if (target == null && teamUnits[unitIdx] != null)
+            if (target == null && teamUnits[unitIdx] != null && teamUnits[unitIdx] != _unitEntity)
             {
                 target = teamUnits[unitIdx];
                 break;
             }
+        }
+
+        if (target == null)
+        {
+            yield break;
         }
 
         // aura visual animation
