@@ -115,9 +115,11 @@ public class StabFS : FriendshipSkillBase
 			}
             if(enemyTarget == null)
             {
-                // With no enemies left, the burst stops early and the wait for active slashes
-                // below is skipped, so _curSlashes is not cleared here.
-                yield break;
+                // With no enemies left, the burst stops early; slashes already spawned are still
+                // waited on below before _curSlashes is cleared.
+                if (_curSlashes.Count == 0)
+                    yield break;
+                break;
             }
 
 			Vector3 destination = enemyTarget.transform.position;
