@@ -200,7 +200,7 @@ public class ChapterData {
             else if (StageDataUtility.IsChapterCycleBeforeOpen(this))
                 return ActivateTimeOffset;
             else
-                return (DeactivateTimeOffset / 2);
+                return GetActivateTime();
         }
 
         return 0;
