@@ -198,7 +198,7 @@ public class StageEndPanel : StackablePanel<StageEndPanel> {
     }
 
     private void HandleBgOnDown() {
-        if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team1CurHP < 0) return;
+        if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team1CurHP <= 0) return;
         if (!_isShowing) return;
 
         // Tapping the background doubles the speed of every animation and WaitForSeconds on this
