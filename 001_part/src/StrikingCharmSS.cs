@@ -7,11 +7,12 @@ public class StrikingCharmSS : SpecialSkillBase
 {
 	public AttributeEnum AttributeType;
 	public int BaseCriticalHits = 1;
-	public float BaseDamageIncrease = 25.0f;
-	public float DamageGainPerLvl = 1;
+	public float BaseDamageIncrease = 0.25f;
+	public float DamageGainPerLvl = 0.01f;
 	public int BlessingIncreaseHitCount = 3;
 	public int MaxHitCount = 3;
 	int _totalCriticalHits;
+	System.Action _unhookBeforeDamage;
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false) 
 	{
@@ -30,12 +31,19 @@ public class StrikingCharmSS : SpecialSkillBase
         // The division is always 1, so this always gives BaseCriticalHits + 1 when MaxHitCount is
         // at least 1.
         _totalCriticalHits = BaseCriticalHits + Mathf.Min(BlessingIncreaseHitCount / BlessingIncreaseHitCount, MaxHitCount); 
-		_unitEntity.BeforeDamageTarget += HandleBeforeDamageTarget;
+		// A player unit's cast boosts the active unit; a creep's cast keeps boosting its own strikes.
+		UnitEntity activeUnit = _unitEntity as WanJiaQiu != null ? CoreGameManager.Instance.CurActivePlayerUnit : _unitEntity;
+		activeUnit.BeforeDamageTarget += HandleBeforeDamageTarget;
+		_unhookBeforeDamage = () => { activeUnit.BeforeDamageTarget -= HandleBeforeDamageTarget; };
 	}
 
 	public override void Deactivate()
 	{
-		_unitEntity.BeforeDamageTarget -= HandleBeforeDamageTarget;
+		if(_unhookBeforeDamage != null)
+		{
+			_unhookBeforeDamage();
+			_unhookBeforeDamage = null;
+		}
 		base.Deactivate();	
 	}
 
