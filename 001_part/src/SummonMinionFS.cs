@@ -110,12 +110,18 @@ public class SummonMinionFS : FriendshipSkillBase
         // Counts every living team unit, bosses included, against the cap.
         if (activeCreepsInWave < MaxCreepPerWave)
         {
+            if (_summonableMinions.Count == 0)
+            {
+                _isActive = false;
+                yield break;
+            }
+
             CreepUnitData[] creepData = new CreepUnitData[isThereExistingMinion ? 1 : 2];
 
             for (int i = 0; i < creepData.Length; i++)
             {
                 // Range is taken as exclusive at the top so the index stays in bounds; an empty
-                // list would fail here.
+                // list is handled above.
                 CreepUnitData summonable = _summonableMinions[_random.Range(0, _summonableMinions.Count)];
                 
                 creepData[i] = new CreepUnitData();
@@ -148,11 +154,15 @@ public class SummonMinionFS : FriendshipSkillBase
 
                 bool foundIntersection;
                 int count = 0;
-                // The position is not changed inside this loop, so every retry tests the same
-                // spot; the summon is abandoned if it stays blocked.
+                // Each retry tests a new random spot; the summon is abandoned if all stay
+                // blocked.
                 do
                 {
                     count++;
+                    if (count > 1)
+                    {
+                        pos = new Vector3(_random.Range(155, 900), _random.Range(250, 1200), LayerGuide.CREEP_UNITS_Z_POS);
+                    }
                     foundIntersection = false;
                     // Box colliders test with 1.25x half height, round ones with 2.25x radius, to
                     // leave a gap around the new creep.
