@@ -58,9 +58,9 @@ public class TimeDistortionSS : SpecialSkillBase
 			CreepUnit creepTarget = dmgObj.Target as CreepUnit;
 			if(creepTarget != null)
 			{
-				// Creeps get one random attack delayed by 1; the description's
-				// NumOfTurnsCdIncreasesBy is not used here.
-				creepTarget.IncreaseAtkCd(1, _random.Range(0, creepTarget.FSSkills.Length));
+				// Creeps get one random attack delayed by the description's
+				// NumOfTurnsCdIncreasesBy.
+				creepTarget.IncreaseAtkCd(NumOfTurnsCdIncreasesBy, _random.Range(0, creepTarget.FSSkills.Length));
 			}
             else
             {
