@@ -512,9 +512,9 @@ public class UnitDescriptionPanel : NonStackablePanel<UnitDescriptionPanel>
 
 		// Attack
 		CreepUnit creepUnit = UnitEntityToShow as CreepUnit;
-		// Creeps without FSSkills fall through to the player-unit branch and are cast to
+		// Creeps, with or without FSSkills, take the creep branch; other units are cast to
 		// WanJiaQiu.
-		if (creepUnit != null && creepUnit.FSSkills != null)
+		if (creepUnit != null)
 		{
 			_statsAugmentTypeTextMesh.text = "???" ;
 			_statsPane.UpdateUI(UnitEntityToShow);
