@@ -96,8 +96,7 @@ public class UnitEntitySSAuraAnimationEffect : BaseAnimationEffect
 		{
 			_particleSys.Stop();
 		}
-		// Children are deactivated but not removed from the list, so the list keeps growing across
-		// reuses.
+		// Children are deactivated and then removed from the list.
 		for (int i = 0; i < _children.Count; i++)
 		{
 			if (_children[i] != null && _children[i].gameObject.activeSelf)
@@ -105,6 +104,7 @@ public class UnitEntitySSAuraAnimationEffect : BaseAnimationEffect
 				_children[i].Deactivate();
 			}
 		}
+		_children.Clear();
 		// Without a particle system the object is never recycled here.
 		if ((bool)_particleSys)
 		{
