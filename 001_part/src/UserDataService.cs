@@ -1050,6 +1050,9 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService> {
                     SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame = null;
                     SolvaraMonoSingleton<PersistentDataController>.Instance.SaveLocalData();
                     Debug.LogError("WWW call to [" + www2.url + "] resulted in error [" + www2.text + "]!");
+
+                    if (OnSubmitGameResultComplete != null)
+                        OnSubmitGameResultComplete();
                     return true;
                 } else {
                     if (Debug.isDebugBuild)
