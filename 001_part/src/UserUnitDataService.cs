@@ -472,11 +472,14 @@ public class UserUnitDataService: SolvaraMonoSingleton<UserUnitDataService>
                         }
                     }
                     // These subtract the leader unit's skill experience from the base unit's.
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.ActiveSkillLevelsGained += baseUnit.SSExp - data.LeaderUnit.SSExp;
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.FriendSkillLevelsGained += baseUnit.FSExp - data.LeaderUnit.FSExp;
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS1Exp - data.LeaderUnit.PS1Exp;
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS2Exp - data.LeaderUnit.PS2Exp;
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS3Exp - data.LeaderUnit.PS3Exp;
+                    if (data.LeaderUnit != null)
+                    {
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.ActiveSkillLevelsGained += baseUnit.SSExp - data.LeaderUnit.SSExp;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.FriendSkillLevelsGained += baseUnit.FSExp - data.LeaderUnit.FSExp;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS1Exp - data.LeaderUnit.PS1Exp;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS2Exp - data.LeaderUnit.PS2Exp;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.PassiveSkillLevelsGained += baseUnit.PS3Exp - data.LeaderUnit.PS3Exp;
+                    }
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.TotalCoinsUsed += data.CoinsUsed;
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.CoinsUsedToEvolveUnits += data.CoinsUsed;
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.UnitsFusedForEvolution += materials.Length;
@@ -557,7 +560,12 @@ public class UserUnitDataService: SolvaraMonoSingleton<UserUnitDataService>
             {
                 if (Debug.isDebugBuild) Debug.Log(www.text);
 
-                // This reply is decrypted without first checking for an "error:" prefix.
+                // An "error:" reply is plain text and is tested before decryption.
+                if (www.text.StartsWith("error:"))
+                {
+                    Debug.LogError("WWW call to [" + www.url + "] resulted in error [" + www.text + "]!");
+                    return false;
+                }
                 string returnData = SolvaraAES.Instance.Decrypt(www.text, IV);
                 if (Debug.isDebugBuild) Debug.Log(returnData);
 
