@@ -28,6 +28,7 @@ public class RangeExplosionEntity : FriendshipSkillEntity {
     protected float _initTime;
     protected float _travelTime;
     protected Vector3 _initSpriteBtmScale, _initSpriteTopScale;
+    private bool _spriteScaled;
     [System.NonSerialized]
     public int NumberOfHits = 1;
     [System.NonSerialized]
@@ -61,6 +62,7 @@ public class RangeExplosionEntity : FriendshipSkillEntity {
             _initSpriteTopScale = SpriteTop.scale;
             SpriteTop.scale *= _radius;
         }
+        _spriteScaled = true;
 
         if (ParticleSys != null) {
             // Particles outlive every hit: with 1 hit at 0.05s the lifetime is (1+1)*0.05+0.7 =
@@ -163,6 +165,11 @@ public class RangeExplosionEntity : FriendshipSkillEntity {
 
     public override void OnObjPoolRecycle () {
         _intersectedColliders.Clear();
+        if (_spriteScaled) {
+            if (SpriteBtm != null) SpriteBtm.scale = _initSpriteBtmScale;
+            if (SpriteTop != null) SpriteTop.scale = _initSpriteTopScale;
+            _spriteScaled = false;
+        }
         base.OnObjPoolRecycle ();
     }
 }
