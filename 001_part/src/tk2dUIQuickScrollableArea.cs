@@ -227,7 +227,7 @@ public class tk2dUIQuickScrollableArea : SolvaraMonoBehaviour
         for (int i = 0; i < _scrollListItemInstances.Length; ++i)
         {
             int curRowIdx = firstRowIdx + i;
-            int arrOffsetIdx = curRowIdx % ScrollListDisplayCount;
+            int arrOffsetIdx = (curRowIdx + ScrollItemsOffset) % ScrollListDisplayCount;
 
             if (curRowIdx < 0)
             {
