@@ -169,7 +169,7 @@ namespace MelveLor
                 _w = (int)clipW;
                 _h = (int)clipH;
 
-                if (isTranslate)
+                if (clipTX != 0 || clipTY != 0)
                 {
                     _x += clipTX;
                     _y += clipTY;
@@ -221,7 +221,7 @@ namespace MelveLor
                 _y = (int)clipY;
                 _w = (int)clipW;
                 _h = (int)clipH;
-                if (isTranslate)
+                if (clipTX != 0 || clipTY != 0)
                 {
                     _x += clipTX;
                     _y += clipTY;
@@ -298,7 +298,7 @@ namespace MelveLor
                 clip_y_abs = clipY;
                 clip_w_abs = clipW;
                 clip_h_abs = clipH;
-                if (isTranslate)
+                if (clipTX != 0 || clipTY != 0)
                 {
                     clip_x_abs += clipTX;
                     clip_y_abs += clipTY;
@@ -353,7 +353,7 @@ namespace MelveLor
                 _y = (int)clipY;
                 _w = (int)clipW;
                 _h = (int)clipH;
-                if (isTranslate)
+                if (clipTX != 0 || clipTY != 0)
                 {
                     _x += clipTX;
                     _y += clipTY;
