@@ -1,3 +1,4 @@
+using System.Globalization;
 using MelveLor;
 
 namespace MelveLor
@@ -17,8 +18,8 @@ namespace MelveLor
             paymentResult.item_id = json.GetField("item_id").ToString();
             paymentResult.exchange_option_identifier = json.GetField("exchange_option_identifier").str;
             paymentResult.item_name = json.GetField("item_name").str;
-            // The amount is parsed from its JSON text with the current culture.
-            paymentResult.amount = double.Parse( json.GetField("amount").ToString());
+            // The amount is parsed from its JSON text with the invariant culture.
+            paymentResult.amount = double.Parse( json.GetField("amount").ToString(), CultureInfo.InvariantCulture);
             paymentResult.created_date = json.GetField("created_date").ToString();
             return paymentResult;
         }
