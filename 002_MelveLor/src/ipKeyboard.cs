@@ -19,7 +19,7 @@ namespace MelveLor
         /// </summary>
         public static void openKeyBoard(string caption, int type, string text, IKbAction action, bool hideInput)
         {
-            Out.Log("Open Keyboard: " + text + " caption " + caption);
+            Out.Log("Open Keyboard: " + (type == PASS ? "" : text) + " caption " + caption);
             // Only the done handler is set here; actCancel keeps whatever was assigned before.
             act = action;
             typeInput = type;
@@ -36,7 +36,7 @@ namespace MelveLor
         {
             if (tk != null)
             {
-                if (tk.done)
+                if (tk.done && !tk.wasCanceled)
                 {
                     // On iOS an open chat box takes the text instead of the handler, and cancel
                     // sends it an empty string.
