@@ -179,8 +179,11 @@ public class BattleEndTests : GameTest
 		StartStage();
 		Defeat();
 		Assert.Equal("5", Text(Panel<StageEndPanel>(), "_reviveCostTextmesh"));
+		// a tap on the defeat screen's background does not speed up the battle that the revive resumes
+		Btn(Panel<StageEndPanel>(), "_bgBtn").SimulateClick();
 		Click(Btn(Panel<StageEndPanel>(), "_reviveBtn"), 2f);
 		Assert.False(Panel<StageEndPanel>().IsShowing);
+		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Game.Team1MaxHP, Game.Team1CurHP);
 		Assert.Equal(95, Data.User.Currencies.Gems);
 		PullUser();
