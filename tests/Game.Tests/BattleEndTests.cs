@@ -236,6 +236,14 @@ public class BattleEndTests : GameTest
 		last.CurHp = 1;
 		Shoot((last.transform.position - Game.CurActivePlayerUnit.transform.position).normalized * 350f);
 		Assert.True(EngineHost.RunUntil(() => Panel<StageEndPanel>().IsShowing && Game.SubmitGameComplete, 1800));
+
+		// the won battle is cleared on the disk (written off the main thread, so waited for): a restart right
+		// after it, with no pause, offers no resume and goes on to the main menu
+		string saveFile = Path.Combine(DataPath, "gameData.dat");
+		EngineHost.RunUntil(() => { try { return EncryptedFileStream.Read(saveFile).Contains("\"SaveGame\":null"); } catch (Exception) { return false; } }, 600);
+		EngineHost.Reset(DataPath);
+		Player.Start(DataPath, false);
+		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenuScene", 2400), "no main menu");
 		PullUser();
 		Assert.Single(Data.User.Units, u => u.UnitNum == 20);
 	}
