@@ -130,6 +130,21 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void SupportSkillFiredAsTheLastEnemiesLeaveTheFieldStillLetsTheTurnEnd()
+	{
+		StartStage("1-1-2", 9, 21);
+		WanJiaQiu first = Game.Team1PlayerUnits[0], bat = Game.Team1PlayerUnits[1];
+		// the wave struck down, the bumped bat stabs (Stab) at the fallen creeps, which leave the field mid-burst:
+		// the burst ends there and the next turn comes
+		foreach (CreepUnit creep in Game.CreepUnits)
+			first.DealDamageToTargetInDmgObj(first.CreateDamageObj(creep, creep.transform.position, 10000, DamageType.Strike));
+		EngineHost.RunSeconds(0.5f);
+		bat.ActivateFriendSkill();
+		SolvaraMonoSingleton<CoreGameInputController>.Instance.ForceTurnOver();
+		RunToNextTurn();
+	}
+
+	[Fact]
 	public void SpecialSkillReadiesOverDamagingTurnsAndFiresFromItsIconAndPassiveTriggersOnSupportHit()
 	{
 		Resources.Load<FieryHitPS>("ps/Fiery Hit").PercentChance = 1f; // the fire unit's passive, sure to trigger here
