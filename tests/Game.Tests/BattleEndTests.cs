@@ -75,15 +75,6 @@ public class BattleEndTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => Game.CurActivePlayerUnit != null && Game.CreepUnits.Count > 0, 1200), "no first turn");
 	}
 
-	/// <summary>A tap on the screen.</summary>
-	static void Tap()
-	{
-		Input.SetMouseButton(0, true);
-		EngineHost.RunFrames(1);
-		Input.SetMouseButton(0, false);
-		EngineHost.RunFrames(1);
-	}
-
 	/// <summary>The unit whose turn it is shoots, as a release of the drag does.</summary>
 	static void Shoot(Vector2 drag)
 	{

@@ -18,6 +18,15 @@ public abstract class GameTest : IDisposable
 		GameServer.Server.Start();
 	}
 
+	/// <summary>A tap on the screen.</summary>
+	protected static void Tap()
+	{
+		Input.SetMouseButton(0, true);
+		EngineHost.RunFrames(1);
+		Input.SetMouseButton(0, false);
+		EngineHost.RunFrames(1);
+	}
+
 	public virtual void Dispose()
 	{
 		EngineHost.Reset(DataPath);

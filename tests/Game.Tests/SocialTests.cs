@@ -383,4 +383,32 @@ public class SocialTests : GameTest
 		Assert.True(SolvaraMonoSingletonPanel<PreBattlePanel>.Instance.IsShowing);
 		Assert.Same(SolvaraMonoSingletonPanel<PreBattlePanel>.Instance.StartBtn, tutorial.PointerSprite.transform.parent);
 	}
+
+	[Fact]
+	public void MenuTutorialEndsAtTheQuestBoardWithNoAchievementToClaim()
+	{
+		// after the first stages, two gem summons and a full team, the quest board step still says goodbye and ends
+		for (int i = 1; i < 3; i++)
+		{
+			SolvaraMonoSingleton<UserUnitDataService>.Instance.GachaUnit(UserUnitDataService.GachaType.Gem, 1);
+			Assert.True(EngineHost.RunUntil(() => User.Units.Count > i, 300));
+		}
+		SwitchTo(User.MongoId);
+		for (int i = 0; i < 3; i++) User.TeamData[0][i] = User.Units[i].MongoId;
+		foreach (string stage in new[] { "1-1-1", "1-1-2", "1-1-3" }) User.Progression.StagesCleared[stage] = 1;
+		OpenMenu(false);
+		EngineHost.RunSeconds(5f);
+		var tutorial = SolvaraMonoSingletonPanel<MainMenuTutorialPanel>.Instance;
+		Assert.Equal("QUESTS", tutorial.TitleTextMesh.text);
+		Tap();
+		EngineHost.RunFrames(60);
+		Click(SolvaraMonoSingleton<MainMenuBtmBar>.Instance.AdditionalUI.QuestBtn, 120);
+		Click("MissionPanel(Clone)/_btnLifetimeMission", 300);
+		Assert.Equal("GOOD LUCK", tutorial.TitleTextMesh.text);
+		Assert.Equal(Vector3.one, tutorial.ForegroundTransform.localScale);
+		Tap();
+		EngineHost.RunFrames(60);
+		Assert.NotEqual(0, User.Progression.TutorialClearedTimestamp);
+		Assert.False(tutorial.IsShowing);
+	}
 }
