@@ -1,21 +1,11 @@
-using System;
 using UnityEngine;
 
 /// <summary>
-/// One month of calendar rewards, found by Id, year and month.
+/// Editor asset that holds calendar months together with their deploy target fields.
 /// </summary>
-[Serializable]
-public class CalendarData
+public class CalendarDataEditor : ScriptableObject
 {
-  public int Year;
-  public int Month;
-  public string Id;
-  public CalendarRewardData[] CalendarReward;
-}
-
-[Serializable]
-public class CalendarRewardData
-{
-  public int Day;
-  public RewardData Reward;
+  public string DeployPHPAddress;
+  public string DeployPathAndFile;
+  public CalendarData[] Calendar;
 }
