@@ -25,9 +25,9 @@ public class BleedStatus : StatusData {
 		bleedDmg.Element = OriginatorElem;
 		WanJiaQiu wan = AffectedUnit as WanJiaQiu;
 		if (wan != null) {
-			// For a WanJiaQiu the share is taken from team HP: at 500/1000 team HP and UMing 200,
+			// For a WanJiaQiu the share is taken from team HP: at 500/1000 team HP and UHp 200,
 			// 8% gives 0.5 * 0.08 * 200 = 8.
-			bleedDmg.OriginalDmg = Utility.FloatToInt(((float)wan.CurHp / wan.TotalTeamHp) * (DamagePercent / 100.0f) * AffectedUnit.UMing);
+			bleedDmg.OriginalDmg = Utility.FloatToInt(((float)wan.CurHp / wan.TotalTeamHp) * (DamagePercent / 100.0f) * AffectedUnit.UHp);
 		} else {
 			bleedDmg.OriginalDmg = Utility.FloatToInt(AffectedUnit.CurHp * (DamagePercent / 100.0f));
 		}

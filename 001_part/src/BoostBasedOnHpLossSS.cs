@@ -67,11 +67,11 @@ public class BoostBasedOnHpLossSS : SpecialSkillBase {
       // Prefer the creep with higher total hp,
       // then the one whose hp is closest to 2/3
       lowestHpUnitList.Sort((UnitEntity x, UnitEntity y) => {
-        int tHh = y.TotMing.CompareTo(x.TotMing);
-        if (tHh != 0) {
-          return tHh;
+        int totHpComp = y.TotHp.CompareTo(x.TotHp);
+        if (totHpComp != 0) {
+          return totHpComp;
         }
-        return Mathf.Abs((float)x.CurHp / (float)x.TotMing - 0.67f).CompareTo(Mathf.Abs((float)y.CurHp / (float)y.TotMing - 0.67f));
+        return Mathf.Abs((float)x.CurHp / (float)x.TotHp - 0.67f).CompareTo(Mathf.Abs((float)y.CurHp / (float)y.TotHp - 0.67f));
       });
       if (lowestHpUnitList.Count > 0) {
         target = lowestHpUnitList[0];
@@ -103,7 +103,7 @@ public class BoostBasedOnHpLossSS : SpecialSkillBase {
     }
 
     // calculate the modifier percent value
-    int totalHp = target.TotMing;
+    int totalHp = target.TotHp;
     // Player units measure loss against the whole team's max HP, not the target's own total.
     if (userUnit != null) {
       // active player is a wanjiaqiu

@@ -31,7 +31,7 @@ public class BuffOnHighHpOnTurnStartPS : PassiveSkillBase
                 return;
             // The ratio must be strictly above the threshold; at 0.5 with exactly half HP, the
             // boost is removed.
-            if (((float)unitEntity.CurHp / (float)unitEntity.TotMing) > PercentHpToActivate + PercentToActivateGain * (skillLvl - 1))
+            if (((float)unitEntity.CurHp / (float)unitEntity.TotHp) > PercentHpToActivate + PercentToActivateGain * (skillLvl - 1))
             {
                 ModifierTypeHelper.SetStatusOnTarget(unitEntity, Modifiers, unitEntity, this.name, (BasePercentBonus + PercentGainPerLvl * (_skillLvl - 1)), -1);
             }

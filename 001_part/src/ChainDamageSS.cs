@@ -18,7 +18,7 @@ public class ChainDamageSS : SpecialSkillBase {
   public override void Activate() {
     base.Activate(); // Set as Active
     // The increment is computed once from ATK at activation so later gains do not compound.
-    _addedAttack = Utility.FloatToInt(_unitEntity.UGongJi * (BaseAtkPercentBonus + PercentGainPerLvl * (_skillLvl - 1)));
+    _addedAttack = Utility.FloatToInt(_unitEntity.UAtk * (BaseAtkPercentBonus + PercentGainPerLvl * (_skillLvl - 1)));
     _count = 0;
 
     // Listen for hits on targets

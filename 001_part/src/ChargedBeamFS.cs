@@ -225,9 +225,9 @@ public class ChargedBeamFS : FriendshipSkillBase
                 if (OnInitialiseFSProjectile != null)
                     OnInitialiseFSProjectile((FriendshipSkillEntity)beam);
 
-                // Damage is floored to a whole number from the caster's TotGongJi at fire time, so
+                // Damage is floored to a whole number from the caster's TotAtk at fire time, so
                 // changes during later waves apply.
-                beam.Damage = Mathf.FloorToInt((PercentageOfUnitAttack + (PercentGainPerLvl * (_skillLvl - 1))) * _unitEntity.TotGongJi);
+                beam.Damage = Mathf.FloorToInt((PercentageOfUnitAttack + (PercentGainPerLvl * (_skillLvl - 1))) * _unitEntity.TotAtk);
                 beam.NumberOfHits = NumberOfHitsPerShot;
                 beam.DelayBetwHits = DelayBetweenHits;
                 beam.Init(_unitEntity, Radius, DamageType.FS);

@@ -68,7 +68,7 @@ public class CheerSS : SpecialSkillBase {
     HealingWaveEntity healingWave = healingWaveGO.GetComponent<HealingWaveEntity>();
 
     // Heal scales from the caster's REC; e.g. 200 REC at 0.5 gives 100 HP.
-    int healAmt = Utility.FloatToInt(_unitEntity.TotHuiFu * (BaseHealPercent + HealPercentGainPerLvl * (_skillLvl - 1)));
+    int healAmt = Utility.FloatToInt(_unitEntity.TotRec * (BaseHealPercent + HealPercentGainPerLvl * (_skillLvl - 1)));
     unitAffected.RecoverHealth(_unitEntity, this, healAmt);
     healingWave.Init(unitAffected, UIToastController.Instance.GetElementColor(_unitEntity.AssignedUnitData.Elem));
   } // end HandleWaveHitsUnit()

@@ -29,11 +29,11 @@ public class CleansePS : PassiveSkillBase
             // Only HP and REC set a heal; any other modifier heals 0 but still cleanses.
             if (Modifiers == ModifierTypeEnum.HP)
             {
-                healAmount = Mathf.FloorToInt(unitEntity.TotMing * (PercentToHeal + PercentGain * (skillLvl - 1)));
+                healAmount = Mathf.FloorToInt(unitEntity.TotHp * (PercentToHeal + PercentGain * (skillLvl - 1)));
             }
             else if (Modifiers == ModifierTypeEnum.REC)
             {
-                healAmount = Mathf.FloorToInt(unitEntity.TotHuiFu * (PercentToHeal + PercentGain * (skillLvl - 1)));
+                healAmount = Mathf.FloorToInt(unitEntity.TotRec * (PercentToHeal + PercentGain * (skillLvl - 1)));
             }
             UnitEntity[] teammates = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(unitEntity.TeamIndex);
             UnitEntity randomTeammate = null;

@@ -238,7 +238,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
                               out int score, out float power,
                               bool drawMove = false)
   {
-    var speed = playerUnit.TotSuDu;
+    var speed = playerUnit.TotSpd;
     var pos = (Vector2)playerUnit.transform.position;
     var radius = playerUnit.ColliderSphere.radius;
     var teamIndex = playerUnit.TeamIndex;
@@ -455,7 +455,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
       for (var i = 0; i < SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits.Count; i++)
       {
         if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i] == null) continue;
-        totalAtk += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i].TotGongJi; 
+        totalAtk += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i].TotAtk; 
       }
       // Don't pick deposit if twice our atk exceeds the enemy hp
       if (totalAtk * 2 > SolvaraMonoSingleton<CoreGameManager>.Instance.Team1CurHP)
@@ -476,13 +476,13 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController>
         }
         return 0;
       }
-      // totalHp sums Team2 recovery stats (TotHuiFu), not current HP.
+      // totalHp sums Team2 recovery stats (TotRec), not current HP.
       var totalHp = 0;
       // Compute expected hp with current buffs...
       for (var i = 0; i < SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits.Count; i++)
       {
         if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i] == null) continue;
-        totalHp += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i].TotHuiFu;
+        totalHp += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[i].TotRec;
       }
       var percentHeal = ((float)totalHp / SolvaraMonoSingleton<CoreGameManager>.Instance.Team2MaxHP)
                        * healDeposit.PercentHeal;

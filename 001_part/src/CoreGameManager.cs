@@ -522,7 +522,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                 if (_team1PlayerUnits[i] == null)
                     continue;
 
-                hp += _team1PlayerUnits[i].TotMing;
+                hp += _team1PlayerUnits[i].TotHp;
             }
             Team1MaxHP = hp;
         }
@@ -534,7 +534,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                 if (_team2PlayerUnits[i] == null)
                     continue;
 
-                hp += _team2PlayerUnits[i].TotMing;
+                hp += _team2PlayerUnits[i].TotHp;
             }
             Team2MaxHP = hp;
         }
@@ -887,7 +887,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                     break;
 
                 // Ratio times total HP, rounded; e.g. 0.4 of 250 gives 100.
-                newCreepUnits[i].CurHp = Mathf.RoundToInt(proportionOfHpLeft[i] * newCreepUnits[i].TotMing);
+                newCreepUnits[i].CurHp = Mathf.RoundToInt(proportionOfHpLeft[i] * newCreepUnits[i].TotHp);
             }
         }
 
@@ -2211,7 +2211,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                     if (_creepUnits[i] == null)
                         continue;
 
-                    hpProportionLeft[i] = (float)_creepUnits[i].CurHp / _creepUnits[i].TotMing;
+                    hpProportionLeft[i] = (float)_creepUnits[i].CurHp / _creepUnits[i].TotHp;
                 }
                 _submitGameComplete = false;
                 SolvaraMonoSingleton<BattleTowerService>.Instance.SubmitGameResult(Setup, false, Earnings, _waveNumber, _turnNumber + 1, hpProportionLeft, (bool a) => { _submitGameComplete = true; });
@@ -2484,7 +2484,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                         if (_creepUnits[i] == null)
                             continue;
 
-                        hpProportionLeft[i] = (float)_creepUnits[i].CurHp / _creepUnits[i].TotMing;
+                        hpProportionLeft[i] = (float)_creepUnits[i].CurHp / _creepUnits[i].TotHp;
                         
                     }
                     _submitGameComplete = false;
@@ -2682,25 +2682,25 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 
                     // Any team stat over the limit (attack, speed or recovery over 1000, base HP
                     // over 10000) flags the setup and reports once.
-                    if (_team1PlayerUnits[i].UGongJi > 1000 || _team1PlayerUnits[i].TotGongJi > 1000)
+                    if (_team1PlayerUnits[i].UAtk > 1000 || _team1PlayerUnits[i].TotAtk > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team1PlayerUnits[i].UMing > 10000)
+                    if (_team1PlayerUnits[i].UHp > 10000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team1PlayerUnits[i].USuDu > 1000 || _team1PlayerUnits[i].TotSuDu > 1000)
+                    if (_team1PlayerUnits[i].USpd > 1000 || _team1PlayerUnits[i].TotSpd > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team1PlayerUnits[i].UHuiFu > 1000 || _team1PlayerUnits[i].TotHuiFu > 1000)
+                    if (_team1PlayerUnits[i].URec > 1000 || _team1PlayerUnits[i].TotRec > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
@@ -2718,25 +2718,25 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                     if (_team2PlayerUnits[i] == null)
                         continue;
 
-                    if (_team2PlayerUnits[i].UGongJi > 1000 || _team2PlayerUnits[i].TotGongJi > 1000)
+                    if (_team2PlayerUnits[i].UAtk > 1000 || _team2PlayerUnits[i].TotAtk > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team2PlayerUnits[i].UMing > 10000)
+                    if (_team2PlayerUnits[i].UHp > 10000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team2PlayerUnits[i].USuDu > 1000 || _team2PlayerUnits[i].TotSuDu > 1000)
+                    if (_team2PlayerUnits[i].USpd > 1000 || _team2PlayerUnits[i].TotSpd > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
                         return;
                     }
-                    if (_team2PlayerUnits[i].UHuiFu > 1000 || _team2PlayerUnits[i].TotHuiFu > 1000)
+                    if (_team2PlayerUnits[i].URec > 1000 || _team2PlayerUnits[i].TotRec > 1000)
                     {
                         Setup.Check = true;
                         SolvaraMonoSingleton<UserDataService>.Instance.Rainbow(ObscuredUnitChange.atk);
@@ -2795,15 +2795,15 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
                     continue;
 
                 string unit = "Unit" + i;
-                hashtable.Add(unit + "Atk", _team1PlayerUnits[i].UGongJi);
-                hashtable.Add(unit + "TAtk", _team1PlayerUnits[i].TotGongJi);
-                hashtable.Add(unit + "Spd", _team1PlayerUnits[i].USuDu);
-                hashtable.Add(unit + "TSpd", _team1PlayerUnits[i].TotSuDu);
-                hashtable.Add(unit + "Rec", _team1PlayerUnits[i].UHuiFu);
-                hashtable.Add(unit + "TRec", _team1PlayerUnits[i].TotHuiFu);
+                hashtable.Add(unit + "Atk", _team1PlayerUnits[i].UAtk);
+                hashtable.Add(unit + "TAtk", _team1PlayerUnits[i].TotAtk);
+                hashtable.Add(unit + "Spd", _team1PlayerUnits[i].USpd);
+                hashtable.Add(unit + "TSpd", _team1PlayerUnits[i].TotSpd);
+                hashtable.Add(unit + "Rec", _team1PlayerUnits[i].URec);
+                hashtable.Add(unit + "TRec", _team1PlayerUnits[i].TotRec);
                 
-                hashtable.Add(unit + "Hp", _team1PlayerUnits[i].UMing);
-                hashtable.Add(unit + "THp", _team1PlayerUnits[i].TotMing);
+                hashtable.Add(unit + "Hp", _team1PlayerUnits[i].UHp);
+                hashtable.Add(unit + "THp", _team1PlayerUnits[i].TotHp);
             }
             SolvaraMonoSingleton<GeneralService>.Instance.SendLogMisc(hashtable);
         }

@@ -29,7 +29,7 @@ public class CreepRetreatPS : PassiveSkillBase
         unitEntity.BeforeTakingDamage += (DamageObject obj) =>
         {
             // when received damage would activate a retreat
-            if ((float)unitEntity.CurHp / (float)unitEntity.TotMing < percentToRetreat)
+            if ((float)unitEntity.CurHp / (float)unitEntity.TotHp < percentToRetreat)
             {
                 // Both damage parts are cleared so the triggering hit does nothing.
                 obj.OriginalDmg = 0;

@@ -91,51 +91,51 @@ public class CreepUnit : UnitEntity
     /// A creep with its own HP, ATK or REC value uses it as is; otherwise the unit's value at the
     /// creep's level is scaled by the matching multiplier.
     /// </summary>
-    public override int UMing { get { return _creepUnitData.HP > 0 ? _creepUnitData.HP : Mathf.FloorToInt(base.UMing * _creepUnitData.HPMult); } }
-    public override int UGongJi { get { return _creepUnitData.Atk > 0 ? _creepUnitData.Atk : Mathf.FloorToInt(base.UGongJi * _creepUnitData.AtkMult); } }
-    public override int UHuiFu { get { return _creepUnitData.Rec > 0 ? _creepUnitData.Rec : Mathf.FloorToInt(base.UHuiFu * _creepUnitData.RecMult); } }
+    public override int UHp { get { return _creepUnitData.HP > 0 ? _creepUnitData.HP : Mathf.FloorToInt(base.UHp * _creepUnitData.HPMult); } }
+    public override int UAtk { get { return _creepUnitData.Atk > 0 ? _creepUnitData.Atk : Mathf.FloorToInt(base.UAtk * _creepUnitData.AtkMult); } }
+    public override int URec { get { return _creepUnitData.Rec > 0 ? _creepUnitData.Rec : Mathf.FloorToInt(base.URec * _creepUnitData.RecMult); } }
 
     /// <summary>
     /// The same layering as UnitEntity's totals, on the creep's own base values.
     /// </summary>
-    public override int TotMing
+    public override int TotHp
     {
         get
         {
-            int uMing = UMing;
-            return Mathf.Max(uMing + StatusControl.Parameters.HpBonus + Mathf.FloorToInt(uMing * (StatusControl.Parameters.HpMult - 1f)), 0);
+            int uHp = UHp;
+            return Mathf.Max(uHp + StatusControl.Parameters.HpBonus + Mathf.FloorToInt(uHp * (StatusControl.Parameters.HpMult - 1f)), 0);
         }
     }
 
-    public override int TotGongJi
+    public override int TotAtk
     {
         get
         {
-            int uGongJi = UGongJi;
-            return Mathf.Max(uGongJi + StatusControl.Parameters.AtkBonus + Mathf.FloorToInt(uGongJi * (StatusControl.Parameters.AtkMult - 1f)), 0);
+            int uAtk = UAtk;
+            return Mathf.Max(uAtk + StatusControl.Parameters.AtkBonus + Mathf.FloorToInt(uAtk * (StatusControl.Parameters.AtkMult - 1f)), 0);
         }
     }
 
-    public override int TotHuiFu
+    public override int TotRec
     {
         get
         {
-            int uRec = UHuiFu;
+            int uRec = URec;
             return Mathf.Max(uRec + StatusControl.Parameters.RecBonus + Mathf.FloorToInt(uRec * (StatusControl.Parameters.RecMult - 1f)), 0);
         }
     }
 
     /// <summary>
-    /// Each creep has its own HP, kept between 0 and TotMing; the HP bar follows it.
+    /// Each creep has its own HP, kept between 0 and TotHp; the HP bar follows it.
     /// </summary>
     public override int CurHp
     {
         get { return _curHp; }
         set
         {
-            _curHp = Mathf.Clamp(value, 0, TotMing);
+            _curHp = Mathf.Clamp(value, 0, TotHp);
             if (_hpBar != null)
-                _hpBar.Value = TotMing > 0 ? (float)_curHp / TotMing : 0f;
+                _hpBar.Value = TotHp > 0 ? (float)_curHp / TotHp : 0f;
         }
     }
 
@@ -213,7 +213,7 @@ public class CreepUnit : UnitEntity
 
         _weaknessAngle.SetActive(creepData.IsBoss);
         _speechBubbleSprite.gameObject.SetActive(false);
-        CurHp = TotMing;
+        CurHp = TotHp;
     }
 
     /// <summary>

@@ -114,7 +114,7 @@ public class DrawElementSS : SpecialSkillBase
 		// Example: ATK 500 at 20% gives floor(100) = 100; clamped so a negative ATK never lowers
 		// the total.
 		int targetHealth = Mathf.Max(
-				Mathf.FloorToInt(unitAffected.UGongJi * (BasePercent + PercentGainPerLvl * (_skillLvl-1))), 
+				Mathf.FloorToInt(unitAffected.UAtk * (BasePercent + PercentGainPerLvl * (_skillLvl-1))), 
 				0
 			);
 

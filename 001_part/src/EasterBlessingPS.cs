@@ -79,7 +79,7 @@ public class EasterBlessingPS : PassiveSkillBase
         if (unitEntity.TeamIndex == _unitEntity.TeamIndex)
         {
             // The heal uses the target's REC, not the caster's, so 0.5 of a REC of 301 heals 150.
-            int healAmt = Mathf.FloorToInt(unitEntity.TotHuiFu * PercentToHeal);
+            int healAmt = Mathf.FloorToInt(unitEntity.TotRec * PercentToHeal);
             unitEntity.RecoverHealth(_unitEntity, this, healAmt);
         }
     }

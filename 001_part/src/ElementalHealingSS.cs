@@ -36,7 +36,7 @@ public class ElementalHealingSS : SpecialSkillBase
 				
 				// The amount depends only on the caster, so every healed unit gets the same value;
 				// example: REC 400 at 50% gives 200.
-				int healthAmount = Utility.FloatToInt(_unitEntity.TotHuiFu * (BasePercentage + PercentGainPerLvl * (_skillLvl-1)));
+				int healthAmount = Utility.FloatToInt(_unitEntity.TotRec * (BasePercentage + PercentGainPerLvl * (_skillLvl-1)));
 
 				units[i].RecoverHealth(_unitEntity, this, healthAmount);
 				hwe.Init(

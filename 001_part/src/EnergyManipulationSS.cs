@@ -44,7 +44,7 @@ public class EnergyManipulationSS : SpecialSkillBase
 				// Allies with Fester stacks add no REC to the heal pool.
 				if (units[i].StatusControl.Parameters.FesterStack <= 0)
 				{
-					healthRecovered += units[i].TotHuiFu;
+					healthRecovered += units[i].TotRec;
 				}
 			}
 		}

@@ -46,7 +46,7 @@ public class EnragePS : PassiveSkillBase
 			{
 				// With 300 of 1000 HP and a threshold of 0.35, 0.3 < 0.35 and the passive
 				// triggers.
-				if (1f * (float)unitEntity.CurHp / (float)unitEntity.TotMing < this.PercentHpToActivate)
+				if (1f * (float)unitEntity.CurHp / (float)unitEntity.TotHp < this.PercentHpToActivate)
 				{
 					// The visual spawns only the first time. Later turns only renew the bonus.
 					if (!this._activated)

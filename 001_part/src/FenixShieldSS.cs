@@ -88,10 +88,10 @@ public class FenixShieldSS : SpecialSkillBase
 					
 					// Highest max HP comes first; ties go to the unit whose HP ratio is nearest
 					// 67%.
-					int tmingComp = y.TotMing.CompareTo(x.TotMing); if (tmingComp != 0) return tmingComp;
+					int totHpComp = y.TotHp.CompareTo(x.TotHp); if (totHpComp != 0) return totHpComp;
 					
-					return Mathf.Abs(x.CurHp / (float)x.TotMing - 0.67f)
-						.CompareTo(Mathf.Abs(y.CurHp / (float)y.TotMing - 0.67f));
+					return Mathf.Abs(x.CurHp / (float)x.TotHp - 0.67f)
+						.CompareTo(Mathf.Abs(y.CurHp / (float)y.TotHp - 0.67f));
 				});
 			
 			if (possibleTargets.Count > 0)

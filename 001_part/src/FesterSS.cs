@@ -120,13 +120,13 @@ public class FesterSS : SpecialSkillBase
 		switch(AttributeType)
 		{
 		case AttributeEnum.ATK:
-			return Utility.FloatToInt((_unitEntity.UGongJi / 150f) + (_unitEntity.Level / 30f));
+			return Utility.FloatToInt((_unitEntity.UAtk / 150f) + (_unitEntity.Level / 30f));
 		case AttributeEnum.HP:
-			return Utility.FloatToInt((_unitEntity.UMing / 700f) + (_unitEntity.Level / 30f));
+			return Utility.FloatToInt((_unitEntity.UHp / 700f) + (_unitEntity.Level / 30f));
 		case AttributeEnum.REC:
-			return Utility.FloatToInt((_unitEntity.UHuiFu / 200f) + (_unitEntity.Level / 30f));
+			return Utility.FloatToInt((_unitEntity.URec / 200f) + (_unitEntity.Level / 30f));
 		case AttributeEnum.SPD:
-			return Utility.FloatToInt((_unitEntity.USuDu / 370f) + (_unitEntity.Level / 30f));
+			return Utility.FloatToInt((_unitEntity.USpd / 370f) + (_unitEntity.Level / 30f));
 		}
 		
 		// Attribute types not listed add no hits.

@@ -49,7 +49,7 @@ public class FlamingSkinPS : PassiveSkillBase
 					burnStatus.Name = base.name;
 					burnStatus.Duration = this.Duration;
 					// Damage is floored. A rate of 0.26 with 1234 ATK gives 320 per tick.
-					burnStatus.DamageAmt = Mathf.FloorToInt((this.PercentDamage + this.PercentDmgGainPerLvl * (float)(skillLvl - 1)) * (float)unitEntity.TotGongJi);
+					burnStatus.DamageAmt = Mathf.FloorToInt((this.PercentDamage + this.PercentDmgGainPerLvl * (float)(skillLvl - 1)) * (float)unitEntity.TotAtk);
 					burnStatus.OriginatorElem = this._unitEntity.AssignedUnitData.Elem;
 					obj.Target.StatusControl.Add(burnStatus, this._unitEntity);
 				}
@@ -58,7 +58,7 @@ public class FlamingSkinPS : PassiveSkillBase
 					burnStatus.Name = base.name;
 					// The refresh recalculates damage from the current ATK, so attack buffs carry
 					// into the renewed burn.
-					burnStatus.DamageAmt = Mathf.FloorToInt((this.PercentDamage + this.PercentDmgGainPerLvl * (float)(skillLvl - 1)) * (float)unitEntity.TotGongJi);
+					burnStatus.DamageAmt = Mathf.FloorToInt((this.PercentDamage + this.PercentDmgGainPerLvl * (float)(skillLvl - 1)) * (float)unitEntity.TotAtk);
 					burnStatus.Duration = this.Duration;
 					burnStatus.Remaining = this.Duration;
 				}

@@ -69,11 +69,11 @@ public class HPBoostStatus : StatusData {
 				AffectedUnit.CurHp = teamHp;
 			}
 		} else {
-			float unitHpMultBefore = (float)AffectedUnit.CurHp / AffectedUnit.TotMing;
+			float unitHpMultBefore = (float)AffectedUnit.CurHp / AffectedUnit.TotHp;
 			AffectedUnit.StatusControl.Parameters.HpBonus += AddedHP;
 			AffectedUnit.StatusControl.Parameters.HpMult += AddedHPMult;
 			// Rounded down, so repeated apply and remove can lose a point of HP each time.
-			int unitHp = Mathf.FloorToInt(unitHpMultBefore * AffectedUnit.TotMing);
+			int unitHp = Mathf.FloorToInt(unitHpMultBefore * AffectedUnit.TotHp);
 			AffectedUnit.CurHp = unitHp;
 		}
 	}
@@ -102,10 +102,10 @@ public class HPBoostStatus : StatusData {
 				AffectedUnit.CurHp = teamHp;
 			}
 		} else {
-			float unitHpMultBefore = (float)AffectedUnit.CurHp / AffectedUnit.TotMing;
+			float unitHpMultBefore = (float)AffectedUnit.CurHp / AffectedUnit.TotHp;
 			AffectedUnit.StatusControl.Parameters.HpBonus -= AddedHP;
 			AffectedUnit.StatusControl.Parameters.HpMult -= AddedHPMult;
-			int unitHp = Mathf.FloorToInt(unitHpMultBefore * AffectedUnit.TotMing);
+			int unitHp = Mathf.FloorToInt(unitHpMultBefore * AffectedUnit.TotHp);
 			AffectedUnit.CurHp = unitHp;
 		}
 	}

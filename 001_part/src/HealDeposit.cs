@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Heals the collecting unit by a share of its whole team's TotHuiFu total, scaled by Boost.
+/// Heals the collecting unit by a share of its whole team's TotRec total, scaled by Boost.
 /// </summary>
 public class HealDeposit : DepositEntity {
 	public float PercentHeal = 1f;
@@ -32,7 +32,7 @@ public class HealDeposit : DepositEntity {
 
 			for (int x = 0; x < SolvaraMonoSingleton<CoreGameManager>.Instance.Team1PlayerUnits.Count; x++) {
 				if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team1PlayerUnits[x] != null) {
-					totHeal += SolvaraMonoSingleton<CoreGameManager>.Instance.Team1PlayerUnits[x].TotHuiFu;
+					totHeal += SolvaraMonoSingleton<CoreGameManager>.Instance.Team1PlayerUnits[x].TotRec;
 				}
 			}
 
@@ -54,7 +54,7 @@ public class HealDeposit : DepositEntity {
 
 			for (int x = 0; x < SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits.Count; x++) {
 				if (SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[x] != null) {
-					totHeal += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[x].TotHuiFu;
+					totHeal += SolvaraMonoSingleton<CoreGameManager>.Instance.Team2PlayerUnits[x].TotRec;
 				}
 			}
 

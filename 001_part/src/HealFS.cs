@@ -40,7 +40,7 @@ public class HealFS : FriendshipSkillBase
 				if (units[i] == null || units[i].StatusControl.Parameters.Machine) {
 					continue;
 				}
-				float hpRatio = ((float)units[i].CurHp) / ((float)units[i].TotMing);
+				float hpRatio = ((float)units[i].CurHp) / ((float)units[i].TotHp);
 				// The first valid unit is always taken even at full HP, because lowestHpRatio
 				// starts at 1 and target is null.
 				if (target == null || hpRatio < lowestHpRatio) {
@@ -59,7 +59,7 @@ public class HealFS : FriendshipSkillBase
 		int recoveryAmt;
 		{
 			recoveryAmt = Utility.FloatToInt(
-				(_unitEntity.TotHuiFu * (PercentageHeal + PercentGainPerLvl * (_skillLvl - 1)) * _unitEntity.StatusControl.Parameters.FSMultiplier));
+				(_unitEntity.TotRec * (PercentageHeal + PercentGainPerLvl * (_skillLvl - 1)) * _unitEntity.StatusControl.Parameters.FSMultiplier));
 		}
 		
 		// Fester on either the healer or the target cancels the heal, but the effect still plays.

@@ -69,7 +69,7 @@ public class HealingStrikeSS : SpecialSkillBase {
         if (unit == null || _uniqueUnitsBumped.Contains(unit)) return;
 
         // Heal is floored, e.g. REC 250 at 0.3 gives 75.
-        int hpRestored = Mathf.FloorToInt(_unitEntity.TotHuiFu * (BasePercentHeal + PercentGainPerLvl * (_skillLvl - 1)));
+        int hpRestored = Mathf.FloorToInt(_unitEntity.TotRec * (BasePercentHeal + PercentGainPerLvl * (_skillLvl - 1)));
         unit.RecoverHealth(_unitEntity, this, hpRestored);
 
         _uniqueUnitsBumped.Add(unit);

@@ -27,11 +27,11 @@ public class HealingTouchFS : FriendshipSkillBase
         }
         
         WanJiaQiu userPlayer = SolvaraMonoSingleton<CoreGameManager>.Instance.CurActivePlayerUnit;
-        // Heal = TotHuiFu × (base + gain × (level−1)) × FSMultiplier; e.g. 200 × 0.5 × 1 = 100.
+        // Heal = TotRec × (base + gain × (level−1)) × FSMultiplier; e.g. 200 × 0.5 × 1 = 100.
         // Fester is not checked here.
         int recoveryAmt =
 			Utility.FloatToInt((
-				_unitEntity.TotHuiFu * (PercentageHeal + PercentGainPerLvl * (_skillLvl - 1)))
+				_unitEntity.TotRec * (PercentageHeal + PercentGainPerLvl * (_skillLvl - 1)))
 			* _unitEntity.StatusControl.Parameters.FSMultiplier);
         userPlayer.RecoverHealth(_unitEntity, this, recoveryAmt);
     }

@@ -26,7 +26,7 @@ public class HealingWaveSS : SpecialSkillBase {
                 var healingWaveEntity = go.GetComponent<HealingWaveEntity>();
 
                 // The heal lands immediately; only the input unlock waits for the wave animation.
-                int hpRestored = Utility.FloatToInt(_unitEntity.TotHuiFu * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
+                int hpRestored = Utility.FloatToInt(_unitEntity.TotRec * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
                 units[i].RecoverHealth(_unitEntity, this, hpRestored);
 
                 healingWaveEntity.Init(units[i]);

@@ -259,7 +259,7 @@ public class LobExplosionFS : FriendshipSkillBase
 		GameObject projectileGO = ObjectPoolManager.InstantiateGO(this.EntityPrefab.gameObject, this._unitEntity.transform.position, Quaternion.identity);
 		LobExplosionEntity projectile = projectileGO.GetComponent<LobExplosionEntity>();
 		// Damage is floored to an int, e.g. 1.25 × 90 ATK = 112.5 becomes 112.
-		projectile.Init(this._unitEntity, targetPos, Mathf.FloorToInt( (PercentageOfUnitAttack + PercentGainPerLvl* (_skillLvl - 1)) * this._unitEntity.TotGongJi),
+		projectile.Init(this._unitEntity, targetPos, Mathf.FloorToInt( (PercentageOfUnitAttack + PercentGainPerLvl* (_skillLvl - 1)) * this._unitEntity.TotAtk),
 		                this.NumberOfHits, this.ExplosionRadius, this.BulletSizeFactor);
 		
 		projectile.LobDuration = this.LobDuration;

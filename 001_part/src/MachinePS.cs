@@ -30,6 +30,6 @@ public class MachinePS : PassiveSkillBase
 		{
 			return;
 		}
-		_unitEntity.RecoverHealth(_unitEntity, this, Utility.FloatToInt(_unitEntity.TotHuiFu * (PercentOfRec + PercentGainPerLvl * (float)(_skillLvl - 1))));
+		_unitEntity.RecoverHealth(_unitEntity, this, Utility.FloatToInt(_unitEntity.TotRec * (PercentOfRec + PercentGainPerLvl * (float)(_skillLvl - 1))));
 	}
 }

@@ -35,7 +35,7 @@ public class ManaShieldSS : SpecialSkillBase {
         var units = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(_unitEntity.TeamIndex);
 
         // Shield amount is fixed at cast time from current REC.
-        _shieldAmt = Utility.FloatToInt(_unitEntity.TotHuiFu * (BasePercent + PercentGainPerLvl * (_skillLvl - 1)));
+        _shieldAmt = Utility.FloatToInt(_unitEntity.TotRec * (BasePercent + PercentGainPerLvl * (_skillLvl - 1)));
 
         float effectDuration = 0;
         for (int i = 0; i < units.Length; i++) {

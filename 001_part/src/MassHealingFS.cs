@@ -47,9 +47,9 @@ public class MassHealingFS : FriendshipSkillBase
                 // Parented to the teammate so the wave follows that unit while it plays.
                 go.transform.parent = _teamUnits[i].transform;
                 HealingWaveEntity healingWave = go.GetComponent<HealingWaveEntity>();
-				// Uses this unit's TotHuiFu, not the target's, so every teammate gets the same
+				// Uses this unit's TotRec, not the target's, so every teammate gets the same
 				// amount.
-				int hp = Utility.FloatToInt(_unitEntity.TotHuiFu * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
+				int hp = Utility.FloatToInt(_unitEntity.TotRec * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
                 healingWave.Init(_teamUnits[i]);
                 _teamUnits[i].RecoverHealth(_unitEntity, this, hp);
             }

@@ -81,9 +81,9 @@ public class MirrorShieldSS : SpecialSkillBase
 			// Highest max HP comes first. On a tie, the unit whose HP fraction is closest to 0.67
 			// wins.
 			possibleTargets.Sort((x, y) => {
-				int ySort = y.TotMing.CompareTo(x.TotMing);
+				int ySort = y.TotHp.CompareTo(x.TotHp);
 				if (ySort == 0)
-					return (Mathf.Abs((float)x.CurHp / (float)x.TotMing - 0.67f)).CompareTo(Mathf.Abs((float)y.CurHp / (float)y.TotMing - 0.67f));
+					return (Mathf.Abs((float)x.CurHp / (float)x.TotHp - 0.67f)).CompareTo(Mathf.Abs((float)y.CurHp / (float)y.TotHp - 0.67f));
 
 				return ySort;
 			});

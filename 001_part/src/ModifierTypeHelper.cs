@@ -109,35 +109,35 @@ public static class ModifierTypeHelper
 	{
 		if (Contains(types, ModifierTypeEnum.ATK))
 		{
-			return Mathf.FloorToInt(percentOfUnitStat * unit.TotGongJi);
+			return Mathf.FloorToInt(percentOfUnitStat * unit.TotAtk);
 		}
 		else if (Contains(types, ModifierTypeEnum.SPD))
 		{
-			return Mathf.FloorToInt(percentOfUnitStat * unit.TotSuDu);
+			return Mathf.FloorToInt(percentOfUnitStat * unit.TotSpd);
 		}
 		else if (Contains(types, ModifierTypeEnum.REC))
 		{
-			return Mathf.FloorToInt(percentOfUnitStat * unit.TotHuiFu);
+			return Mathf.FloorToInt(percentOfUnitStat * unit.TotRec);
 		}
 		else if (Contains(types, ModifierTypeEnum.HP))
 		{
-			var calMing = unit.TotMing;
+			var calHp = unit.TotHp;
             if (CoreGameManager.Setup.GameMode == GameModeEnum.Arena || CoreGameManager.Setup.GameMode == GameModeEnum.Duel)
             {
                 if (CoreGameManager.Setup.TeamIdx == unit.TeamIndex)
                 {
                     var bonusHp = (unit.AssignedUnitData.HPBase + Mathf.FloorToInt(unit.AssignedUnitData.HPGain * (unit.Level - 1))) * SolvaraMonoSingleton<ArenaService>.Instance.CalBonusHpMultiplier(SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.CalculateCurLvl());
-                    calMing -= Mathf.FloorToInt(bonusHp);
+                    calHp -= Mathf.FloorToInt(bonusHp);
                 }
                 else
                 {
                     var bonusHp = (unit.AssignedUnitData.HPBase + Mathf.FloorToInt(unit.AssignedUnitData.HPGain * (unit.Level - 1))) * SolvaraMonoSingleton<ArenaService>.Instance.CalBonusHpMultiplier(CoreGameManager.Setup.OpponentLevel);
-                    calMing -= Mathf.FloorToInt(bonusHp);
+                    calHp -= Mathf.FloorToInt(bonusHp);
                 }
             }
-            return Mathf.FloorToInt(percentOfUnitStat * calMing);
+            return Mathf.FloorToInt(percentOfUnitStat * calHp);
 		}
-		return Mathf.FloorToInt(percentOfUnitStat * unit.TotGongJi);
+		return Mathf.FloorToInt(percentOfUnitStat * unit.TotAtk);
 	}
 	#endregion General Helpers
 
@@ -385,7 +385,7 @@ public static class ModifierTypeHelper
 		if (Contains(modifiers, ModifierTypeEnum.ATK))
 		{
 			var buff = target.StatusControl.Find<AttackBoostStatus>(name, originator);
-			var amount = Mathf.FloorToInt(percent * originator.TotGongJi);
+			var amount = Mathf.FloorToInt(percent * originator.TotAtk);
 			if (buff == null || !Utility.HasSameSign(buff.AddedATK, amount))
 			{
 				buff = new AttackBoostStatus();
@@ -422,7 +422,7 @@ public static class ModifierTypeHelper
 		if (Contains(modifiers, ModifierTypeEnum.SPD))
 		{
 			var buff = target.StatusControl.Find<SpeedBoostStatus>(name, originator);
-			var amount = Mathf.FloorToInt(percent * originator.TotSuDu);
+			var amount = Mathf.FloorToInt(percent * originator.TotSpd);
 			if (buff == null || !Utility.HasSameSign(buff.AddedSPD, amount))
 			{
 				buff = new SpeedBoostStatus();
@@ -447,7 +447,7 @@ public static class ModifierTypeHelper
 		if (Contains(modifiers, ModifierTypeEnum.REC))
 		{
 			var buff = target.StatusControl.Find<RecoveryBoostStatus>(name, originator);
-			var amount = Mathf.FloorToInt(percent * originator.TotHuiFu);
+			var amount = Mathf.FloorToInt(percent * originator.TotRec);
 			if (buff == null || !Utility.HasSameSign(buff.AddedREC, amount))
 			{
 				buff = new RecoveryBoostStatus();
@@ -466,7 +466,7 @@ public static class ModifierTypeHelper
 		if (Contains(modifiers, ModifierTypeEnum.HP))
 		{
 			var buff = target.StatusControl.Find<HPBoostStatus>(name, originator);
-			var amount = Mathf.FloorToInt(percent * originator.TotMing);
+			var amount = Mathf.FloorToInt(percent * originator.TotHp);
 			if (buff == null || !Utility.HasSameSign(buff.AddedHP, amount))
 			{
 				buff = new HPBoostStatus();

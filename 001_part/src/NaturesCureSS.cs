@@ -30,9 +30,9 @@ public class NaturesCureSS : SpecialSkillBase
 				effectGO.transform.parent = units[i].transform;
 				HealingWaveEntity effect = effectGO.GetComponent<HealingWaveEntity>();
 
-				// The heal scales with the healed unit's TotHuiFu, not the caster's. With
+				// The heal scales with the healed unit's TotRec, not the caster's. With
 				// BasePercentage 0.5 at level 1, a unit with 400 REC heals 200.
-				int rec = Utility.FloatToInt(units[i].TotHuiFu * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
+				int rec = Utility.FloatToInt(units[i].TotRec * (BasePercentage + PercentGainPerLvl * (_skillLvl - 1)));
 				units[i].RecoverHealth(_unitEntity, this, rec);
 				effect.Init(units[i]);
 			}

@@ -20,7 +20,7 @@ public class PoisonStatus : StatusData {
 		poisonDmg.Target = AffectedUnit;
 		poisonDmg.Element = OriginatorElem;
 		// For example 5% of a 2000 max HP unit is 100 each turn.
-		poisonDmg.OriginalDmg = Utility.FloatToInt(AffectedUnit.TotMing * (DamagePercent / 100.0f));
+		poisonDmg.OriginalDmg = Utility.FloatToInt(AffectedUnit.TotHp * (DamagePercent / 100.0f));
 		poisonDmg.AdditionalDmg = 0;
 		AffectedUnit.TakeDamage(poisonDmg);
 

@@ -42,9 +42,9 @@ public class PrecisionAssaultSS : SpecialSkillBase
 
 	void HandleBeforeStrikeHit(DamageObject dmgObj)
 	{
-		// The bonus uses the caster's TotGongJi, not the struck unit's damage. With 500 ATK and a
+		// The bonus uses the caster's TotAtk, not the struck unit's damage. With 500 ATK and a
 		// 2.0 bonus, the hit gains 1000.
-		dmgObj.AdditionalDmg += ((float)_unitEntity.TotGongJi * (BasePercentBonus + PercentGainPerLvl * (_skillLvl - 1))).FloatToInt();
+		dmgObj.AdditionalDmg += ((float)_unitEntity.TotAtk * (BasePercentBonus + PercentGainPerLvl * (_skillLvl - 1))).FloatToInt();
 
 		GameObject effectGO = ObjectPoolManager.InstantiateGO(PrecisionAssaultPrefab.gameObject, dmgObj.WorldPos, Quaternion.identity);
 		PrecisionAssaultEffect effect = effectGO.GetComponent<PrecisionAssaultEffect>();

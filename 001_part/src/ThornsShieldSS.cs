@@ -13,7 +13,7 @@ public class ThornsShieldSS : SpecialSkillBase
 	public int Duration = 1;
 	public PowerBoostEffect PowerBoostPrefab;
 
-	//Use the same for both; choose the best unit (if more than 1 are of the same 'Ming'/stat power then choose by the condition)
+	//Use the same for both; choose the best unit (if more than 1 are of the same 'Hp'/stat power then choose by the condition)
     public override string GetDescription(int skillLvl, bool creepVersion = false)
     {
         if (creepVersion)
@@ -72,13 +72,13 @@ public class ThornsShieldSS : SpecialSkillBase
 				}
 			}
 			evalList.Sort(delegate(UnitEntity x, UnitEntity y) {
-				// Highest TotMing first; ties go to the unit whose HP to TotMing ratio is closest
+				// Highest TotHp first; ties go to the unit whose HP to TotHp ratio is closest
 				// to 0.67.
-				int result = y.TotMing.CompareTo(x.TotMing);
+				int result = y.TotHp.CompareTo(x.TotHp);
 				if(result != 0)
 					return result;
 				
-				return (Mathf.Abs((float)x.CurHp/(float)x.TotMing - 0.67f).CompareTo(Mathf.Abs((float)y.CurHp/(float)y.TotMing - 0.67f)));
+				return (Mathf.Abs((float)x.CurHp/(float)x.TotHp - 0.67f).CompareTo(Mathf.Abs((float)y.CurHp/(float)y.TotHp - 0.67f)));
 			});
 
 			if(evalList.Count > 0)

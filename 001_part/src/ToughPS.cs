@@ -23,9 +23,9 @@ public class ToughPS : PassiveSkillBase
 	public override void Init(UnitEntity unitEntity, int skillLvl)
 	{
 		base.Init(unitEntity, skillLvl);
-		// Threshold is fixed at init, e.g. 0.5 of UMing 1000 gives 500; a hit of exactly 500 is
+		// Threshold is fixed at init, e.g. 0.5 of UHp 1000 gives 500; a hit of exactly 500 is
 		// not reduced.
-		_threshold = Utility.FloatToInt(PercentOfHpTrigger * (float)unitEntity.UMing);
+		_threshold = Utility.FloatToInt(PercentOfHpTrigger * (float)unitEntity.UHp);
 		_lastTurnActivated = -1;
 		unitEntity.BeforeTakingDamage += HandleBeforeTakingDamage;
 	}

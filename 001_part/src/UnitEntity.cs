@@ -49,50 +49,50 @@ public abstract class UnitEntity : GameEntity
     /// Unmodified attack at the current level: base plus gain per level past 1, floored. For
     /// example base 100, gain 12.5, level 5 gives 100 + 50 = 150.
     /// </summary>
-    public virtual int UGongJi { get { return _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * ((int) _unitLvl - 1)); } }
-    public virtual int TotGongJi
+    public virtual int UAtk { get { return _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * ((int) _unitLvl - 1)); } }
+    public virtual int TotAtk
     {
         get
         {
             int result = 0;
 
-            // Same formula as UGongJi, worked out here directly. Change both together.
-            int uGongJi = _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * ((int)_unitLvl - 1));
-            result += uGongJi;
+            // Same formula as UAtk, worked out here directly. Change both together.
+            int uAtk = _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * ((int)_unitLvl - 1));
+            result += uAtk;
             result += StatusControl.Parameters.AtkBonus;
             // The multiplier applies only to the level-scaled value, not to the flat bonus. For
             // example 150 with bonus 20 and mult 1.5 gives 150 + 20 + 75 = 245.
-            result += Mathf.FloorToInt(uGongJi * (StatusControl.Parameters.AtkMult - 1f));
+            result += Mathf.FloorToInt(uAtk * (StatusControl.Parameters.AtkMult - 1f));
 
             // Penalties from bonuses or multipliers below 1 can push the sum negative, so it is
             // clamped to 0.
             return Mathf.Max(result, 0);
         }
     }
-    public virtual int UMing { get { return _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * ((int) _unitLvl - 1)); } }
-    public virtual int TotMing
+    public virtual int UHp { get { return _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * ((int) _unitLvl - 1)); } }
+    public virtual int TotHp
     {
         get
         {
             int result = 0;
 
-            // Same base/gain/level formula as UMing. Keep both in step.
-            int uMing = _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * ((int)_unitLvl - 1));
-            result += uMing;
+            // Same base/gain/level formula as UHp. Keep both in step.
+            int uHp = _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * ((int)_unitLvl - 1));
+            result += uHp;
             result += StatusControl.Parameters.HpBonus;
-            result += Mathf.FloorToInt(uMing * (StatusControl.Parameters.HpMult - 1f));
+            result += Mathf.FloorToInt(uHp * (StatusControl.Parameters.HpMult - 1f));
 
             return Mathf.Max(result, 0);
         }
     }
-    public virtual int UHuiFu { get { return _unitData.RecBase + Mathf.FloorToInt(_unitData.RecGain * ((int) _unitLvl - 1)); } }
-    public virtual int TotHuiFu
+    public virtual int URec { get { return _unitData.RecBase + Mathf.FloorToInt(_unitData.RecGain * ((int) _unitLvl - 1)); } }
+    public virtual int TotRec
     {
         get
         {
             int result = 0;
 
-            // Same formula as UHuiFu. Keep both in step.
+            // Same formula as URec. Keep both in step.
             int uRec = _unitData.RecBase + Mathf.FloorToInt(_unitData.RecGain * ((int)_unitLvl - 1));
             result += uRec;
             result += StatusControl.Parameters.RecBonus;
@@ -101,18 +101,18 @@ public abstract class UnitEntity : GameEntity
             return Mathf.Max(result, 0);
         }
     }
-    public virtual int USuDu { get { return _unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * ((int) _unitLvl - 1)); } }
-    public virtual int TotSuDu
+    public virtual int USpd { get { return _unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * ((int) _unitLvl - 1)); } }
+    public virtual int TotSpd
     {
         get
         {
             int result = 0;
 
-            // Same formula as USuDu. Keep both in step.
-            int uSu = _unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * ((int)_unitLvl - 1));
-            result += uSu;
+            // Same formula as USpd. Keep both in step.
+            int uSpd = _unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * ((int)_unitLvl - 1));
+            result += uSpd;
             result += StatusControl.Parameters.SpdBonus;
-            result += Mathf.FloorToInt(uSu * (StatusControl.Parameters.SpdMult - 1f));
+            result += Mathf.FloorToInt(uSpd * (StatusControl.Parameters.SpdMult - 1f));
 
             return Mathf.Max(result, 0);
         }
@@ -385,9 +385,9 @@ public abstract class UnitEntity : GameEntity
 
     public virtual DamageObject CreateDamageObj(UnitEntity target, Vector2 worldPos, float percentOfUnitAtk, DamageType damageType)
     {
-        // The fraction is of total attack after statuses. For example 1.5 with TotGongJi 200 gives
+        // The fraction is of total attack after statuses. For example 1.5 with TotAtk 200 gives
         // 300.
-        int damage = Mathf.FloorToInt(percentOfUnitAtk * TotGongJi);
+        int damage = Mathf.FloorToInt(percentOfUnitAtk * TotAtk);
 
         return CreateDamageObj(target, worldPos, damage, damageType);
     }

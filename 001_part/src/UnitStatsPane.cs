@@ -138,34 +138,34 @@ public class UnitStatsPane : SolvaraMonoBehaviour {
 
         // Each stat shows its total, coloured against the matching U-prefixed value: green if
         // higher, red if lower, white if equal.
-        HpTextMesh.text = unitEntity.TotMing.ToString();
-        if (unitEntity.TotMing == unitEntity.UMing)
+        HpTextMesh.text = unitEntity.TotHp.ToString();
+        if (unitEntity.TotHp == unitEntity.UHp)
             HpTextMesh.color = Color.white;
-        else if (unitEntity.TotMing > unitEntity.UMing)
+        else if (unitEntity.TotHp > unitEntity.UHp)
             HpTextMesh.color = SolvaraColor.Green;
         else
             HpTextMesh.color = SolvaraColor.Red;
 
-        AtkTextMesh.text = unitEntity.TotGongJi.ToString();
-        if (unitEntity.TotGongJi == unitEntity.UGongJi)
+        AtkTextMesh.text = unitEntity.TotAtk.ToString();
+        if (unitEntity.TotAtk == unitEntity.UAtk)
             AtkTextMesh.color = Color.white;
-        else if (unitEntity.TotGongJi > unitEntity.UGongJi)
+        else if (unitEntity.TotAtk > unitEntity.UAtk)
             AtkTextMesh.color = SolvaraColor.Green;
         else
             AtkTextMesh.color = SolvaraColor.Red;
 
-        RecTextMesh.text = unitEntity.TotHuiFu.ToString();
-        if (unitEntity.TotHuiFu == unitEntity.UHuiFu)
+        RecTextMesh.text = unitEntity.TotRec.ToString();
+        if (unitEntity.TotRec == unitEntity.URec)
             RecTextMesh.color = Color.white;
-        else if (unitEntity.TotHuiFu > unitEntity.UHuiFu)
+        else if (unitEntity.TotRec > unitEntity.URec)
             RecTextMesh.color = SolvaraColor.Green;
         else
             RecTextMesh.color = SolvaraColor.Red;
 
-        SpdTextMesh.text = unitEntity.TotSuDu.ToString();
-        if (unitEntity.TotSuDu == unitEntity.USuDu)
+        SpdTextMesh.text = unitEntity.TotSpd.ToString();
+        if (unitEntity.TotSpd == unitEntity.USpd)
             SpdTextMesh.color = Color.white;
-        else if (unitEntity.TotSuDu > unitEntity.USuDu)
+        else if (unitEntity.TotSpd > unitEntity.USpd)
             SpdTextMesh.color = SolvaraColor.Green;
         else
             SpdTextMesh.color = SolvaraColor.Red;

@@ -56,8 +56,8 @@ public class VictorPS : PassiveSkillBase
 			return;
 		}
 		_accumulatedDamageThisTurn += dmgObj.OriginalDmg + dmgObj.AdditionalDmg;
-		// The total must exceed the trigger, e.g. over 750 for UMing 1000 at 0.75.
-		if (_accumulatedDamageThisTurn > Utility.FloatToInt((float)_unitEntity.UMing * PercentHpToTrigger))
+		// The total must exceed the trigger, e.g. over 750 for UHp 1000 at 0.75.
+		if (_accumulatedDamageThisTurn > Utility.FloatToInt((float)_unitEntity.UHp * PercentHpToTrigger))
 		{
 			AttackBoostStatus attackBoostStatus = _unitEntity.StatusControl.Find<AttackBoostStatus>(base.name, _unitEntity);
 			if (attackBoostStatus == null)

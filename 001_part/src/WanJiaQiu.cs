@@ -168,11 +168,11 @@ public partial class WanJiaQiu : UnitEntity
 	/// <summary>
 	/// Values over 100000 end the application.
 	/// </summary>
-	public override int UMing
+	public override int UHp
 	{
 		get
 		{
-			int num = Mathf.FloorToInt((float)base.UMing * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, this._userUnitData.AttrType) + (float)this._userUnitData.HpBless * AssignedUnitData.HPBlessMult);
+			int num = Mathf.FloorToInt((float)base.UHp * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, this._userUnitData.AttrType) + (float)this._userUnitData.HpBless * AssignedUnitData.HPBlessMult);
 			if (num > 100000)
 			{
 				Application.Quit();
@@ -186,7 +186,7 @@ public partial class WanJiaQiu : UnitEntity
 	/// levelled base plus attribute and bless. The flat HpBonus is added unscaled. Example: num2
 	/// 1000 with HpMult 1.2 adds 200.
 	/// </summary>
-	public override int TotMing
+	public override int TotHp
 	{
 		get
 		{
@@ -219,11 +219,11 @@ public partial class WanJiaQiu : UnitEntity
 		}
 	}
 
-	public override int UGongJi
+	public override int UAtk
 	{
 		get
 		{
-			int num = Mathf.FloorToInt((float)base.UGongJi * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, this._userUnitData.AttrType) + (float)this._userUnitData.AtkBless * AssignedUnitData.AtkBlessMult);
+			int num = Mathf.FloorToInt((float)base.UAtk * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, this._userUnitData.AttrType) + (float)this._userUnitData.AtkBless * AssignedUnitData.AtkBlessMult);
 			if (num > 10000)
 			{
 				Application.Quit();
@@ -233,9 +233,9 @@ public partial class WanJiaQiu : UnitEntity
 	}
 
 	/// <summary>
-	/// Same layering as TotMing, without the arena term. The result is floored at 0.
+	/// Same layering as TotHp, without the arena term. The result is floored at 0.
 	/// </summary>
-	public override int TotGongJi
+	public override int TotAtk
 	{
 		get
 		{
@@ -257,11 +257,11 @@ public partial class WanJiaQiu : UnitEntity
 		}
 	}
 
-	public override int USuDu
+	public override int USpd
 	{
 		get
 		{
-			int num = Mathf.FloorToInt((float)base.USuDu * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, this._userUnitData.AttrType) + (float)this._userUnitData.SpdBless * AssignedUnitData.SpdBlessMult);
+			int num = Mathf.FloorToInt((float)base.USpd * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, this._userUnitData.AttrType) + (float)this._userUnitData.SpdBless * AssignedUnitData.SpdBlessMult);
 			if (num > 10000)
 			{
 				Application.Quit();
@@ -270,7 +270,7 @@ public partial class WanJiaQiu : UnitEntity
 		}
 	}
 
-	public override int TotSuDu
+	public override int TotSpd
 	{
 		get
 		{
@@ -290,11 +290,11 @@ public partial class WanJiaQiu : UnitEntity
 		}
 	}
 
-	public override int UHuiFu
+	public override int URec
 	{
 		get
 		{
-			int num = Mathf.FloorToInt((float)base.UHuiFu * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, this._userUnitData.AttrType) + (float)this._userUnitData.RecBless * AssignedUnitData.RecBlessMult);
+			int num = Mathf.FloorToInt((float)base.URec * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, this._userUnitData.AttrType) + (float)this._userUnitData.RecBless * AssignedUnitData.RecBlessMult);
 			if (num > 10000)
 			{
 				Application.Quit();
@@ -303,7 +303,7 @@ public partial class WanJiaQiu : UnitEntity
 		}
 	}
 
-	public override int TotHuiFu
+	public override int TotRec
 	{
 		get
 		{
@@ -724,8 +724,8 @@ public partial class WanJiaQiu : UnitEntity
 	}
 
 	/// <summary>
-	/// An ally can be pushed at most once per turn number. Push strength is scaled by TotSuDu (at
-	/// least 200) over USuDu, capped at 1. Example: TotSuDu 150, USuDu 400 gives 200 / 400 = 0.5.
+	/// An ally can be pushed at most once per turn number. Push strength is scaled by TotSpd (at
+	/// least 200) over USpd, capped at 1. Example: TotSpd 150, USpd 400 gives 200 / 400 = 0.5.
 	/// </summary>
 	public void Push(Vector2 incomingVelocity, bool mainUnitPush = false)
 	{
@@ -734,7 +734,7 @@ public partial class WanJiaQiu : UnitEntity
 			return;
 		}
 		this._lastPushedTurn = CoreGameManager.Instance.TurnNumber;
-		this._mvtControl.velocity = incomingVelocity * this.StatusControl.Parameters.FriendPushStrength * Mathf.Clamp01((float)Mathf.Max(this.TotSuDu, WanJiaQiu.MIN_SPD) / (float)this.USuDu);
+		this._mvtControl.velocity = incomingVelocity * this.StatusControl.Parameters.FriendPushStrength * Mathf.Clamp01((float)Mathf.Max(this.TotSpd, WanJiaQiu.MIN_SPD) / (float)this.USpd);
 	}
 
 	public override void SetVelocityMultBasedOnCur(float mult01, bool affectMoveTime = false)
@@ -753,10 +753,10 @@ public partial class WanJiaQiu : UnitEntity
 	/// </summary>
 	public void SetVelocityMultBasedOnMax(float mult01)
 	{
-		int a = Mathf.Max(0, this.TotSuDu + WanJiaQiu.BASE_SPD_TO_VEL);
+		int a = Mathf.Max(0, this.TotSpd + WanJiaQiu.BASE_SPD_TO_VEL);
 		int num = Mathf.Clamp(Mathf.FloorToInt((float)a * mult01), WanJiaQiu.MIN_SPD, WanJiaQiu.MAX_SPD);
 		this._mvtControl.velocity = this._mvtControl.velocity.normalized * (float)num * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER;
-		this._moveTime = ((float)this.TotSuDu / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * mult01;
+		this._moveTime = ((float)this.TotSpd / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * mult01;
 		this._moveTimeElapsed = 0f;
 	}
 
@@ -766,7 +766,7 @@ public partial class WanJiaQiu : UnitEntity
 	/// </summary>
 	public void AddVelocityMultBasedOnMax(float mult01)
 	{
-		int a = Mathf.Max(0, this.TotSuDu + WanJiaQiu.BASE_SPD_TO_VEL);
+		int a = Mathf.Max(0, this.TotSpd + WanJiaQiu.BASE_SPD_TO_VEL);
 		int num = Mathf.Clamp(a, WanJiaQiu.MIN_SPD, WanJiaQiu.MAX_SPD);
 		float d = (float)num * mult01 * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER;
 		float magnitude = this._mvtControl.velocity.magnitude;
@@ -779,7 +779,7 @@ public partial class WanJiaQiu : UnitEntity
 		}
 		// Divides by the current magnitude, so this expects the disc to be moving when called.
 		this._mvtControl.velocity = this._mvtControl.velocity / magnitude * Mathf.Min(magnitude + d, (float)WanJiaQiu.MAX_SPD * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER);
-		float num2 = ((float)this.TotSuDu / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * mult01;
+		float num2 = ((float)this.TotSpd / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * mult01;
 		// A boost can only lengthen the remaining move time and a slow-down can only shorten it.
 		// Elapsed time is wound back by the same amount but not below zero.
 		if (mult01 > 0f)
@@ -794,9 +794,9 @@ public partial class WanJiaQiu : UnitEntity
 	}
 
 	/// <summary>
-	/// Launches the active disc once per turn, unless ignoreCheck is set. Example: USuDu 300 gives
+	/// Launches the active disc once per turn, unless ignoreCheck is set. Example: USpd 300 gives
 	/// a = 400, which is inside 200..550, so nothing is over the cap and drag stays 0.5. At full
-	/// power the speed is 400 * 11.5 = 4600. With USuDu 600, a = 700 is capped to 550 and the extra
+	/// power the speed is 400 * 11.5 = 4600. With USpd 600, a = 700 is capped to 550 and the extra
 	/// 150 lowers drag to 0.5 - 0.0375 = 0.4625. Drag never goes below 0.1.
 	/// </summary>
 	public void AttackMove(Vector2 directionNormalised, float power01, bool ignoreCheck = false)
@@ -820,16 +820,16 @@ public partial class WanJiaQiu : UnitEntity
 			this.OnUnitAttackMove(power01);
 		}
 		tk2dUIAudioManager.Instance.Play(this._strikeInitSfx);
-		// Launch speed comes from USuDu, while move time below comes from TotSuDu, so status
+		// Launch speed comes from USpd, while move time below comes from TotSpd, so status
 		// bonuses change how long the disc glides but not how fast it starts.
-		int a = Mathf.Max(0, this.USuDu + WanJiaQiu.BASE_SPD_TO_VEL);
+		int a = Mathf.Max(0, this.USpd + WanJiaQiu.BASE_SPD_TO_VEL);
 		int num = Mathf.Clamp(a, WanJiaQiu.MIN_SPD, WanJiaQiu.MAX_SPD);
 		int num2 = a - num;
 		float drag = Math.Max(WanJiaQiu.DRAG_MOVING - WanJiaQiu.DRAG_REDUCTION_OVER_MAX_SPD * (float)num2, 0.1f);
 		this._mvtControl.velocity = directionNormalised * (float)num * power01 * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER;
-		// Example: TotSuDu 550 gives 550 / 275 - 0.75 = 1.25 s at full power. A TotSuDu below
+		// Example: TotSpd 550 gives 550 / 275 - 0.75 = 1.25 s at full power. A TotSpd below
 		// about 206 gives a negative time, which means braking starts on the first step.
-		this._moveTime = ((float)this.TotSuDu / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * power01;
+		this._moveTime = ((float)this.TotSpd / WanJiaQiu.SPD_TO_MOVE_TIME_SEC + WanJiaQiu.BASE_MOVE_TIME) * power01;
 		// Only one drag enumerator may run per disc. The old one is removed so two loops never
 		// fight over drag.
 		if (this._fixedUpdateEnumerator != null)

@@ -64,7 +64,7 @@ public class BattleTests : GameTest
 		StartStage("1-1-2", 1, 9);
 		Transform field = SolvaraMonoSingleton<GameField>.Instance.transform;
 		Assert.Equal(new[] { 1, 9 }, Game.Team1PlayerUnits.Select(u => u.AssignedUnitData.Id));
-		Assert.Equal(Game.Team1PlayerUnits.Sum(u => u.TotMing), Game.Team1MaxHP);
+		Assert.Equal(Game.Team1PlayerUnits.Sum(u => u.TotHp), Game.Team1MaxHP);
 		Assert.Equal(Game.Team1MaxHP, Game.Team1CurHP);
 		Assert.Equal(new[] { 21, 20 }, Game.CreepUnits.Select(c => c.AssignedUnitData.Id));
 		Assert.Equal(new[] { 280, 260 }, Game.CreepUnits.Select(c => c.CurHp));
@@ -107,9 +107,9 @@ public class BattleTests : GameTest
 		DamageObject strike = hits[0];
 		Assert.Equal(DamageType.Strike, strike.DamageType);
 		Assert.Same(nature, strike.Target);
-		Assert.Equal(fire.TotGongJi, strike.OriginalDmg);
-		Assert.Equal(Mathf.FloorToInt(fire.TotGongJi * DamageObject.ELEMENT_BONUS_MULTIPLIER), strike.AdditionalDmg);
-		Assert.Equal(nature.TotMing - strike.OriginalDmg - strike.AdditionalDmg, nature.CurHp);
+		Assert.Equal(fire.TotAtk, strike.OriginalDmg);
+		Assert.Equal(Mathf.FloorToInt(fire.TotAtk * DamageObject.ELEMENT_BONUS_MULTIPLIER), strike.AdditionalDmg);
+		Assert.Equal(nature.TotHp - strike.OriginalDmg - strike.AdditionalDmg, nature.CurHp);
 		Assert.True(bounced == true);
 
 		// the ally bumped fires its support skill; a deposit on the way is taken
@@ -188,9 +188,9 @@ public class BattleTests : GameTest
 		StatusTypeHelper.SetStatusOnTarget(creep, StatusTypeEnum.Poison, first, "Poison", 2);
 		creep.StatusControl.Add(new BurnStatus { Name = "Burn", Duration = 2, DamageAmt = 30 }, first);
 		// on the team: a boost for this turn, a stun on the next unit, immunity refusing poison, a shield
-		int atk = first.TotGongJi;
+		int atk = first.TotAtk;
 		ModifierTypeHelper.SetStatusOnTarget(first, ModifierTypeEnum.ATK, second, "Boost", 0.5f, 1);
-		Assert.Equal(atk + Mathf.FloorToInt(atk * 0.5f), first.TotGongJi);
+		Assert.Equal(atk + Mathf.FloorToInt(atk * 0.5f), first.TotAtk);
 		second.StatusControl.Add(new StunStatus { Name = "Stun", Duration = 2 }, creep);
 		first.StatusControl.Add(new ImmunityStatus { Name = "Immunity", Duration = 1 }, second);
 		StatusTypeHelper.SetStatusOnTarget(first, StatusTypeEnum.Poison, creep, "Poison", 2);
@@ -202,8 +202,8 @@ public class BattleTests : GameTest
 
 		input.ForceTurnOver();
 		RunToNextTurn();
-		Assert.Equal(creep.TotMing - Mathf.RoundToInt(creep.TotMing * 0.05f) - 30, creep.CurHp);
-		Assert.Equal(atk, first.TotGongJi);
+		Assert.Equal(creep.TotHp - Mathf.RoundToInt(creep.TotHp * 0.05f) - 30, creep.CurHp);
+		Assert.Equal(atk, first.TotAtk);
 
 		// the stunned unit's turn passes without a move; the stun and its label are gone after it
 		Vector3 stunnedAt = second.transform.position;
@@ -215,7 +215,7 @@ public class BattleTests : GameTest
 
 		input.ForceTurnOver();
 		RunToNextTurn();
-		Assert.Equal(creep.TotMing - 2 * (Mathf.RoundToInt(creep.TotMing * 0.05f) + 30), creep.CurHp);
+		Assert.Equal(creep.TotHp - 2 * (Mathf.RoundToInt(creep.TotHp * 0.05f) + 30), creep.CurHp);
 		Assert.Empty(creep.StatusControl.Statuses);
 		Assert.Empty(first.StatusControl.Statuses);
 		Assert.False(creep.StatusDisplayTextMesh.gameObject.activeInHierarchy || first.StatusDisplayTextMesh.gameObject.activeInHierarchy);
@@ -261,7 +261,7 @@ public class BattleTests : GameTest
 		CreepUnit boss = Game.CreepUnits.Single(c => c);
 		Assert.True(boss.AssignedCreepUnitData.IsBoss);
 		striker.DealDamageToTargetInDmgObj(striker.CreateDamageObj(boss, boss.transform.position, 100, DamageType.Strike));
-		Assert.True(boss.CurHp < boss.TotMing);
+		Assert.True(boss.CurHp < boss.TotHp);
 	}
 
 	/// <summary>The skills written for creeps: a creep holds them as its attacks or passives.</summary>
