@@ -42,7 +42,7 @@ public class BoostBasedOnHpLossSS : SpecialSkillBase {
     } else {
       // is a creep unit
       UnitEntity[] unitArray = CoreGameManager.Instance.GetUnitsFromTeam(_unitEntity.TeamIndex);
-      System.Collections.Generic.List<UnitEntity> lowestHpUnitList = new System.Collections.Generic.List<UnitEntity>();
+      System.Collections.Generic.List<UnitEntity> possibleTargets = new System.Collections.Generic.List<UnitEntity>();
 
       bool foundBoss = false;
       // Once a boss is seen, the list is cleared and only bosses are kept; otherwise every
@@ -55,26 +55,26 @@ public class BoostBasedOnHpLossSS : SpecialSkillBase {
         CreepUnit creepUnit = unitArray[i] as CreepUnit;
         if (creepUnit.IsBoss) {
           if (!foundBoss) {
-            lowestHpUnitList.Clear();
+            possibleTargets.Clear();
           }
           foundBoss = true;
-          lowestHpUnitList.Add(creepUnit);
+          possibleTargets.Add(creepUnit);
         } else if (!foundBoss) {
-          lowestHpUnitList.Add(creepUnit);
+          possibleTargets.Add(creepUnit);
         }
       }
 
       // Prefer the creep with higher total hp,
       // then the one whose hp is closest to 2/3
-      lowestHpUnitList.Sort((UnitEntity x, UnitEntity y) => {
+      possibleTargets.Sort((UnitEntity x, UnitEntity y) => {
         int totHpComp = y.TotHp.CompareTo(x.TotHp);
         if (totHpComp != 0) {
           return totHpComp;
         }
         return Mathf.Abs((float)x.CurHp / (float)x.TotHp - 0.67f).CompareTo(Mathf.Abs((float)y.CurHp / (float)y.TotHp - 0.67f));
       });
-      if (lowestHpUnitList.Count > 0) {
-        target = lowestHpUnitList[0];
+      if (possibleTargets.Count > 0) {
+        target = possibleTargets[0];
       }
     }
 

@@ -122,10 +122,10 @@ public class DynamicAssetsManager : SolvaraMonoSingleton<DynamicAssetsManager>
       {
         // Returns null when the bundle has not been loaded or reports an error, which sends the
         // call to the fallback below.
-        var strain = LoadSpriteAsset("portraits" + ud.PortraitBundle, unitNum.ToString());
-        if (strain != null)
+        var portrait = LoadSpriteAsset("portraits" + ud.PortraitBundle, unitNum.ToString());
+        if (portrait != null)
         {
-          return strain;
+          return portrait;
         }
         // Fallback
         return Resources.Load<Sprite>("portraits0/1");

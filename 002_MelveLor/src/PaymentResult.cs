@@ -24,7 +24,7 @@ namespace MelveLor
             return paymentResult;
         }
 
-        string kx;
+        string _transactionPaymentId;
 
         public PaymentResult()
         {
@@ -33,7 +33,7 @@ namespace MelveLor
         /// <summary>
         /// Write-only: the value is kept but cannot be read back through this class.
         /// </summary>
-        public string transaction_payment_id { set { kx = value; } }
+        public string transaction_payment_id { set { _transactionPaymentId = value; } }
 
         public string game_id { get; set; }
         public string exchange_option_identifier { get; set; }
