@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The battle's end jobs (26-30) and a whole stage played by the auto-battle AI, against the server stand-in.</summary>
+/// <summary>The battle's end jobs and a whole stage played by the auto-battle AI, against the server stand-in.</summary>
 public class BattleEndTests : GameTest
 {
 	static PersistentDataController Data { get { return SolvaraMonoSingleton<PersistentDataController>.Instance; } }

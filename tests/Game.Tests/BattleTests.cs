@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The battle's jobs (21-25) through CoreGameManager in CoreGameScene, started as a stage starts.</summary>
+/// <summary>The battle's jobs through CoreGameManager in CoreGameScene, started as a stage starts.</summary>
 public class BattleTests : GameTest
 {
 	static CoreGameManager Game { get { return SolvaraMonoSingleton<CoreGameManager>.Instance; } }

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The boot and account jobs (S1, 1-5) through the player's own start, its typed clicks and the server stand-in.</summary>
+/// <summary>The boot and account jobs through the player's own start, its typed clicks and the server stand-in.</summary>
 public class BootTests : GameTest
 {
 	static PersistentDataController Data { get { return SolvaraMonoSingleton<PersistentDataController>.Instance; } }

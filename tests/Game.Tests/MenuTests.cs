@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The main menu's jobs (6-12) through the panels' own buttons, against the server stand-in.</summary>
+/// <summary>The main menu's jobs through the panels' own buttons, against the server stand-in.</summary>
 public class MenuTests : GameTest
 {
 	static UserData User { get { return SolvaraMonoSingleton<PersistentDataController>.Instance.User; } }

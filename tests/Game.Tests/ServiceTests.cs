@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game's services (issue 7) against the server stand-in over HTTP.</summary>
+/// <summary>The game's services against the server stand-in over HTTP.</summary>
 public class ServiceTests : GameTest
 {
 	static PersistentDataController Data { get { return SolvaraMonoSingleton<PersistentDataController>.Instance; } }
