@@ -48,8 +48,7 @@ namespace MelveLor
 		}
 		public static void StartSelect(IAction action)
 		{
-			bool flag = MyLanguage.sLang == null;
-			if (!flag)
+			if (MyLanguage.sLang != null)
 			{
 				SelectLanguagesPopup.act = action;
 				SelectLanguagesPopup.gI().Start();
@@ -92,8 +91,7 @@ namespace MelveLor
 			bool isPointerClick = CanvasBraroLin.isPointerClick;
 			if (isPointerClick)
 			{
-				bool flag = CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip);
-				if (flag)
+				if (CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip))
 				{
 					this.isTrans = true;
 					CanvasBraroLin.isPointerClick = false;
@@ -103,8 +101,7 @@ namespace MelveLor
 					this.yCamLast = this.cmY;
 					this.isTrans = true;
 					this.vY = 0f;
-					bool flag2 = CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip);
-					if (flag2)
+					if (CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip))
 					{
 						// Row under the tap in list coordinates. A tap 50 px below the clip top
 						// with cmtoY at 40 gives (50+40)/40 = row 2.
@@ -113,12 +110,10 @@ namespace MelveLor
 				}
 				else
 				{
-					bool flag3 = !CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip);
-					if (flag3)
+					if (!CanvasBraroLin.IsPoint(this.xClip, this.yClip, this.wClip, this.hClip))
 					{
 						CanvasBraroLin.isPointerClick = false;
-						bool flag4 = SelectLanguagesPopup.act != null;
-						if (flag4)
+						if (SelectLanguagesPopup.act != null)
 						{
 							SelectLanguagesPopup.act.perform();
 						}
@@ -126,8 +121,7 @@ namespace MelveLor
 					}
 				}
 			}
-			bool flag5 = this.isTrans;
-			if (flag5)
+			if (this.isTrans)
 			{
 				int num = CanvasBraroLin.pyL - CanvasBraroLin.py;
 				CanvasBraroLin.pyL = CanvasBraroLin.py;
@@ -138,23 +132,19 @@ namespace MelveLor
 				this.cmtoY += (float)num;
 				// While dragging, the list may overshoot either end by a quarter of the clip
 				// height (50 px). moveCamera pulls it back on release.
-				bool flag6 = this.cmtoY < (float)(-(float)(this.hClip / 4));
-				if (flag6)
+				if (this.cmtoY < (float)(-(float)(this.hClip / 4)))
 				{
 					this.cmtoY = (float)(-(float)(this.hClip / 4));
 				}
-				bool flag7 = this.cmtoY > this.cmYLim + (float)((int)((float)this.hClip / 4f));
-				if (flag7)
+				if (this.cmtoY > this.cmYLim + (float)((int)((float)this.hClip / 4f)))
 				{
 					this.cmtoY = this.cmYLim + (float)((int)((float)this.hClip / 4f));
 				}
-				bool isPointerDown = CanvasBraroLin.isPointerDown;
-				if (isPointerDown)
+				if (CanvasBraroLin.isPointerDown)
 				{
 					// Once the camera is more than 10 px from where the press began, the press
 					// counts as a drag and selects nothing.
-					bool flag8 = this.pb < this.cmY - 10f || this.pb > this.cmY + 10f;
-					if (flag8)
+					if (this.pb < this.cmY - 10f || this.pb > this.cmY + 10f)
 					{
 						this.indexNewSelect = -1;
 					}
@@ -163,8 +153,7 @@ namespace MelveLor
 				if (isPointerRelease)
 				{
 					this.onOffScroll = true;
-					bool flag9 = this.pb < this.cmtoY;
-					if (flag9)
+					if (this.pb < this.cmtoY)
 					{
 						this.scrollDirect = 1;
 					}
@@ -176,13 +165,11 @@ namespace MelveLor
 					CanvasBraroLin.isPointerRelease = false;
 					// A release picks a row only if no drag cancelled it. Otherwise the popup
 					// stays open and coasts.
-					bool flag10 = this.indexNewSelect >= 0 && this.indexNewSelect < MyLanguage.sLang.Length;
-					if (flag10)
+					if (this.indexNewSelect >= 0 && this.indexNewSelect < MyLanguage.sLang.Length)
 					{
 						this.indexSelect = this.indexNewSelect;
 						this.indexNewSelect = -1;
-						bool flag11 = SelectLanguagesPopup.act != null;
-						if (flag11)
+						if (SelectLanguagesPopup.act != null)
 						{
 							SelectLanguagesPopup.act.perform();
 						}
@@ -193,24 +180,20 @@ namespace MelveLor
 		}
 		private void moveCamera()
 		{
-			bool flag = this.onOffScroll;
-			if (flag)
+			if (this.onOffScroll)
 			{
 				this.onOffScroll = false;
 				this.offSetY = 0;
 				// Fling speed is capped at ±500 only when the camera is already past an end.
-				bool flag2 = this.cmY < 0f || this.cmY > this.cmYLim;
-				if (flag2)
+				if (this.cmY < 0f || this.cmY > this.cmYLim)
 				{
-					bool flag3 = this.vY > 500f;
-					if (flag3)
+					if (this.vY > 500f)
 					{
 						this.vY = 500f;
 					}
 					else
 					{
-						bool flag4 = this.vY < -500f;
-						if (flag4)
+						if (this.vY < -500f)
 						{
 							this.vY = -500f;
 						}
@@ -222,27 +205,23 @@ namespace MelveLor
 				{
 					this.offSetY += (int)this.vY / 15;
 					this.vY -= this.vY / 20f;
-					bool flag5 = SelectLanguagesPopup.abs((int)(this.vY / 10f)) <= 10;
-					if (flag5)
+					if (SelectLanguagesPopup.abs((int)(this.vY / 10f)) <= 10)
 					{
 						this.vY = 0f;
 					}
 				}
 				this.newCmY = this.offSetY + (int)this.cmtoY;
-				bool flag6 = this.scrollDirect > 0;
-				if (flag6)
+				if (this.scrollDirect > 0)
 				{
 					// Rounds to the nearest row edge, half up. With hRow 40, 65 becomes 80 and 55
 					// becomes 40.
-					bool flag7 = this.newCmY % this.hRow >= this.hRow / 2;
-					if (flag7)
+					if (this.newCmY % this.hRow >= this.hRow / 2)
 					{
 						this.newCmY = this.newCmY / this.hRow * this.hRow + this.hRow;
 					}
 					else
 					{
-						bool flag8 = this.newCmY % this.hRow < this.hRow / 2;
-						if (flag8)
+						if (this.newCmY % this.hRow < this.hRow / 2)
 						{
 							this.newCmY = this.newCmY / this.hRow * this.hRow;
 						}
@@ -250,11 +229,9 @@ namespace MelveLor
 				}
 				else
 				{
-					bool flag9 = this.scrollDirect < 0;
-					if (flag9)
+					if (this.scrollDirect < 0)
 					{
-						bool flag10 = this.newCmY % this.hRow < this.hRow / 2;
-						if (flag10)
+						if (this.newCmY % this.hRow < this.hRow / 2)
 						{
 							this.newCmY = this.newCmY / this.hRow * this.hRow;
 						}
@@ -265,22 +242,19 @@ namespace MelveLor
 					}
 				}
 				this.scrollDirect = 0;
-				bool flag11 = (float)this.newCmY > this.cmYLim;
-				if (flag11)
+				if ((float)this.newCmY > this.cmYLim)
 				{
 					this.newCmY = (int)this.cmYLim;
 				}
 				// This clamp runs after the upper one, so when cmYLim is negative (fewer rows than
 				// fit) the camera settles at 0.
-				bool flag12 = this.newCmY < 0;
-				if (flag12)
+				if (this.newCmY < 0)
 				{
 					this.newCmY = 0;
 				}
 				this.cmtoY = (float)this.newCmY;
 			}
-			bool flag13 = this.cmY != this.cmtoY;
-			if (flag13)
+			if (this.cmY != this.cmtoY)
 			{
 				// Fixed-point easing with 4 fractional bits: the gap times 4 is added to cmdY, cmY
 				// moves by cmdY/16 and the low 4 bits carry over. A gap of 100 gives cmdY 400, so
@@ -295,13 +269,11 @@ namespace MelveLor
 		{
 			float num = 0f;
 			num = this.cmY / this.cmYLim;
-			bool flag = num > 1f;
-			if (flag)
+			if (num > 1f)
 			{
 				num = 1f;
 			}
-			bool flag2 = num < 0f;
-			if (flag2)
+			if (num < 0f)
 			{
 				num = 0f;
 			}
@@ -320,8 +292,7 @@ namespace MelveLor
 			g.translate(0f, -this.cmY);
 			for (int i = 0; i < MyLanguage.sLang.Length; i++)
 			{
-				bool flag = this.indexNewSelect == i || this.indexSelect == i;
-				if (flag)
+				if (this.indexNewSelect == i || this.indexSelect == i)
 				{
 					g.setColor(ResGame.LineColorGT);
 					g.fillRect((float)this.x, (float)(this.y + i * this.hRow), (float)this.w, (float)this.hRow);
