@@ -163,8 +163,7 @@ public class MissionService : SolvaraMonoSingleton<MissionService>
                 Debug.Log("missionClaimDaily.php: " + www.text);
             }
 
-            SolvaraAES AES2 = SolvaraAES.Instance;
-            string returnJson = AES2.Decrypt(www.text, iv);
+            string returnJson = SolvaraAES.Instance.Decrypt(www.text, iv);
 
             if (Debug.isDebugBuild)
             {
@@ -432,8 +431,7 @@ public class MissionService : SolvaraMonoSingleton<MissionService>
                 Debug.Log("missionClaimEvent.php: " + www.text);
             }
 
-            SolvaraAES AES2 = SolvaraAES.Instance;
-            string returnJson = AES2.Decrypt(www.text, iv);
+            string returnJson = SolvaraAES.Instance.Decrypt(www.text, iv);
 
             if (Debug.isDebugBuild)
             {
@@ -676,8 +674,7 @@ public class MissionService : SolvaraMonoSingleton<MissionService>
                 Debug.Log("achievementsClaim.php: " + www.text);
             }
 
-            SolvaraAES AES2 = SolvaraAES.Instance;
-                    string returnJson = AES2.Decrypt(www.text, iv);
+                    string returnJson = SolvaraAES.Instance.Decrypt(www.text, iv);
 
             if (Debug.isDebugBuild)
             {
