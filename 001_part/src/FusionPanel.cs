@@ -139,13 +139,13 @@ public class FusionPanel : NonStackablePanel<FusionPanel>
 			{
 				Vector3 localPosition;
 				localPosition = _btmMaskTransform.localPosition;
-				localPosition.y -= (float)255;
+				localPosition.y -= 255f;
 				_btmMaskTransform.localPosition = localPosition;
 				localPosition = _acceptBtnBarTransform.localPosition;
-				localPosition.y -= (float)255;
+				localPosition.y -= 255f;
 				_acceptBtnBarTransform.localPosition = localPosition;
 				localPosition = _backgroundFrame.dimensions;
-				localPosition.y += (float)255;
+				localPosition.y += 255f;
 				_backgroundFrame.dimensions = localPosition;
 				_unitsGrid.QuickScrollArea.ScrollableArea.VisibleAreaLength += 255f;
 			}

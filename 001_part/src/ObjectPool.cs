@@ -69,7 +69,7 @@ public class ObjectPool
           poolingProcedures.OnObjPoolInstantiate();
       }
       // Objects are detached from the manager so they move freely in the scene.
-      gameObject.transform.SetParent((Transform) null);
+      gameObject.transform.SetParent(null);
       gameObject.transform.position = position;
       gameObject.transform.rotation = rotation;
     }
@@ -84,7 +84,7 @@ public class ObjectPool
     {
       if (!Application.isEditor)
         return;
-      Debug.Log((object) ("No point recycling recycled obj" + obj.name));
+      Debug.Log("No point recycling recycled obj" + obj.name);
     }
     else
     {

@@ -40,7 +40,7 @@ public class TranslationDataEditor : ScriptableObject
       case Language.Thai:
         return this.ThaiTranslationTextFilePath;
       default:
-        return (string) null;
+        return null;
     }
   }
 

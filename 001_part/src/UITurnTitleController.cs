@@ -35,7 +35,7 @@ public class UITurnTitleController : SolvaraMonoSingleton<UITurnTitleController>
 
   public Coroutine ShowStageStart()
   {
-    return this._startGameAnimation.Activate((System.Action) null);
+    return this._startGameAnimation.Activate(null);
   }
 
   public Coroutine ShowNextWave()
@@ -43,22 +43,22 @@ public class UITurnTitleController : SolvaraMonoSingleton<UITurnTitleController>
     // Wave number is shown one-based: WaveNumber 0 of 3 creep waves shows as wave 1 of 3.
     this._nextWaveAnimation.TotalWaves = CoreGameManager.Setup.StageData.CreepWaves.Length;
     this._nextWaveAnimation.WaveNumber = SolvaraMonoSingleton<CoreGameManager>.Instance.WaveNumber + 1;
-    return this._nextWaveAnimation.Activate((System.Action) null);
+    return this._nextWaveAnimation.Activate(null);
   }
 
   public Coroutine ShowNextTurn()
   {
-    return this._playerTurnAnimation.Activate((System.Action) null);
+    return this._playerTurnAnimation.Activate(null);
   }
 
   public Coroutine ShowEnemyTurn()
   {
-    return this._enemyTurnAnimation.Activate((System.Action) null);
+    return this._enemyTurnAnimation.Activate(null);
   }
 
   public Coroutine ShowBossWarning()
   {
-    return this._bossWarningAnimation.Activate((System.Action) null);
+    return this._bossWarningAnimation.Activate(null);
   }
 
   public Coroutine ShowGameWon(System.Action onComplete = null)
@@ -81,7 +81,7 @@ public class UITurnTitleController : SolvaraMonoSingleton<UITurnTitleController>
 
   public Coroutine ShowPvpStart()
   {
-    return this._startPvpAnimation.Activate((System.Action) null);
+    return this._startPvpAnimation.Activate(null);
   }
 
   public Coroutine ShowActivateSS(UnitEntity unit)
@@ -89,7 +89,7 @@ public class UITurnTitleController : SolvaraMonoSingleton<UITurnTitleController>
     this._activateSSAnimation.UnitId = unit.AssignedUnitData.Id;
     this._activateSSAnimation.SkillTitle = unit.AssignedUnitData.SS;
     this._activateSSAnimation.Element = unit.AssignedUnitData.Elem;
-    return this._activateSSAnimation.Activate((System.Action) null);
+    return this._activateSSAnimation.Activate(null);
   }
 
   /// <summary>

@@ -33,7 +33,7 @@ public class UIUnitHighlightController : SolvaraMonoSingleton<UIUnitHighlightCon
   /// </summary>
   private tk2dSprite GetHighlightSprite(int i)
   {
-    if ((Object) this._activeUnitHighlightSprite[i] == (Object) null)
+    if (this._activeUnitHighlightSprite[i] == null)
       this._activeUnitHighlightSprite[i] = Object.Instantiate<tk2dSprite>(this.ActiveUnitHighlightSpriteTemplate);
     return this._activeUnitHighlightSprite[i];
   }
@@ -49,7 +49,7 @@ public class UIUnitHighlightController : SolvaraMonoSingleton<UIUnitHighlightCon
     }
     // Passing null just stops the old pulse and leaves the sprites where they are; OffHighlight
     // hides them.
-    if ((Object) unit == (Object) null)
+    if (unit == null)
       return;
     this._highlightUnitJob = Job.Make(this.HighlightUnitCoroutine(this.GetHighlightSprite(0), unit, 0.0f));
     this._highlightUnitJob2 = Job.Make(this.HighlightUnitCoroutine(this.GetHighlightSprite(1), unit, 0.15f));
@@ -73,12 +73,12 @@ public class UIUnitHighlightController : SolvaraMonoSingleton<UIUnitHighlightCon
     {
       this._highlightUnitJob.Kill();
       this._highlightUnitJob2.Kill();
-      this._highlightUnitJob = (Job) null;
-      this._highlightUnitJob2 = (Job) null;
+      this._highlightUnitJob = null;
+      this._highlightUnitJob2 = null;
     }
     // Unparenting first keeps the sprites alive when the highlighted unit is destroyed.
-    this.GetHighlightSprite(0).transform.parent = (Transform) null;
-    this.GetHighlightSprite(1).transform.parent = (Transform) null;
+    this.GetHighlightSprite(0).transform.parent = null;
+    this.GetHighlightSprite(1).transform.parent = null;
     this.GetHighlightSprite(0).gameObject.SetActive(false);
     this.GetHighlightSprite(1).gameObject.SetActive(false);
   }
@@ -86,7 +86,7 @@ public class UIUnitHighlightController : SolvaraMonoSingleton<UIUnitHighlightCon
   private IEnumerator HighlightUnitCoroutine(tk2dSprite sprite, UnitEntity unit, float delay = 0.0f)
   {
     if ((double) delay > 0.0)
-      yield return (object) new WaitForSeconds(delay);
+      yield return new WaitForSeconds(delay);
     if (!sprite.gameObject.activeSelf)
       sprite.gameObject.SetActive(true);
     sprite.transform.parent = unit.transform;
@@ -110,7 +110,7 @@ public class UIUnitHighlightController : SolvaraMonoSingleton<UIUnitHighlightCon
         // Alpha fades from 1 to 0 over the same 1.5 s as the shrink.
         color.a = Mathf.Lerp(1f, 0.0f, (Time.time - whileLoopStartTime) / scaleDownTime);
         sprite.color = color;
-        yield return (object) null;
+        yield return null;
       }
       fromScale = highlightSpriteNormScale * 1.9f;
     }

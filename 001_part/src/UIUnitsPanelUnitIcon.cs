@@ -32,10 +32,10 @@ public class UIUnitsPanelUnitIcon : SolvaraMonoBehaviour
       this._associatedData = value;
       // Handlers are added only on the first non-null assignment, so setting the unit again does
       // not add them twice.
-      if (!((Object) this._associatedData != (Object) null) || this._assignedBefore)
+      if (!(this._associatedData != null) || this._assignedBefore)
         return;
       this._assignedBefore = true;
-      if (!((Object) this.UIItem != (Object) null))
+      if (!(this.UIItem != null))
         return;
       this.UIItem.OnDown += new System.Action(this.HandleOnDown);
       this.UIItem.OnDownAndHold += new System.Action(this.HandleOnDownAndHold);
@@ -44,7 +44,7 @@ public class UIUnitsPanelUnitIcon : SolvaraMonoBehaviour
 
   private void HandleOnDown()
   {
-    if (!SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput || (Object) this._associatedData == (Object) null)
+    if (!SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput || this._associatedData == null)
       return;
     UIUnitsPanelUnitIcon._startOfHoldTime = Time.realtimeSinceStartup;
     SolvaraMonoSingleton<UIInfoHintTextController>.Instance.ShowHintText();
@@ -52,10 +52,10 @@ public class UIUnitsPanelUnitIcon : SolvaraMonoBehaviour
 
   private void HandleOnDownAndHold()
   {
-    if (!SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput || (Object) this._associatedData == (Object) null)
+    if (!SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput || this._associatedData == null)
       return;
     // If the finger has moved off this icon, the hold resets and the details do not open.
-    if ((Object) tk2dUIManager.Instance.PressedUIItem == (Object) null || (Object) tk2dUIManager.Instance.PressedUIItem != (Object) this.UIItem)
+    if (tk2dUIManager.Instance.PressedUIItem == null || tk2dUIManager.Instance.PressedUIItem != this.UIItem)
     {
       UIUnitsPanelUnitIcon._startOfHoldTime = float.PositiveInfinity;
     }

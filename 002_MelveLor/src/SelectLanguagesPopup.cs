@@ -132,9 +132,9 @@ namespace MelveLor
 				this.cmtoY += (float)num;
 				// While dragging, the list may overshoot either end by a quarter of the clip
 				// height (50 px). moveCamera pulls it back on release.
-				if (this.cmtoY < (float)(-(float)(this.hClip / 4)))
+				if (this.cmtoY < -(float)(this.hClip / 4))
 				{
-					this.cmtoY = (float)(-(float)(this.hClip / 4));
+					this.cmtoY = -(float)(this.hClip / 4);
 				}
 				if (this.cmtoY > this.cmYLim + (float)((int)((float)this.hClip / 4f)))
 				{
