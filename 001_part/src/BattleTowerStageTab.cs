@@ -52,7 +52,7 @@ public class BattleTowerStageTab : SolvaraMonoBehaviour
 
 	private bool _isInitialised;
 	private int _curDisplayedStage = -1;
-	private UserUnitData[] _team = new UserUnitData[4];
+	private UserUnitData[] _team = new UserUnitData[GameGlobals.MaxCharsPerTeam];
 	private static int _emptyIconSpriteId = -1;
 	private int _lastSelectedSlot;
 
@@ -538,7 +538,7 @@ public class BattleTowerStageTab : SolvaraMonoBehaviour
 	public void SetDisplayTeam()
 	{
 		// This loop assumes UnitIcons has at least four entries, one for each team slot.
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < GameGlobals.MaxCharsPerTeam; i++)
 		{
 			if (_team[i] == null)
 			{

@@ -146,7 +146,7 @@ public class UserData {
 
     /// <summary>  Returns true if unit is used in team </summary>
     public bool IsUnitInTeam(UserUnitData unit) {
-        for (int i = 0; i < 3; ++i) {
+        for (int i = 0; i < GameGlobals.NumTeamsTotal; ++i) {
 			if (IsUnitInTeam(unit, i)) {
 				return true;
 			}
@@ -162,7 +162,7 @@ public class UserData {
     }
 
     public bool IsUnitInTeam(UserUnitData unit, int teamIdx) {
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < GameGlobals.MaxCharsPerTeam; ++i) {
             // Looks up the current player's TeamData through the singleton, not this instance's.
             // teamIdx must be 0 to 2.
             if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.TeamData[teamIdx][i] != null &&
@@ -179,8 +179,8 @@ public class UserData {
 		// Both outputs stay 0 when nothing is found, so check the return value before using them.
 		teamIdx = 0;
 		slotIdx = 0;
-		for (int i = 0; i < 3; ++i) {
-			for (int j = 0; j < 4; ++j) {
+		for (int i = 0; i < GameGlobals.NumTeamsTotal; ++i) {
+			for (int j = 0; j < GameGlobals.MaxCharsPerTeam; ++j) {
 				// Compares references. This works because GetTeamSlot returns the same object held
 				// in Units.
 				if (GetTeamSlot(i, j) == unit) {
@@ -196,7 +196,7 @@ public class UserData {
 
     /// <summary>  Return a copy of the current team with the four UserUnitData.  </summary>
     public UserUnitData[] GetTeam(int team) {
-        var result = new UserUnitData[4];
+        var result = new UserUnitData[GameGlobals.MaxCharsPerTeam];
         for (int i = 0; i < result.Length; i++) {
             result[i] = GetTeamSlot(team, i);
         }

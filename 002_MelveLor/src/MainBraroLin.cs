@@ -18,7 +18,7 @@ namespace MelveLor
 			g = new MyGraphics();
 			CanvasBraroLin.me = new CanvasBraroLin();
 			ResGame.LoadGlobalImg();
-			MyLanguage.SetLanguage(0);
+			MyLanguage.SetLanguage(MyLanguage.ENG);
 		}
 
 		private void OnGUI()

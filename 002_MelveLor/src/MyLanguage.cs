@@ -81,7 +81,7 @@ namespace MelveLor
         {
             switch (type)
             {
-                case 0:
+                case ENG:
                     dongy = "Ok";
                     huybo = "Cancel";
                     dangnhapthanhcong = "Login Successful!";
@@ -108,7 +108,7 @@ namespace MelveLor
                     get1freeGT = "get 1 free BraroLin";
                     agreeTermOfService = "I agree to PlayToken's Terms of Service";
                     break;
-                case 1:
+                case VIE:
                     dongy = "Đồng ý";
                     huybo = "Hủy";
                     dangnhapthanhcong = "Đăng nhập thành công!";
