@@ -333,14 +333,14 @@ namespace MelveLor
 				g.setColor(ResGame.LineColorGT);
 				g.drawRect(this.x + this.w - 34 - 120, this.y + 10, 120f, 40f);
 				g.drawImage(ResGame.imgButtonArrow, this.x + this.w - ResGame.imgButtonArrow.w - 44, this.y + 26, 0);
-				CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.code.ToUpper(), this.x + this.w - 34 - 75, this.y + 20, 2, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+				CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.code.ToUpper(), this.x + this.w - 34 - 75, this.y + 20, FontX.CENTER, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			}
 			g.drawScaleHigherImg(ResGame.logo, this.x + this.w / 2 - 80, this.y + 50 + 40, 140f, 140f, 0);
 			g.setColor(ResGame.LineColorGT);
 			g.fillRect(this.x + 65, this.tfUser.y + this.tfUser.height - 5, this.w - 130, 2f);
 			g.fillRect(this.x + 65, this.tfPass.y + this.tfPass.height - 5, this.w - 130, 2f);
 			g.drawImage(ResGame.checkbox[this.indexRemember], this.x + 60, this.y + 270 + this.hLogo, 0);
-			CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.remember_me, this.x + 90, this.y + 270 + this.hLogo, 0, ResGame.White, ResGame.White, 0);
+			CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.remember_me, this.x + 90, this.y + 270 + this.hLogo, FontX.LEFT, ResGame.White, ResGame.White, 0);
 			g.setColor(ResGame.White);
 			string text = string.Empty;
 			if (this.isErrorUserName)
@@ -358,19 +358,19 @@ namespace MelveLor
 			string[] array = CanvasBraroLin.fontBold17.splitFontBStrInLine(text, this.w - 120);
 			for (int i = 0; i < array.Length; i++)
 			{
-				CanvasBraroLin.fontBold17.DrawString(g, array[i], this.x + 65, this.y + 250 + 50 + this.hLogo + i * 30, 0, ResGame.Brarolin, ResGame.Brarolin, 0);
+				CanvasBraroLin.fontBold17.DrawString(g, array[i], this.x + 65, this.y + 250 + 50 + this.hLogo + i * 30, FontX.LEFT, ResGame.Brarolin, ResGame.Brarolin, 0);
 			}
 			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 15 + 50, 3);
 			if (this.indexLogin == 0)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.login, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 50, 2, ResGame.Black, ResGame.Black, 1);
+				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.login, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 50, FontX.CENTER, ResGame.Black, ResGame.Black, 1);
 			}
 			else if (this.indexLogin == 1)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.login, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 50, 2, ResGame.YellowFocus, ResGame.YellowFocus, 1);
+				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.login, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 50, FontX.CENTER, ResGame.YellowFocus, ResGame.YellowFocus, 1);
 			}
-			CanvasBraroLin.fontBold16.DrawString(g, MyLanguage.currentLang.msg_donthaveaccount, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 60 + 50, 2, ResGame.White, ResGame.White, 0);
-			CanvasBraroLin.fontBold16.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 90 + 50, 2, ResGame.Brarolin, ResGame.Brarolin, 0);
+			CanvasBraroLin.fontBold16.DrawString(g, MyLanguage.currentLang.msg_donthaveaccount, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 60 + 50, FontX.CENTER, ResGame.White, ResGame.White, 0);
+			CanvasBraroLin.fontBold16.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 90 + 50, FontX.CENTER, ResGame.Brarolin, ResGame.Brarolin, 0);
 			this.paintTf(g, this.tfUser);
 			this.paintTf(g, this.tfPass);
 		}
@@ -382,9 +382,9 @@ namespace MelveLor
 			g.translate(0f, -this.cmY);
 			if (tf.paintedText.Trim().Length == 0)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, tf.sDefaust, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, 0, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+				CanvasBraroLin.fontBook17.DrawString(g, tf.sDefaust, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, FontX.LEFT, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			}
-			CanvasBraroLin.fontBook17.DrawString(g, tf.paintedText, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, 0, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+			CanvasBraroLin.fontBook17.DrawString(g, tf.paintedText, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, FontX.LEFT, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			if (tf.isFocused() && !ipKeyboard.isOpen())
 			{
 				this.time_Show -= Time.unscaledDeltaTime;

@@ -361,9 +361,9 @@ namespace MelveLor
 			// When the field is blank, the hint text sDefaust is drawn as a placeholder.
 			if (tf.paintedText.Trim().Length == 0)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, tf.sDefaust, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, 0, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+				CanvasBraroLin.fontBook17.DrawString(g, tf.sDefaust, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, FontX.LEFT, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			}
-			CanvasBraroLin.fontBook17.DrawString(g, tf.paintedText, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, 0, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+			CanvasBraroLin.fontBook17.DrawString(g, tf.paintedText, TField.TEXT_GAP_X + tf.offsetX + tf.x, tf.y + tf.height / 2 - 13, FontX.LEFT, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			if (tf.isFocused() && !ipKeyboard.isOpen())
 			{
 				// There is one blink timer shared by the three fields, driven by unscaled time so
@@ -418,7 +418,7 @@ namespace MelveLor
 				g.setColor(ResGame.LineColorGT);
 				g.drawRect((float)(this.x + this.w - 34 - 120), (float)(this.y + 10), 120f, 40f);
 				g.drawImage(ResGame.imgButtonArrow, this.x + this.w - ResGame.imgButtonArrow.w - 44, this.y + 26, 0);
-				CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.code.ToUpper(), this.x + this.w - 34 - 75, this.y + 20, 2, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+				CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.currentLang.code.ToUpper(), this.x + this.w - 34 - 75, this.y + 20, FontX.CENTER, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 			}
 			g.setColor(ResGame.LineColorGT);
 			g.fillRect((float)(this.x + 65), (float)(this.tfUser.y + this.tfUser.height - 5), (float)(this.w - 130), 2f);
@@ -446,18 +446,18 @@ namespace MelveLor
 			string[] array = CanvasBraroLin.fontBold17.splitFontBStrInLine(text, this.w - 120);
 			for (int i = 0; i < array.Length; i++)
 			{
-				CanvasBraroLin.fontBold17.DrawString(g, array[i], this.x + 60 + 10, this.y + 390 + 10 - 75 + this.hlogo + i * 30, 0, ResGame.Brarolin, ResGame.Brarolin, 0);
+				CanvasBraroLin.fontBold17.DrawString(g, array[i], this.x + 60 + 10, this.y + 390 + 10 - 75 + this.hlogo + i * 30, FontX.LEFT, ResGame.Brarolin, ResGame.Brarolin, 0);
 			}
 			// The sign-up label colour follows indexSignUp: black when idle, highlighted while the
 			// button is held.
 			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo, 3);
 			if (this.indexSignUp == 0)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo - 15, 2, ResGame.Black, ResGame.Black, 1);
+				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo - 15, FontX.CENTER, ResGame.Black, ResGame.Black, 1);
 			}
 			else if (this.indexSignUp == 1)
 			{
-				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo - 15, 2, ResGame.YellowFocus, ResGame.YellowFocus, 1);
+				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo - 15, FontX.CENTER, ResGame.YellowFocus, ResGame.YellowFocus, 1);
 			}
 			this.paintTf(g, this.tfUser);
 			this.paintTf(g, this.tfPass);

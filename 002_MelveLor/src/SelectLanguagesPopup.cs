@@ -296,11 +296,11 @@ namespace MelveLor
 				{
 					g.setColor(ResGame.LineColorGT);
 					g.fillRect((float)this.x, (float)(this.y + i * this.hRow), (float)this.w, (float)this.hRow);
-					CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.sLang[i].code.ToUpper(), this.x + this.w / 2, this.y + 16 + i * this.hRow - CanvasBraroLin.fontBook17.getHeight() / 2, 2, ResGame.Black, ResGame.Black, 1);
+					CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.sLang[i].code.ToUpper(), this.x + this.w / 2, this.y + 16 + i * this.hRow - CanvasBraroLin.fontBook17.getHeight() / 2, FontX.CENTER, ResGame.Black, ResGame.Black, 1);
 				}
 				else
 				{
-					CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.sLang[i].code.ToUpper(), this.x + this.w / 2, this.y + 16 + i * this.hRow - CanvasBraroLin.fontBook16.getHeight() / 2, 2, ResGame.LineColorGT, ResGame.LineColorGT, 0);
+					CanvasBraroLin.fontBook16.DrawString(g, MyLanguage.sLang[i].code.ToUpper(), this.x + this.w / 2, this.y + 16 + i * this.hRow - CanvasBraroLin.fontBook16.getHeight() / 2, FontX.CENTER, ResGame.LineColorGT, ResGame.LineColorGT, 0);
 				}
 			}
 		}
