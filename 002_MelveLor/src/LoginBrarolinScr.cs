@@ -360,7 +360,7 @@ namespace MelveLor
 			{
 				CanvasBraroLin.fontBold17.DrawString(g, array[i], this.x + 65, this.y + 250 + 50 + this.hLogo + i * 30, FontX.LEFT, ResGame.Brarolin, ResGame.Brarolin, 0);
 			}
-			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 15 + 50, 3);
+			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 15 + 50, MyGraphics.HCENTER | MyGraphics.VCENTER);
 			if (this.indexLogin == 0)
 			{
 				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.login, this.x + this.w / 2, this.y + 310 + 90 + this.hLogo - 30 + 50, FontX.CENTER, ResGame.Black, ResGame.Black, 1);

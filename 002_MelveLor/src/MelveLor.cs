@@ -450,7 +450,7 @@ namespace MelveLor
 			}
 			// The sign-up label colour follows indexSignUp: black when idle, highlighted while the
 			// button is held.
-			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo, 3);
+			g.drawImage(ResGame.imgButton, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo, MyGraphics.HCENTER | MyGraphics.VCENTER);
 			if (this.indexSignUp == 0)
 			{
 				CanvasBraroLin.fontBook17.DrawString(g, MyLanguage.currentLang.signup, this.x + this.w / 2, this.y + 390 + 65 + this.hlogo - 15, FontX.CENTER, ResGame.Black, ResGame.Black, 1);
@@ -736,13 +736,13 @@ namespace MelveLor
 		{
 			CanvasBraroLin.ResetTrans(g);
 			g.drawImage(ResGame.subBox[0], x, y, 0);
-			g.drawImageScale(ResGame.subBox[1], x + ResGame.subBox[0].w, y, w - 2 * ResGame.subBox[0].w, ResGame.subBox[1].h, 0);
+			g.drawImageScale(ResGame.subBox[1], x + ResGame.subBox[0].w, y, w - 2 * ResGame.subBox[0].w, ResGame.subBox[1].h, MyGraphics.TRANS_NONE);
 			g.drawImage(ResGame.subBox[2], x + w - ResGame.subBox[2].w, y, 0);
-			g.drawImageScale(ResGame.subBox[3], x + w - ResGame.subBox[0].w, y + ResGame.subBox[0].h, ResGame.subBox[3].h, h - 2 * ResGame.subBox[0].h, 0);
-			g.drawImageScale(ResGame.subBox[4], x + ResGame.subBox[0].w, y + ResGame.subBox[0].h, w - 2 * ResGame.subBox[0].w, h - 2 * ResGame.subBox[0].h, 0);
-			g.drawImageScale(ResGame.subBox[5], x, y + ResGame.subBox[0].h, ResGame.subBox[5].w, h - 2 * ResGame.subBox[0].h, 0);
+			g.drawImageScale(ResGame.subBox[3], x + w - ResGame.subBox[0].w, y + ResGame.subBox[0].h, ResGame.subBox[3].h, h - 2 * ResGame.subBox[0].h, MyGraphics.TRANS_NONE);
+			g.drawImageScale(ResGame.subBox[4], x + ResGame.subBox[0].w, y + ResGame.subBox[0].h, w - 2 * ResGame.subBox[0].w, h - 2 * ResGame.subBox[0].h, MyGraphics.TRANS_NONE);
+			g.drawImageScale(ResGame.subBox[5], x, y + ResGame.subBox[0].h, ResGame.subBox[5].w, h - 2 * ResGame.subBox[0].h, MyGraphics.TRANS_NONE);
 			g.drawImage(ResGame.subBox[6], x, y + h - ResGame.subBox[0].h, 0);
-			g.drawImageScale(ResGame.subBox[7], x + ResGame.subBox[0].w, y + h - ResGame.subBox[0].h, w - 2 * ResGame.subBox[0].w, ResGame.subBox[7].h, 0);
+			g.drawImageScale(ResGame.subBox[7], x + ResGame.subBox[0].w, y + h - ResGame.subBox[0].h, w - 2 * ResGame.subBox[0].w, ResGame.subBox[7].h, MyGraphics.TRANS_NONE);
 			g.drawImage(ResGame.subBox[8], x + w - ResGame.subBox[0].w, y + h - ResGame.subBox[0].h, 0);
 		}
 

@@ -427,7 +427,7 @@ namespace MelveLor
         /// </summary>
         public void drawImageScale(Image image, float x, float y, float w, float h, int tranform)
         {
-            Graphics.DrawTexture(new Rect(x + translateX, y + translateY, tranform == 0 ? w : -w, h), image.texture);
+            Graphics.DrawTexture(new Rect(x + translateX, y + translateY, tranform == TRANS_NONE ? w : -w, h), image.texture);
         }
     }
 }
