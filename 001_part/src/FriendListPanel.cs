@@ -400,9 +400,8 @@ public class FriendListPanel : NonStackablePanel<FriendListPanel> {
 			}
 		} else if (Mode == DisplayTypeEnum.SelectFriendForBattle) {
 			SolvaraMonoSingletonPanel<PreBattlePanel>.Instance.FriendToBring = scrollItem.AssociatedFriendData;
-			// The ally is flagged a stranger unless it has a negative LastLoginTime. The flag is
-			// cleared if the pick matches an active friend by MongoId, or has a negative LastLoginTime. The loop only runs
-			// when there is at least one active friend.
+			// The ally is flagged a stranger unless it has a negative LastLoginTime or matches an
+			// active friend by MongoId.
 			SolvaraMonoSingletonPanel<PreBattlePanel>.Instance.IsFriendToBringStranger = scrollItem.AssociatedFriendData.LastLoginTime >= 0;
 			for (int i = 0; i < SolvaraMonoSingleton<PersistentDataController>.Instance.User.Friends.Active.Count; i++) {
 				if (scrollItem.AssociatedFriendData.LastLoginTime < 0 || SolvaraMonoSingleton<PersistentDataController>.Instance.User.Friends.Active [i].MongoId.Equals (scrollItem.AssociatedFriendData.MongoId, System.StringComparison.Ordinal)) {
