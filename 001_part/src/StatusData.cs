@@ -69,7 +69,7 @@ public abstract class StatusData {
 
 	/// <summary>
 	/// A status may be assigned to only one unit; a second call throws. When reloading from a save,
-	/// Remaining is kept instead of reset to Duration.
+	/// Remaining and the originator's indices are kept instead of reset.
 	/// </summary>
 	public virtual void Initialise(UnitEntity affectedUnit, UnitEntity originator, bool reinitFromSave = false) {
 		if (this.AffectedUnit != null)
@@ -80,7 +80,7 @@ public abstract class StatusData {
 		if (originator != null) {
 			_orignatorTeamIdx = originator.TeamIndex;
 			_originatorUnitIdx = originator.UnitIdx;
-		} else {
+		} else if (!reinitFromSave) {
 			_orignatorTeamIdx = -1;
 			_originatorUnitIdx = -1;
 		}

@@ -196,7 +196,8 @@ public class BattleEndTests : GameTest
 	static string BattleState()
 	{
 		return Game.TurnNumber + " " + Game.WaveNumber + " " + Game.Team1CurHP + "/" + Game.Team1MaxHP
-			+ string.Concat(Game.CreepUnits.ConvertAll(c => c == null ? " -" : " creep " + c.CurHp + " cd " + string.Join(",", c.AttackSkillsCooldown)))
+			+ string.Concat(Game.CreepUnits.ConvertAll(c => c == null ? " -" : " creep " + c.CurHp + " cd " + string.Join(",", c.AttackSkillsCooldown)
+				+ string.Concat(c.StatusControl.Statuses.ConvertAll(s => " " + s.Name + " by " + (s.Originator == null ? "-" : s.Originator.TeamIndex + "/" + s.Originator.UnitIdx)))))
 			+ string.Concat(Game.Team1PlayerUnits.ConvertAll(u => u == null ? " -" : " unit " + u.SpecialSkillTurnsBeforeUsable + " at " + u.transform.localPosition));
 	}
 
@@ -208,10 +209,13 @@ public class BattleEndTests : GameTest
 		// the shot finishes one imp, which is captured
 		imp.CurHp = 1;
 		imp.AssignedCreepUnitData.CaptureData = new[] { new CreepUnitCaptureData { UnitNum = 20, Chance = 1 } };
+		// the other imp's poison keeps its caster through the resume
+		StatusTypeHelper.SetStatusOnTarget(Game.CreepUnits[1], StatusTypeEnum.Poison, Game.CurActivePlayerUnit, "Venom", 3);
 		Shoot((imp.transform.position - Game.CurActivePlayerUnit.transform.position).normalized * 350f);
 		Assert.True(EngineHost.RunUntil(() => Data.SaveGame != null && Data.SaveGame.TurnNum == 1, 1800));
 		string state = BattleState();
 		Assert.Contains(" cd 2", state);
+		Assert.Contains(" Venom by 1/0", state);
 
 		EngineHost.Reset(DataPath);
 		Player.Start(DataPath, false);
