@@ -1,4 +1,6 @@
 using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// Spawns one bomb on each living enemy, with its damage object built ahead of time.
@@ -27,6 +29,7 @@ public class ElementalBombSS : SpecialSkillBase
 		// Pool of 5 is set up on each activation; further bombs beyond that rely on the pool
 		// manager.
 		ObjectPoolManager.CreatePool(ElementalBombPrefab.gameObject, 5);
+		List<GameObject> bombs = new List<GameObject>();
 
 		for (int i = 0; i < units.Length; i++)
 		{
@@ -42,10 +45,21 @@ public class ElementalBombSS : SpecialSkillBase
 				GameObject go = ObjectPoolManager.InstantiateGO(ElementalBombPrefab.gameObject, units[i].transform.position, Quaternion.identity);
 				go.transform.parent = units[i].transform;
 				ElementalBombEntity ebe = go.GetComponent<ElementalBombEntity>();
-				// The bomb entity holds the damage object and is expected to apply it and end the
-				// skill, since Activate does not deactivate.
+				// The bomb entity holds the damage object and applies it.
 				ebe.Init(_unitEntity, AnimationRadius, dmgObj);
+				bombs.Add(go);
 			}
 		}
+		CoreGameFixedUpdateController.Instance.AddFixedEnumerator(DeactivateAfterBombsCoroutine(bombs));
+	}
+
+	/// <summary>
+	/// The skill ends once every bomb has gone back to the pool, or gone with the unit it sat on.
+	/// </summary>
+	IEnumerator DeactivateAfterBombsCoroutine(List<GameObject> bombs)
+	{
+		while (bombs.Exists(go => go != null && go.activeSelf))
+			yield return null;
+		Deactivate();
 	}
 }
