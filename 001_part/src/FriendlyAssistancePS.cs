@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class FriendlyAssistancePS : PassiveSkillBase
 {
-	public float BasePercentChance = 3f;
+	public float BasePercentChance = 0.03f;
 
 	public float PercentGainPerLvl = 0.05f;
 
