@@ -324,10 +324,13 @@ public class StageDataUtility {
         } else if (difficulty == 1) {
             if (!SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesClearedD2.ContainsKey(stageData.Id))
                 return false;
+        } else if (difficulty == 2) {
+            if (!SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesClearedD3.ContainsKey(stageData.Id))
+                return false;
         }
 
-        // The time is always read from the base table, even at difficulty 1, and throws if the
-        // stage id is missing there.
+        // The time is always read from the base table, even at difficulties 1 and 2, and throws if
+        // the stage id is missing there.
         return (SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesCleared[stageData.Id] >= chapterCreationTime);
     }
 
