@@ -28,9 +28,11 @@ public class StrikingCharmSS : SpecialSkillBase
 			_auraEffect.TransferToUnitTween(CoreGameManager.Instance.CurActivePlayerUnit);
 		}
 
-        // The division is always 1, so this always gives BaseCriticalHits + 1 when MaxHitCount is
-        // at least 1.
-        _totalCriticalHits = BaseCriticalHits + Mathf.Min(BlessingIncreaseHitCount / BlessingIncreaseHitCount, MaxHitCount); 
+        // One more strike for every BlessingIncreaseHitCount blessings of the caster's AttributeType
+        // (in AttributeEnum's order); a creep has none.
+        WanJiaQiu caster = _unitEntity as WanJiaQiu;
+        int[] blessings = caster == null ? new int[4] : new[] { caster.AssignedUserUnitData.HpBless, caster.AssignedUserUnitData.AtkBless, caster.AssignedUserUnitData.SpdBless, caster.AssignedUserUnitData.RecBless };
+        _totalCriticalHits = BaseCriticalHits + Mathf.Min(blessings[(int)AttributeType] / BlessingIncreaseHitCount, MaxHitCount); 
 		// A player unit's cast boosts the active unit; a creep's cast keeps boosting its own strikes.
 		UnitEntity activeUnit = _unitEntity as WanJiaQiu != null ? CoreGameManager.Instance.CurActivePlayerUnit : _unitEntity;
 		activeUnit.BeforeDamageTarget += HandleBeforeDamageTarget;
